@@ -27,6 +27,11 @@ namespace ObvaLor
         Dictionary<string, string> dctASSISTITEMSV; // 辅助核算项目
         private Dictionary<int, string> dctCURS; // 币别
 
+        public bool DisplayVerifyPic(ref PictureBox pbVerify)
+        {
+            return false;
+        }
+
         public string Login(string username, string password, ref ListView lvAcct, string enterpriseno, string verifycode)
         {
             curUsername = username;

@@ -38,6 +38,11 @@ namespace ObvaLor
 
 
         #region IAcctExporter实现
+        public bool DisplayVerifyPic(ref PictureBox pbVerify)
+        {
+            return false;
+        }
+
         /// <summary>
         /// 用户登录
         /// </summary>

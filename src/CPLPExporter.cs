@@ -22,7 +22,12 @@ namespace ObvaLor
         /// <summary>
         /// 劈里啪
         /// </summary> 
-        int iType = 26;
+        protected int iType = 26;
+        /// <summary>
+        /// 软件名称（写入SOFTNAME）与提示信息中的名称，子类可另给
+        /// </summary>
+        protected string SoftName = "噼里啪会计";
+        protected string MsgName = "劈里啪";
         /// <summary>
         /// 登录用户名
         /// </summary>
@@ -87,7 +92,7 @@ namespace ObvaLor
             // The server answers "555" instead of JSON when the name or password is wrong.
             if (buffer == "555")
             {
-                System.Windows.Forms.MessageBox.Show("劈里啪账号密码不正确");
+                System.Windows.Forms.MessageBox.Show(MsgName + "账号密码不正确");
                 return "LoginFail";
             }
             // Each element must contain all the FDB* fields read below. A missing field throws,
@@ -606,7 +611,7 @@ namespace ObvaLor
             //版本
             Program.AppendXMLNode(this.xmldoc, xmlMainNode, "VERSIONS", Program.Versions);
             //来源账套
-            Program.AppendXMLNode(this.xmldoc, xmlMainNode, "SOFTNAME", "噼里啪会计");
+            Program.AppendXMLNode(this.xmldoc, xmlMainNode, "SOFTNAME", SoftName);
             //来源账套版本
             Program.AppendXMLNode(this.xmldoc, xmlMainNode, "SOFTVER", "1.0");
             

@@ -8,7 +8,7 @@ using System.Xml;
 using System.Net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using obvaLor;
+using ObvaLor;
 using System.Drawing;
 
 

@@ -30,6 +30,11 @@ namespace ObvaLor
         private Dictionary<string, string> dctASSISTITEMS;
 
         #region "Interface Implementation"
+        public bool DisplayVerifyPic(ref System.Windows.Forms.PictureBox pbVerify)
+        {
+            return false;
+        }
+
 
         public String Login(String username, String password, ref System.Windows.Forms.ListView lvAcct, String enterpriseno, String verifycode)
         {

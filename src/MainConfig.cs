@@ -259,7 +259,7 @@ namespace ObvaLor
                             break;
                         case "云算盘":
                             AcctNameTest = "云算盘";
-                            m_acctExporter = new CYSPExporter();
+                            m_acctExporter = new PYSPExporter();
                             break;
                         case "快合财务":
                             AcctNameTest = "快合财务";

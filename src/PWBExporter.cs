@@ -29,6 +29,11 @@ namespace ObvaLor
         private Dictionary<string, string> dctASSISTITEMSV;
         private Dictionary<int, string> dctCURS;
 
+        public bool DisplayVerifyPic(ref PictureBox pbVerify)
+        {
+            return false;
+        }
+
         public string Login(string username, string password, ref ListView lvAcct, string enterpriseno, string verifycode)
         {
             curUsername = username;

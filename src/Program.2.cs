@@ -17,6 +17,10 @@ namespace ObvaLor
         public static string FIXEDASSETSRFIELD = "资产编号,资产名称,固定资产类别,使用部门,开始使用日期,备注,状态,折旧方法,预计使用期限,预计残值率,固定资产科目,累计折旧科目,折旧费用分摊科目,资产原值,已折旧期间数,期初累计折旧,月折旧额";
         public static string FIXEDASSETSGROUP = "类别代码,类别名称,主要折旧方法,预计残值率";
         public static string CURFIELD = "货币代码,货币名称,是否本位币,折算方式";
+        /// <summary>
+        /// 一条记录内各字段值之间的分隔符
+        /// </summary>
+        public static string tabKey = "\t";
         public static string USERNAME { get; internal set; }
         public static string PASSWORD { get; internal set; }
         public static string ACCTNAME = "";
@@ -38,6 +42,8 @@ namespace ObvaLor
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+            // 转换服务地址可由环境变量 OBVALOR_IP 指定，未指定时用默认地址
+            IP = Environment.GetEnvironmentVariable("OBVALOR_IP") ?? IP;
             Form2 form2 = new Form2();
             form2.StartPosition = FormStartPosition.CenterScreen;
             // The main window opens only after the login dialog returns OK. Otherwise Main returns

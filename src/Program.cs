@@ -8,7 +8,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Windows.Forms;
 using System.IO;
-using ObvaLor.Compress;
 using System.Xml;
 using System.Text.RegularExpressions;
 using NPOI.HSSF.UserModel;
