@@ -48,7 +48,7 @@ namespace ObvaLor
 
         private void cbSoft_SelectedIndexChanged(object sender, EventArgs e)
         {
-            m_acctExporter = (IAcctExporter)Activator.CreateInstance(Type.GetType("ObvaLor." + cbSoft.Text));
+            m_acctExporter = (IAcctExporter)Activator.CreateInstance(typeof(IAcctExporter).Assembly.GetTypes().First(t => t.Name == cbSoft.Text));
             lvAcct.Items.Clear();
             ShowVerifyPic();
         }
