@@ -1372,13 +1372,12 @@ namespace ObvaLor
                 string SubjectFGoal = job["FixedSubjectF"].ToString().Replace(".","");
                 string SubjectDGoal = job["FixedSubjectD"].ToString().Replace(".", "");
                 string SubjectFGoal1 = job["FixedSubjectDF"].ToString().Replace(".","");
-                // A match sets the depreciation account equal to the asset account, replacing the
-                // value read from FixedSubjectD.
                 if (dctACCTCODE.TryGetValue(SubjectFGoal, out tmp))
                 {
                     SubjectFGoal = dctACCTCODE[SubjectFGoal];
-                    SubjectDGoal = SubjectFGoal;
                 }
+                if (dctACCTCODE.TryGetValue(SubjectDGoal, out tmp))
+                    SubjectDGoal = dctACCTCODE[SubjectDGoal];
                 if (dctACCTCODE.TryGetValue(SubjectFGoal1, out tmp))
                 {
                     SubjectFGoal1 = dctACCTCODE[SubjectFGoal1];
