@@ -24,7 +24,7 @@ namespace ObvaLor
         private XmlElement xmlelem;
         private Dictionary<string, string> dctACCTNAME;
         private Dictionary<string, string> dctKMFZHS;
-        private Dictionary<string, string> dctASSISTITEMS;
+        private Dictionary<string, string> dctASSISTITEMS = new Dictionary<string, string>();
         private Dictionary<string, string> dctASSISTITEMSV;
         private Dictionary<int, string> dctCURS;
 
@@ -948,8 +948,8 @@ namespace ObvaLor
                     BalanceCurrency = "RMB";
                 if (dctKMFZHS.TryGetValue(BalanceCode, out iccd))
                 {
-                    // dctASSISTITEMS is never filled in this class, so this lookup only finds
-                    // items if something else has set it; otherwise the placeholder below is used.
+                    // dctASSISTITEMS is never filled in this class, so this lookup finds nothing
+                    // and the placeholder below is used.
                     if (iCC != "")
                         GetAssisItemFromID(iCC, ref dctASSISTITEMS,
                               ref sItemCode, ref sItemName, ref sItemSize, ref sItemUnit);
@@ -1050,7 +1050,7 @@ namespace ObvaLor
                 string FixedPeriods = oA["FixedPeriods"].ToString();
                 string FixedMonthDepraciation = oA["FixedMonthDepraciation"].ToString();
                 //设备新购置组-4103004之上级科目编号为固定资产-1601科目
-                if (dctACCTNAME.TryGetValue("固定资产", out AccountCode))
+                if (dctACCTNAME.TryGetValue("固定资产", out _))
                     AccountCode = dctACCTNAME["固定资产"];
                 if (FixedTypeID == "")
                 {
