@@ -218,6 +218,7 @@ namespace ObvaLor
                 JObject obj = (JObject)oEnterprises[i];
                 ListViewItem item = new ListViewItem();
                 item.Text = obj["primaryKey"].ToString();
+                item.SubItems.Add((i + 1).ToString());
                 item.SubItems.Add(obj["uname"].ToString());
                 string bdate = "";
                 try
