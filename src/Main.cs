@@ -87,6 +87,7 @@ namespace ObvaLor
         private void btnLogin_Click(object sender, EventArgs e)
         {
             if (m_acctExporter == null) return;
+            lvAcct.Items.Clear();
             string result = m_acctExporter.Login(txtUserName.Text, txtPassword.Text, ref lvAcct, txtEntNo.Text, txtVerifyCode.Text);
             if (result != "") rhLog.AppendText(cbSoft.Text + "：" + result + "\n");
         }
