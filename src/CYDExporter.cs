@@ -347,9 +347,8 @@ namespace ObvaLor
                 {
                     CurrNo = obj["fcur"].ToString();
                 }
-                // The key is the raw account_key with its dots kept. AppendV4InitBalanceToXML
-                // looks it up with the raw key, and AppendInitBalanceToXML looks it up with dots
-                // and the "_" suffix removed.
+                // The key is the raw account_key with its dots kept. Both balance writers look it
+                // up with the raw key.
                 currKM[obj["account_key"].ToString().Trim()] = CurrNo;
                 // Setting this field to "true" is what makes ExportOneAcct fetch and write the
                 // foreign-currency opening balances. It is set before the "_" check below, so
@@ -1012,9 +1011,7 @@ namespace ObvaLor
                             MessageBox.Show("初始余额辅助核算项目解析出错，Err = " + AcctKey + "_" + AssistID);
                         }
                     }
-                    // The lookup uses the code with dots and the "_" suffix removed, while currKM
-                    // is keyed by the raw account_key.
-                    if (currKM.TryGetValue(AcctKey, out KMCurr))  //外币科目不在此导出
+                    if (currKM.TryGetValue(account.Key.ToString().Trim(), out KMCurr))  //外币科目不在此导出
                     { }
                     else
                     {
