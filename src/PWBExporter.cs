@@ -156,7 +156,7 @@ namespace ObvaLor
 
                 JObject o = new JObject();
 
-                o["beginMonth"] = iStartMonth.ToString();
+                o["beginMonth"] = iStartMonth.ToString("00");
                 o["beginYear"] = iStartYear.ToString();
                 o["endMonth"] = iCurMonth.ToString();
                 o["endYear"] = iCurYear.ToString();
@@ -640,12 +640,12 @@ namespace ObvaLor
                 string VoucherData = o["VoucherData"] + "";
                 // Auxiliary items are only looked up for subjects recorded in dctKMFZHS during the
                 // chart-of-accounts step. The lookup key is VoucherBackInfo followed by
-                // VoucherItemClass.
+                // VoucherItemClass (item class and name), as GetAssistItemsForV keys it.
                 if (dctKMFZHS.TryGetValue(SubjectCode, out CustomCode))
                 {
                     if (VoucherItemClass != "")
                         VoucherItemClass = VoucherBackInfo + VoucherItemClass;
-                    GetAssisItemFromID(VoucherItemClass, ref dctASSISTITEMS, ref sCode, ref sName, ref no, ref AssistKey);
+                    GetAssisItemFromID(VoucherItemClass, ref dctASSISTITEMSV, ref sCode, ref sName, ref no, ref AssistKey);
                 }
                 if (VoucherItemClass != "")
                 {
