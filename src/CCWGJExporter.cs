@@ -136,7 +136,7 @@ namespace ObvaLor
             int CurPeriod = AEndYear * 100 + AEndMonth;
 
             JObject jobase = new JObject();
-            jobase["beginMonth"] = AStartMonth.ToString();
+            jobase["beginMonth"] = AStartMonth.ToString("00");
             jobase["beginYear"] = AStartYear.ToString();
             jobase["endMonth"] = AEndMonth.ToString();
             jobase["endYear"] = AEndYear.ToString();
@@ -482,7 +482,7 @@ namespace ObvaLor
 
             Program.AppendXMLNode(xmldoc, xn, "AISNAME", FileName);
             Program.AppendXMLNode(xmldoc, xn, "COMANYNAME", FileName);
-            // The month is not zero-padded, so a start in April 2019 yields "2019401".
+            // The month arrives zero-padded, so a start in April 2019 yields "20190401".
             Program.AppendXMLNode(xmldoc, xn, "STARTDATE", oBaseInfo["beginYear"] + oBaseInfo["beginMonth"].ToString() + "01");
             int StartYear = Convert.ToInt32(oBaseInfo["beginYear"].ToString());
             int StartMonth = Convert.ToInt32(oBaseInfo["beginMonth"].ToString());
