@@ -523,7 +523,7 @@ namespace ObvaLor
                     SubjectCode.Trim() + '\t'
                     + SubjectLevel + '\t'
                     + Program.TrimTabKey(SubjectName) + '\t'
-                    + Program.GetKMLBByKMDM(SubjectCode.Trim(), SubjectName,false) + '\t'
+                    + Program.GetKMLBByKMDM(SubjectCode.Trim(), SubjectName,blIsNewACCTRows) + '\t'
                     + SubjectDirection + '\t'
                     + SubjectUnit + '\t'
                     + SubjectCurrency + '\t'
