@@ -176,7 +176,7 @@ namespace ObvaLor
                 nEndPeriod = nEndYear * 100 + nEndMonth;
 
                 JObject accountInfo = new JObject();
-                accountInfo["beginMonth"] = nBeginMonth.ToString();
+                accountInfo["beginMonth"] = nBeginMonth.ToString("00");
                 accountInfo["beginYear"] = nBeginYear.ToString();
                 accountInfo["endMonth"] = nEndMonth.ToString();
                 accountInfo["endYear"] = nEndYear.ToString();
@@ -493,8 +493,8 @@ namespace ObvaLor
             XmlNode root = xmldoc.SelectSingleNode("EXPDATA");
             Program.AppendXMLNode(xmldoc, root, "AISNAME", FileName);
             Program.AppendXMLNode(xmldoc, root, "COMANYNAME", FileName);
-            // STARTDATE joins the year and month without zero padding. For example, 2017 and 3
-            // give "2017301".
+            // STARTDATE joins the year and the zero-padded month. For example, 2017 and 3 give
+            // "20170301".
             Program.AppendXMLNode(xmldoc, root, "STARTDATE", ((JObject)oBaseInfo)["beginYear"].ToString() + ((JObject)oBaseInfo)["beginMonth"].ToString() + "01");
             int startyear = Convert.ToInt32(((JObject)oBaseInfo)["beginYear"].ToString());
             var startmonth = Convert.ToInt32(((JObject)oBaseInfo)["beginMonth"].ToString());
