@@ -180,7 +180,7 @@ namespace ObvaLor
                 perend = end_1 * 100 + end_2;
 
                 JObject tPrefix = new JObject();
-                tPrefix["beginMonth"] = start_2.ToString();
+                tPrefix["beginMonth"] = start_2.ToString("00");
                 tPrefix["beginYear"] = start_1.ToString();
                 tPrefix["endMonth"] = end_2.ToString();
                 tPrefix["endYear"] = end_1.ToString();
@@ -484,8 +484,7 @@ namespace ObvaLor
               //EXPDATA level
             Program.AppendXMLNode(xmldoc, nodeExpData, "AISNAME", FileName);
             Program.AppendXMLNode(xmldoc, nodeExpData, "COMANYNAME", FileName);
-            // The year and month come from int.ToString, so the month is not zero-padded here. For
-            // example, 2023 and 3 become "2023" + "3" + "01".
+            // The month arrives zero-padded. For example, 2023 and 3 become "2023" + "03" + "01".
             Program.AppendXMLNode(xmldoc, nodeExpData, "STARTDATE", ((JValue)oBaseInfo["beginYear"]).ToString() + ((JValue)oBaseInfo["beginMonth"]).ToString() + "01");
             int iYear = Convert.ToInt32(((JValue)oBaseInfo["beginYear"]).ToString());
             int tMonth = Convert.ToInt32(((JValue)oBaseInfo["beginMonth"]).ToString());
@@ -545,9 +544,9 @@ namespace ObvaLor
         private string GetXmlPath(string FileName)
         {
             // Resolves the file name inside FilePath and throws if the result leaves that folder.
-            // For example, a book name like "..\x" is rejected. The trailing backslash on sBase
+            // For example, a book name like "..\x" is rejected. The trailing separator on sBase
             // stops a sibling folder such as "user2" from matching "user".
-            string sBase = Path.GetFullPath((FilePath ?? "") + ".").TrimEnd('\\') + "\\";
+            string sBase = Path.GetFullPath((FilePath ?? "") + ".").TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             string sPath = Path.GetFullPath((FilePath ?? "") + FileName + ".xml");
             if (!sPath.StartsWith(sBase, StringComparison.OrdinalIgnoreCase))
                 throw new IOException("文件名无效: " + FileName);
