@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
 using System.Windows.Forms;
 using System.Xml;
 using Xunit;
@@ -18,8 +17,6 @@ namespace ObvaLor.Tests
         public CCWGJExporterTests(ConvServiceFixture fixture)
         {
             this.fixture = fixture;
-            // The exporter leaves its reply streams open; under Mono each keeps a connection.
-            ServicePointManager.FindServicePoint(new Uri(fixture.Url)).ConnectionLimit = 1000;
         }
 
         private XmlDocument ExportBook()

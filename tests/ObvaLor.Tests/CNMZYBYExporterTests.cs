@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
 using System.Xml;
 using Xunit;
 
@@ -19,9 +18,6 @@ namespace ObvaLor.Tests
         public CNMZYBYExporterTests(ConvServiceFixture fixture)
         {
             this.fixture = fixture;
-            // the exporter leaves its reply streams open; under Mono each keeps its connection,
-            // so the default limit of 2 would stall the third request
-            ServicePointManager.FindServicePoint(new Uri(fixture.Url)).ConnectionLimit = 1000;
         }
 
         private static string Node(XmlDocument doc, string name)

@@ -26,7 +26,7 @@ namespace ObvaLor.Tests
         {
             // The exporters leave their replies open: as the program's App.config does, allow
             // more than the two connections a host gets by default.
-            ServicePointManager.DefaultConnectionLimit = 1000;
+            ServicePointManager.DefaultConnectionLimit = int.MaxValue;
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;

@@ -12,20 +12,22 @@ namespace ObvaLor.Tests
     {
         private readonly ConvServiceFixture fixture;
         private readonly string oldDirectory = Environment.CurrentDirectory;
+        private readonly string work;
 
         public MainWindowTests(ConvServiceFixture fixture)
         {
             this.fixture = fixture;
             // The settings tab reads config.xml of the working directory: it names the export folder.
-            string work = Path.Combine(fixture.ExportDir, "work-" + Guid.NewGuid().ToString("N"));
+            work = Path.Combine(fixture.ExportDir, "work-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(work);
-            File.WriteAllText(Path.Combine(work, "config.xml"), "<ROOT><FILE_SAVE_PATH>" + fixture.ExportDir + "</FILE_SAVE_PATH><DEBUG_NODE>false</DEBUG_NODE></ROOT>");
+            File.WriteAllText(Path.Combine(work, "config.xml"), "<ROOT><FILE_SAVE_PATH>" + work + "</FILE_SAVE_PATH><DEBUG_NODE>false</DEBUG_NODE></ROOT>");
             Environment.CurrentDirectory = work;
         }
 
         public void Dispose()
         {
             Environment.CurrentDirectory = oldDirectory;
+            MainConfig.FILE_PATH = fixture.ExportDir;
         }
 
         /// <summary>
@@ -52,9 +54,9 @@ namespace ObvaLor.Tests
                 FormDriver.Find<Button>(main, "btnExport").PerformClick();
 
                 Assert.Contains("通用商贸公司：True", FormDriver.Find<RichTextBox>(main, "rhLog").Text);
-                Assert.False(File.Exists(Path.Combine(fixture.ExportDir, "common_user", "通用服务公司.xml")));
+                Assert.False(File.Exists(Path.Combine(work, "common_user", "通用服务公司.xml")));
                 XmlDocument doc = new XmlDocument();
-                doc.Load(Path.Combine(fixture.ExportDir, "common_user", "通用商贸公司.xml"));
+                doc.Load(Path.Combine(work, "common_user", "通用商贸公司.xml"));
                 Assert.Equal("账益达", doc.SelectSingleNode("/EXPDATA/SOFTNAME").InnerText);
                 Assert.Equal(8, ConvServiceFixture.Records(doc, "VOUCHER").Length);
                 Assert.Equal(11, ConvServiceFixture.Records(doc, "ACCT").Length);

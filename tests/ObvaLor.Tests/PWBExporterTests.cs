@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
 using System.Windows.Forms;
 using System.Xml;
 using Xunit;
@@ -18,9 +17,6 @@ namespace ObvaLor.Tests
         public PWBExporterTests(ConvServiceFixture fixture)
         {
             this.fixture = fixture;
-            // the exporter leaves every reply stream open; under Mono each one keeps its
-            // connection, so the default limit of 2 would stall the third request
-            ServicePointManager.FindServicePoint(new Uri(fixture.Url)).ConnectionLimit = 100;
         }
 
         private static string Single(XmlDocument doc, string name)

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using System.Net;
 using System.Reflection;
 using System.Xml;
 using Xunit;
@@ -20,8 +19,6 @@ namespace ObvaLor.Tests
         public SharedShapeExportersTests(ConvServiceFixture fixture)
         {
             this.fixture = fixture;
-            // The exporters leave their reply streams open; under Mono each keeps a connection.
-            ServicePointManager.FindServicePoint(new Uri(fixture.Url)).ConnectionLimit = 1000;
         }
 
         [Fact]
