@@ -607,15 +607,15 @@ namespace ObvaLor
                 // The first row carries the account's own currency, from dctCurr or RMB.
                 // Cumulative debit and credit amounts are each written twice, and quantity fields
                 // stay 0.
-                Program.AppendXMLNode(xmldoc, xeASSISTITEMS, "BAL", iYear.ToString() + "\t" + iMonth.ToString() + "\t" + jo["Code"].ToString() + "\t" + wbbz + "\t" + dCurrentSumCreditAmount.ToString() + "\t" + dCurrentSumCreditAmount.ToString()
-                    + "\t" + dCurrentSumCreditQty.ToString() + "\t" + dCurrentSumDebitAmount.ToString() + "\t" + dCurrentSumDebitAmount.ToString() + "\t" + dCurrentSumDebitQty.ToString() + "\t0\t0\t0\t0\t0\t0\t"
+                Program.AppendXMLNode(xmldoc, xeASSISTITEMS, "BAL", iYear.ToString() + "\t" + iMonth.ToString() + "\t" + jo["Code"].ToString() + "\t" + wbbz + "\t" + dCurrentSumDebitAmount.ToString() + "\t" + dCurrentSumDebitAmount.ToString()
+                    + "\t" + dCurrentSumDebitQty.ToString() + "\t" + dCurrentSumCreditAmount.ToString() + "\t" + dCurrentSumCreditAmount.ToString() + "\t" + dCurrentSumCreditQty.ToString() + "\t0\t0\t0\t0\t0\t0\t"
                     + (bCreditDir ? dInitBalanceAmount.ToString() : "0") + "\t" + (bCreditDir ? dInitBalanceAmount.ToString() : "0") + "\t" + (bCreditDir ? dInitBalanceQty.ToString() : "0") + "\t"
                     + (bCreditDir ? "0" : (dInitBalanceAmount * -1).ToString()) + "\t" + (bCreditDir ? "0" : (dInitBalanceAmount * -1).ToString()) + "\t" + (bCreditDir ? "0" : dInitBalanceQty.ToString()) + "\t" + TmpstrItemCode + "\t" + TmpstrItemValue + "\t" + TmpstrItemName + "\t");
 
                 // A second row is written for every account with currency "*". The currency table
                 // maps "*" to RMB.
-                Program.AppendXMLNode(xmldoc, xeASSISTITEMS, "BAL", iYear.ToString() + "\t" + iMonth.ToString() + "\t" + jo["Code"].ToString() + "\t*\t" + dCurrentSumCreditAmount.ToString() + "\t" + dCurrentSumCreditAmount.ToString()
-                    + "\t" + dCurrentSumCreditQty.ToString() + "\t" + dCurrentSumDebitAmount.ToString() + "\t" + dCurrentSumDebitAmount.ToString() + "\t" + dCurrentSumDebitQty.ToString() + "\t0\t0\t0\t0\t0\t0\t"
+                Program.AppendXMLNode(xmldoc, xeASSISTITEMS, "BAL", iYear.ToString() + "\t" + iMonth.ToString() + "\t" + jo["Code"].ToString() + "\t*\t" + dCurrentSumDebitAmount.ToString() + "\t" + dCurrentSumDebitAmount.ToString()
+                    + "\t" + dCurrentSumDebitQty.ToString() + "\t" + dCurrentSumCreditAmount.ToString() + "\t" + dCurrentSumCreditAmount.ToString() + "\t" + dCurrentSumCreditQty.ToString() + "\t0\t0\t0\t0\t0\t0\t"
                     + (bCreditDir ? dInitBalanceAmount.ToString() : "0") + "\t" + (bCreditDir ? dInitBalanceAmount.ToString() : "0") + "\t" + (bCreditDir ? dInitBalanceQty.ToString() : "0") + "\t"
                     + (bCreditDir ? "0" : (dInitBalanceAmount * -1).ToString()) + "\t" + (bCreditDir ? "0" : (dInitBalanceAmount * -1).ToString()) + "\t" + (bCreditDir ? "0" : dInitBalanceQty.ToString()) + "\t" + TmpstrItemCode + "\t" + TmpstrItemValue + "\t" + TmpstrItemName + "\t");
             }
@@ -673,7 +673,7 @@ namespace ObvaLor
                 // is the book status. At least two fields are required, or the call returns
                 // "账套信息data".
                 String[] vals = Regex.Split(userId, "\t", RegexOptions.IgnoreCase);
-                joResult["currentdate"] = vals[0];
+                joResult["currentdate"] = vals[0].Replace("-", "");
                 joResult["startdate"] = joResult["startdate"].ToString().Replace("-", "");
                 String sCurYMD = vals[0].Replace("-", "");
                 String sBookStatus = vals[1];
