@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
 using System.Xml;
 using Xunit;
 
@@ -20,9 +19,6 @@ namespace ObvaLor.Tests
         public CYCSExporterTests(ConvServiceFixture fixture)
         {
             this.fixture = fixture;
-            // The exporter never closes its WebClient replies; under Mono an unclosed reply keeps
-            // its connection, so the default limit of 2 per host would stall the third request.
-            ServicePointManager.FindServicePoint(new Uri(fixture.Url)).ConnectionLimit = int.MaxValue;
         }
 
         private XmlDocument Export(string bookName)
