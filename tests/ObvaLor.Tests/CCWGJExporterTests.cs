@@ -24,22 +24,17 @@ namespace ObvaLor.Tests
             return fixture.Export(new CCWGJExporter(), "cwgj_user", "cwgj_pass", "管家一号账套");
         }
 
-        private static string Node(XmlDocument doc, string name)
-        {
-            return doc.SelectSingleNode("EXPDATA/" + name).InnerText;
-        }
-
         [Fact]
         public void Export_WritesEverySectionOfTheBook()
         {
             XmlDocument doc = ExportBook();
 
-            Assert.Equal("财务管家", Node(doc, "SOFTNAME"));
-            Assert.Equal("20201201", Node(doc, "STARTDATE"));
-            Assert.Equal("12", Node(doc, "STARTPERIOD"));
-            Assert.Equal("2021", Node(doc, "CURRYEAR"));
-            Assert.Equal("1", Node(doc, "CURRPERIOD"));
-            Assert.Equal("12,20201201,20201231", Node(doc, "PERIOD12"));
+            Assert.Equal("财务管家", ConvServiceFixture.Field(doc, "SOFTNAME"));
+            Assert.Equal("20201201", ConvServiceFixture.Field(doc, "STARTDATE"));
+            Assert.Equal("12", ConvServiceFixture.Field(doc, "STARTPERIOD"));
+            Assert.Equal("2021", ConvServiceFixture.Field(doc, "CURRYEAR"));
+            Assert.Equal("1", ConvServiceFixture.Field(doc, "CURRPERIOD"));
+            Assert.Equal("12,20201201,20201231", ConvServiceFixture.Field(doc, "PERIOD12"));
 
             string[] acct = ConvServiceFixture.Records(doc, "ACCT");
             Assert.Equal(11, acct.Length);
@@ -123,7 +118,7 @@ namespace ObvaLor.Tests
         {
             XmlDocument doc = fixture.Export(new CCWGJExporter(), "cwgj_user", "cwgj_pass", "管家二号账套");
             // a one-digit start month is padded
-            Assert.Equal("20210301", Node(doc, "STARTDATE"));
+            Assert.Equal("20210301", ConvServiceFixture.Field(doc, "STARTDATE"));
             Assert.Single(ConvServiceFixture.Records(doc, "ACCT"));
             Assert.NotNull(doc.SelectSingleNode("EXPDATA/VOUCHERFIELD"));
             Assert.Empty(ConvServiceFixture.Records(doc, "VOUCHER"));

@@ -20,11 +20,6 @@ namespace ObvaLor.Tests
             this.fixture = fixture;
         }
 
-        private static string Single(XmlDocument doc, string name)
-        {
-            return doc.SelectSingleNode("/EXPDATA/" + name).InnerText;
-        }
-
         [Fact]
         public void Login_SkipsStartedBooksAndDefaultsMissingPeriods()
         {
@@ -44,12 +39,12 @@ namespace ObvaLor.Tests
         public void Export_WritesTheWholeBook()
         {
             XmlDocument doc = fixture.Export(new CHKJExporter(), "hkj_user", "hkj+pass", "好会计测试账套");
-            Assert.Equal("好会计", Single(doc, "SOFTNAME"));
-            Assert.Equal("20230101", Single(doc, "STARTDATE"));
-            Assert.Equal("2023", Single(doc, "CURRYEAR"));
-            Assert.Equal("2", Single(doc, "CURRPERIOD"));
-            Assert.Equal("2", Single(doc, "ACCTLEVEL"));
-            Assert.Equal("4,2", Single(doc, "ACCTACL"));
+            Assert.Equal("好会计", ConvServiceFixture.Field(doc, "SOFTNAME"));
+            Assert.Equal("20230101", ConvServiceFixture.Field(doc, "STARTDATE"));
+            Assert.Equal("2023", ConvServiceFixture.Field(doc, "CURRYEAR"));
+            Assert.Equal("2", ConvServiceFixture.Field(doc, "CURRPERIOD"));
+            Assert.Equal("2", ConvServiceFixture.Field(doc, "ACCTLEVEL"));
+            Assert.Equal("4,2", ConvServiceFixture.Field(doc, "ACCTACL"));
 
             string[] acct = ConvServiceFixture.Records(doc, "ACCT");
             Assert.Equal(9, acct.Length);

@@ -28,11 +28,6 @@ namespace ObvaLor.Tests
             return fixture.Export(new CJCDZExporter(), User, Password, bookName);
         }
 
-        private static string Value(XmlDocument doc, string path)
-        {
-            return doc.SelectSingleNode("EXPDATA/" + path).InnerText;
-        }
-
         [Fact]
         public void Login_ListsOnlyInitialisedBooks_NumberedByServerPosition()
         {
@@ -49,14 +44,14 @@ namespace ObvaLor.Tests
         {
             XmlDocument doc = Export("金财网络公司");
 
-            Assert.Equal("金财代账", Value(doc, "SOFTNAME"));
-            Assert.Equal("20210101", Value(doc, "STARTDATE"));
-            Assert.Equal("1", Value(doc, "STARTPERIOD"));
-            Assert.Equal("2021", Value(doc, "CURRYEAR"));
-            Assert.Equal("2", Value(doc, "CURRPERIOD"));
-            Assert.Equal("XKJ.Normal", Value(doc, "DBTYPE"));
-            Assert.Equal("2", Value(doc, "ACCTLEVEL"));
-            Assert.Equal("4,2", Value(doc, "ACCTACL"));
+            Assert.Equal("金财代账", ConvServiceFixture.Field(doc, "SOFTNAME"));
+            Assert.Equal("20210101", ConvServiceFixture.Field(doc, "STARTDATE"));
+            Assert.Equal("1", ConvServiceFixture.Field(doc, "STARTPERIOD"));
+            Assert.Equal("2021", ConvServiceFixture.Field(doc, "CURRYEAR"));
+            Assert.Equal("2", ConvServiceFixture.Field(doc, "CURRPERIOD"));
+            Assert.Equal("XKJ.Normal", ConvServiceFixture.Field(doc, "DBTYPE"));
+            Assert.Equal("2", ConvServiceFixture.Field(doc, "ACCTLEVEL"));
+            Assert.Equal("4,2", ConvServiceFixture.Field(doc, "ACCTACL"));
             Assert.Equal(new[]
             {
                 "1001\t1\t库存现金\t101\tD\t\tRMB\tFalse\tFalse\t\t",
@@ -132,11 +127,11 @@ namespace ObvaLor.Tests
         {
             XmlDocument doc = Export("金财民非单位");
 
-            Assert.Equal("MF.Normal", Value(doc, "DBTYPE"));
-            Assert.Equal("20201201", Value(doc, "STARTDATE"));
-            Assert.Equal("12", Value(doc, "STARTPERIOD"));
-            Assert.Equal("2021", Value(doc, "CURRYEAR"));
-            Assert.Equal("1", Value(doc, "CURRPERIOD"));
+            Assert.Equal("MF.Normal", ConvServiceFixture.Field(doc, "DBTYPE"));
+            Assert.Equal("20201201", ConvServiceFixture.Field(doc, "STARTDATE"));
+            Assert.Equal("12", ConvServiceFixture.Field(doc, "STARTPERIOD"));
+            Assert.Equal("2021", ConvServiceFixture.Field(doc, "CURRYEAR"));
+            Assert.Equal("1", ConvServiceFixture.Field(doc, "CURRPERIOD"));
             // non-profit classes: 4xxx income, 5xxx cost
             string[] acct = ConvServiceFixture.Records(doc, "ACCT");
             Assert.Equal("4101\t1\t捐赠收入\t501\tC\t\tRMB\tFalse\tFalse\t\t", acct[7]);

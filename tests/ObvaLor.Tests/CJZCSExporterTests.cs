@@ -19,11 +19,6 @@ namespace ObvaLor.Tests
             this.fixture = fixture;
         }
 
-        private static string Single(XmlDocument doc, string name)
-        {
-            return ConvServiceFixture.Records(doc, name).Single();
-        }
-
         private static readonly string Zeros12 = string.Concat(Enumerable.Repeat("0\t", 12));
         private const string NoYear = "0.0\t0.0\t0.0\t0.0\t0.0\t0.0\t0\t0\t0\t0\t0\t0\t";
         private const string People = "甲\t乙\t乙\t2\tFalse\t\t\t";
@@ -39,14 +34,14 @@ namespace ObvaLor.Tests
         {
             XmlDocument doc = fixture.Export(new CJZCSExporter(), "jz_user", "jz_pass", "桔子文化");
 
-            Assert.Equal("橘子财税", Single(doc, "SOFTNAME"));
-            Assert.Equal("20211201", Single(doc, "STARTDATE"));
-            Assert.Equal("12", Single(doc, "STARTPERIOD"));
-            Assert.Equal("2022", Single(doc, "CURRYEAR"));
-            Assert.Equal("1", Single(doc, "CURRPERIOD"));
-            Assert.Equal("XQY.Normal", Single(doc, "DBTYPE"));
-            Assert.Equal("3", Single(doc, "ACCTLEVEL"));
-            Assert.Equal("4,2,2", Single(doc, "ACCTACL"));
+            Assert.Equal("橘子财税", ConvServiceFixture.Field(doc, "SOFTNAME"));
+            Assert.Equal("20211201", ConvServiceFixture.Field(doc, "STARTDATE"));
+            Assert.Equal("12", ConvServiceFixture.Field(doc, "STARTPERIOD"));
+            Assert.Equal("2022", ConvServiceFixture.Field(doc, "CURRYEAR"));
+            Assert.Equal("1", ConvServiceFixture.Field(doc, "CURRPERIOD"));
+            Assert.Equal("XQY.Normal", ConvServiceFixture.Field(doc, "DBTYPE"));
+            Assert.Equal("3", ConvServiceFixture.Field(doc, "ACCTLEVEL"));
+            Assert.Equal("4,2,2", ConvServiceFixture.Field(doc, "ACCTACL"));
 
             string[] acct = ConvServiceFixture.Records(doc, "ACCT");
             Assert.Equal(13, acct.Length);

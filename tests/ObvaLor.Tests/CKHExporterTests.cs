@@ -20,11 +20,6 @@ namespace ObvaLor.Tests
             this.fixture = fixture;
         }
 
-        private static string Single(XmlDocument doc, string name)
-        {
-            return doc.SelectSingleNode("/EXPDATA/" + name).InnerText;
-        }
-
         [Fact]
         public void Login_ListsEveryBookWithItsPeriodRange()
         {
@@ -41,12 +36,12 @@ namespace ObvaLor.Tests
         public void Export_WritesTheWholeBook()
         {
             XmlDocument doc = fixture.Export(new CKHExporter(), "kh_user", "kh_pass", "快合测试账套");
-            Assert.Equal("快合财务", Single(doc, "SOFTNAME"));
-            Assert.Equal("20230101", Single(doc, "STARTDATE"));
-            Assert.Equal("2", Single(doc, "CURRPERIOD"));
-            Assert.Equal("2,20230201,20230228", Single(doc, "PERIOD2"));
-            Assert.Equal("3", Single(doc, "ACCTLEVEL"));
-            Assert.Equal("4,2,2", Single(doc, "ACCTACL"));
+            Assert.Equal("快合财务", ConvServiceFixture.Field(doc, "SOFTNAME"));
+            Assert.Equal("20230101", ConvServiceFixture.Field(doc, "STARTDATE"));
+            Assert.Equal("2", ConvServiceFixture.Field(doc, "CURRPERIOD"));
+            Assert.Equal("2,20230201,20230228", ConvServiceFixture.Field(doc, "PERIOD2"));
+            Assert.Equal("3", ConvServiceFixture.Field(doc, "ACCTLEVEL"));
+            Assert.Equal("4,2,2", ConvServiceFixture.Field(doc, "ACCTACL"));
 
             string[] acct = ConvServiceFixture.Records(doc, "ACCT");
             Assert.Equal(10, acct.Length);
@@ -94,9 +89,9 @@ namespace ObvaLor.Tests
         {
             // Periods 202312 and 202401 are asked for; a request for 202313 would find no reply.
             XmlDocument doc = fixture.Export(new CKHExporter(), "kh_user", "kh_pass", "快合跨年账套");
-            Assert.Equal("12", Single(doc, "STARTPERIOD"));
-            Assert.Equal("2024", Single(doc, "CURRYEAR"));
-            Assert.Equal("1", Single(doc, "CURRPERIOD"));
+            Assert.Equal("12", ConvServiceFixture.Field(doc, "STARTPERIOD"));
+            Assert.Equal("2024", ConvServiceFixture.Field(doc, "CURRYEAR"));
+            Assert.Equal("1", ConvServiceFixture.Field(doc, "CURRPERIOD"));
             Assert.Equal(new[] { "12\t2023-12-28", "12\t2023-12-28", "1\t2024-01-08", "1\t2024-01-08" },
                 ConvServiceFixture.Records(doc, "VOUCHER").Select(v => string.Join("\t", v.Split('\t').Take(2))));
             // Opening balances are dated at the first period of the range.

@@ -20,17 +20,6 @@ namespace ObvaLor.Tests
             this.fixture = fixture;
         }
 
-        /// <summary>
-        /// Shows the verify picture as the main window does and gives the code it carries.
-        /// </summary>
-        private string ShowVerifyCode(CLCYDZZSFExporter exporter)
-        {
-            PictureBox pb = new PictureBox();
-            Assert.True(exporter.DisplayVerifyPic(ref pb));
-            Assert.NotNull(pb.Image);
-            return fixture.Service.LastCode["4"];
-        }
-
         private static string[] Rows(XmlDocument doc, string xpath)
         {
             return doc.SelectNodes(xpath).Cast<XmlNode>().Select(n => n.InnerText).ToArray();
@@ -40,7 +29,7 @@ namespace ObvaLor.Tests
         public void Export_WritesAccountsVouchersBalancesAndAssets()
         {
             CLCYDZZSFExporter exporter = new CLCYDZZSFExporter();
-            XmlDocument doc = fixture.Export(exporter, "lcy_user", "lcy_pass", "浪潮测试公司", "", ShowVerifyCode(exporter));
+            XmlDocument doc = fixture.Export(exporter, "lcy_user", "lcy_pass", "浪潮测试公司", "", fixture.ShowVerifyCode(exporter, "4"));
             XmlNode root = doc.SelectSingleNode("/EXPDATA");
 
             Assert.Equal("浪潮云代账", root["SOFTNAME"].InnerText);
@@ -97,7 +86,7 @@ namespace ObvaLor.Tests
         {
             CLCYDZZSFExporter exporter = new CLCYDZZSFExporter();
             ListView lv = new ListView();
-            Assert.Equal("", exporter.Login("lcy_user", "lcy_pass", ref lv, "", ShowVerifyCode(exporter)));
+            Assert.Equal("", exporter.Login("lcy_user", "lcy_pass", ref lv, "", fixture.ShowVerifyCode(exporter, "4")));
 
             string[][] rows = lv.Items.Cast<ListViewItem>()
                 .Select(i => new[] { i.Text, i.SubItems[1].Text, i.SubItems[2].Text, i.SubItems[3].Text }).ToArray();

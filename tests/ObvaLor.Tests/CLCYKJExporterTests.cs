@@ -25,27 +25,22 @@ namespace ObvaLor.Tests
             return fixture.Export(new CLCYKJExporter(), "lcykj_user", "lcykj_pass", "浪潮一号");
         }
 
-        private static string Node(XmlDocument doc, string name)
-        {
-            return doc.SelectSingleNode("EXPDATA/" + name).InnerText;
-        }
-
         [Fact]
         public void Export_WritesEverySectionOfTheBook()
         {
             XmlDocument doc = ExportBook();
 
-            Assert.Equal("浪潮云会计", Node(doc, "SOFTNAME"));
-            Assert.Equal("20201201", Node(doc, "STARTDATE"));
-            Assert.Equal("12", Node(doc, "STARTPERIOD"));
-            Assert.Equal("2021", Node(doc, "CURRYEAR"));
-            Assert.Equal("1", Node(doc, "CURRPERIOD"));
+            Assert.Equal("浪潮云会计", ConvServiceFixture.Field(doc, "SOFTNAME"));
+            Assert.Equal("20201201", ConvServiceFixture.Field(doc, "STARTDATE"));
+            Assert.Equal("12", ConvServiceFixture.Field(doc, "STARTPERIOD"));
+            Assert.Equal("2021", ConvServiceFixture.Field(doc, "CURRYEAR"));
+            Assert.Equal("1", ConvServiceFixture.Field(doc, "CURRPERIOD"));
 
             string[] acct = ConvServiceFixture.Records(doc, "ACCT");
             Assert.Equal(10, acct.Length);
             Assert.Equal("1001\t1\t库存现金\t101\tD\t\tRMB\tFalse\tFalse\t\t", acct[0]);
-            Assert.Equal("2", Node(doc, "ACCTLEVEL"));
-            Assert.Equal("4,2", Node(doc, "ACCTACL"));
+            Assert.Equal("2", ConvServiceFixture.Field(doc, "ACCTLEVEL"));
+            Assert.Equal("4,2", ConvServiceFixture.Field(doc, "ACCTACL"));
 
             Assert.Equal(new[] { "RMB\t人民币\t1\t*\t", "EUR\t欧元\t0\t*\t" }, ConvServiceFixture.Records(doc, "CUR"));
 
@@ -74,7 +69,7 @@ namespace ObvaLor.Tests
         {
             XmlDocument doc = fixture.Export(new CLCYKJExporter(), "lcykj_user", "lcykj_pass", "浪潮二号");
             // a one-digit start month is padded
-            Assert.Equal("20210101", Node(doc, "STARTDATE"));
+            Assert.Equal("20210101", ConvServiceFixture.Field(doc, "STARTDATE"));
             Assert.Single(ConvServiceFixture.Records(doc, "ACCT"));
             Assert.NotNull(doc.SelectSingleNode("EXPDATA/VOUCHERFIELD"));
             Assert.Empty(ConvServiceFixture.Records(doc, "VOUCHER"));

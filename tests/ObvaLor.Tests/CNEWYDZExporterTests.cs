@@ -24,28 +24,23 @@ namespace ObvaLor.Tests
             return fixture.Export(new CNEWYDZExporter(), "nydz_user", "nydz_pass", "易代账甲");
         }
 
-        private static string Node(XmlDocument doc, string name)
-        {
-            return doc.SelectSingleNode("EXPDATA/" + name).InnerText;
-        }
-
         [Fact]
         public void Export_WritesEverySectionOfTheBook()
         {
             XmlDocument doc = ExportBook();
 
-            Assert.Equal("新版易代账", Node(doc, "SOFTNAME"));
-            Assert.Equal("20210301", Node(doc, "STARTDATE"));
-            Assert.Equal("3", Node(doc, "STARTPERIOD"));
-            Assert.Equal("2021", Node(doc, "CURRYEAR"));
-            Assert.Equal("4", Node(doc, "CURRPERIOD"));
+            Assert.Equal("新版易代账", ConvServiceFixture.Field(doc, "SOFTNAME"));
+            Assert.Equal("20210301", ConvServiceFixture.Field(doc, "STARTDATE"));
+            Assert.Equal("3", ConvServiceFixture.Field(doc, "STARTPERIOD"));
+            Assert.Equal("2021", ConvServiceFixture.Field(doc, "CURRYEAR"));
+            Assert.Equal("4", ConvServiceFixture.Field(doc, "CURRPERIOD"));
 
             string[] acct = ConvServiceFixture.Records(doc, "ACCT");
             Assert.Equal(11, acct.Length);
             Assert.Equal("1001\t1\t库存现金\t101\tD\t\tRMB\tFalse\tFalse\t\t", acct[0]);
             Assert.Equal("66020101\t3\t文具\t503\tD\t\tRMB\tFalse\tFalse\t\t", acct[10]);
-            Assert.Equal("3", Node(doc, "ACCTLEVEL"));
-            Assert.Equal("4,2,2", Node(doc, "ACCTACL"));
+            Assert.Equal("3", ConvServiceFixture.Field(doc, "ACCTLEVEL"));
+            Assert.Equal("4,2,2", ConvServiceFixture.Field(doc, "ACCTACL"));
 
             Assert.Equal(new[] { "RMB\t人民币\t1\t*\t", "HKD\t港币\t0\t*\t" }, ConvServiceFixture.Records(doc, "CUR"));
 

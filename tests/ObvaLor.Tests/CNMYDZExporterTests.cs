@@ -21,16 +21,11 @@ namespace ObvaLor.Tests
             this.fixture = fixture;
         }
 
-        private static string Node(XmlDocument doc, string name)
-        {
-            return doc.SelectSingleNode("/EXPDATA/" + name).InnerText;
-        }
-
         [Fact]
         public void Export_WritesTheWholeBook()
         {
             XmlDocument doc = fixture.Export(new CNMYDZExporter(), User, Password, "代账客户甲");
-            string[] heads = { Node(doc, "SOFTNAME"), Node(doc, "STARTDATE"), Node(doc, "CURRPERIOD"), Node(doc, "DBTYPE"), Node(doc, "ACCTLEVEL"), Node(doc, "ACCTACL") };
+            string[] heads = { ConvServiceFixture.Field(doc, "SOFTNAME"), ConvServiceFixture.Field(doc, "STARTDATE"), ConvServiceFixture.Field(doc, "CURRPERIOD"), ConvServiceFixture.Field(doc, "DBTYPE"), ConvServiceFixture.Field(doc, "ACCTLEVEL"), ConvServiceFixture.Field(doc, "ACCTACL") };
             Assert.Equal(new[] { "柠檬云", "20210101", "2", "XQY.Normal", "2", "4,2" }, heads);
 
             string[] accts = ConvServiceFixture.Records(doc, "ACCT");

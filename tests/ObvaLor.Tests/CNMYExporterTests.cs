@@ -21,16 +21,11 @@ namespace ObvaLor.Tests
             this.fixture = fixture;
         }
 
-        private static string Node(XmlDocument doc, string name)
-        {
-            return doc.SelectSingleNode("/EXPDATA/" + name).InnerText;
-        }
-
         [Fact]
         public void Export_WritesTheWholeBook()
         {
             XmlDocument doc = fixture.Export(new CNMYExporter(), User, Password, "柠檬商贸");
-            string[] heads = { Node(doc, "SOFTNAME"), Node(doc, "STARTDATE"), Node(doc, "STARTPERIOD"), Node(doc, "CURRYEAR"), Node(doc, "CURRPERIOD"), Node(doc, "DBTYPE"), Node(doc, "ACCTLEVEL"), Node(doc, "ACCTACL") };
+            string[] heads = { ConvServiceFixture.Field(doc, "SOFTNAME"), ConvServiceFixture.Field(doc, "STARTDATE"), ConvServiceFixture.Field(doc, "STARTPERIOD"), ConvServiceFixture.Field(doc, "CURRYEAR"), ConvServiceFixture.Field(doc, "CURRPERIOD"), ConvServiceFixture.Field(doc, "DBTYPE"), ConvServiceFixture.Field(doc, "ACCTLEVEL"), ConvServiceFixture.Field(doc, "ACCTACL") };
             Assert.Equal(new[] { "柠檬云", "20210101", "1", "2021", "2", "XQY.Normal", "3", "4,2,2" }, heads);
 
             string[] accts = ConvServiceFixture.Records(doc, "ACCT");
@@ -95,9 +90,9 @@ namespace ObvaLor.Tests
         public void Export_OfAStandardThreeBookOverTheYearEnd()
         {
             XmlDocument doc = fixture.Export(new CNMYExporter(), User, Password, "柠檬民非");
-            Assert.Equal("MF.Normal", Node(doc, "DBTYPE"));
-            Assert.Equal("20201201", Node(doc, "STARTDATE"));
-            Assert.Equal("2,20200201,20200229", Node(doc, "PERIOD2"));
+            Assert.Equal("MF.Normal", ConvServiceFixture.Field(doc, "DBTYPE"));
+            Assert.Equal("20201201", ConvServiceFixture.Field(doc, "STARTDATE"));
+            Assert.Equal("2,20200201,20200229", ConvServiceFixture.Field(doc, "PERIOD2"));
             string[] accts = ConvServiceFixture.Records(doc, "ACCT");
             Assert.Contains("5001\t1\t生产成本\t505\tD\t\tRMB\tFalse\tFalse\t\t", accts);
             Assert.Contains("4001\t1\t实收资本\t501\tC\t\tRMB\tFalse\tFalse\t\t", accts);

@@ -20,18 +20,13 @@ namespace ObvaLor.Tests
             this.fixture = fixture;
         }
 
-        private static string Node(XmlDocument doc, string name)
-        {
-            return doc.SelectSingleNode("/EXPDATA/" + name).InnerText;
-        }
-
         [Fact]
         public void Export_WritesTheWholeBook()
         {
             XmlDocument doc = fixture.Export(new CNMZYBYExporter(), User, Password, "民非协会");
-            string[] heads = { Node(doc, "SOFTNAME"), Node(doc, "STARTDATE"), Node(doc, "CURRPERIOD"), Node(doc, "DBTYPE"), Node(doc, "ACCTLEVEL"), Node(doc, "ACCTACL") };
+            string[] heads = { ConvServiceFixture.Field(doc, "SOFTNAME"), ConvServiceFixture.Field(doc, "STARTDATE"), ConvServiceFixture.Field(doc, "CURRPERIOD"), ConvServiceFixture.Field(doc, "DBTYPE"), ConvServiceFixture.Field(doc, "ACCTLEVEL"), ConvServiceFixture.Field(doc, "ACCTACL") };
             Assert.Equal(new[] { "柠檬云", "20210101", "2", "MF.Normal", "2", "4,2" }, heads);
-            Assert.Equal(Program.VOUCHERFIELD, Node(doc, "VOUCHERFIELD"));
+            Assert.Equal(Program.VOUCHERFIELD, ConvServiceFixture.Field(doc, "VOUCHERFIELD"));
 
             string[] accts = ConvServiceFixture.Records(doc, "ACCT");
             Assert.Equal(12, accts.Length);

@@ -19,17 +19,6 @@ namespace ObvaLor.Tests
             this.fixture = fixture;
         }
 
-        /// <summary>
-        /// Shows the verify picture as the main window does and gives the code it carries.
-        /// </summary>
-        private string ShowVerifyCode(CNNYNZTExporter exporter)
-        {
-            PictureBox pb = new PictureBox();
-            Assert.True(exporter.DisplayVerifyPic(ref pb));
-            Assert.NotNull(pb.Image);
-            return fixture.Service.LastCode["996"];
-        }
-
         private static string[] Rows(XmlDocument doc, string xpath)
         {
             return doc.SelectNodes(xpath).Cast<XmlNode>().Select(n => n.InnerText).ToArray();
@@ -39,7 +28,7 @@ namespace ObvaLor.Tests
         public void Export_WritesAccountsVouchersBalancesAndAssets()
         {
             CNNYNZTExporter exporter = new CNNYNZTExporter();
-            XmlDocument doc = fixture.Export(exporter, "nzt_user", "nzt_pass", "诺帐通一号", "", ShowVerifyCode(exporter));
+            XmlDocument doc = fixture.Export(exporter, "nzt_user", "nzt_pass", "诺帐通一号", "", fixture.ShowVerifyCode(exporter, "996"));
             XmlNode root = doc.SelectSingleNode("/EXPDATA");
 
             Assert.Equal("诺诺云诺帐通", root["SOFTNAME"].InnerText);
@@ -99,7 +88,7 @@ namespace ObvaLor.Tests
         {
             CNNYNZTExporter exporter = new CNNYNZTExporter();
             ListView lv = new ListView();
-            Assert.Equal("", exporter.Login("nzt_user", "nzt_pass", ref lv, "", ShowVerifyCode(exporter)));
+            Assert.Equal("", exporter.Login("nzt_user", "nzt_pass", ref lv, "", fixture.ShowVerifyCode(exporter, "996")));
 
             ListViewItem[] items = lv.Items.Cast<ListViewItem>().ToArray();
             Assert.Equal(new[] { "Z1", "Z2" }, items.Select(i => i.Text).ToArray());

@@ -20,24 +20,13 @@ namespace ObvaLor.Tests
             this.fixture = fixture;
         }
 
-        /// <summary>
-        /// Shows the verify picture as the main window does and gives the code it shows.
-        /// </summary>
-        private string ShowPicture(CQZFExporter exporter)
-        {
-            PictureBox pb = new PictureBox();
-            Assert.True(exporter.DisplayVerifyPic(ref pb));
-            Assert.NotNull(pb.Image);
-            return fixture.Service.LastCode["32"];
-        }
-
         private XmlDocument ExportQ1(string hisData)
         {
             Program.IsHisData = hisData;
             try
             {
                 CQZFExporter exporter = new CQZFExporter();
-                string code = ShowPicture(exporter);
+                string code = fixture.ShowVerifyCode(exporter, "32");
                 return fixture.Export(exporter, "qzf_user", "qzf_pass", "企账房测试一", "", code);
             }
             finally
@@ -107,7 +96,7 @@ namespace ObvaLor.Tests
         public void Login_ListsBooksWithoutStartState_AndSendsTheCaptchaOfThePicture()
         {
             CQZFExporter exporter = new CQZFExporter();
-            string code = ShowPicture(exporter);
+            string code = fixture.ShowVerifyCode(exporter, "32");
             Assert.Equal("cap-" + code, Program.VerifyId);
             ListView lv = new ListView();
             Assert.Equal("", exporter.Login("qzf_user", "qzf_pass", ref lv, "", code));

@@ -19,23 +19,18 @@ namespace ObvaLor.Tests
             this.fixture = fixture;
         }
 
-        private static string Single(XmlDocument doc, string name)
-        {
-            return ConvServiceFixture.Records(doc, name).Single();
-        }
-
         [Fact]
         public void ExportOneAcct_WritesAccountsVouchersAndBalances()
         {
             XmlDocument doc = fixture.Export(new CWBExporter(), "wb_user", "wb_pass", "微宝商贸");
 
-            Assert.Equal("微宝", Single(doc, "SOFTNAME"));
-            Assert.Equal("20211201", Single(doc, "STARTDATE"));
-            Assert.Equal("12", Single(doc, "STARTPERIOD"));
-            Assert.Equal("2022", Single(doc, "CURRYEAR"));
-            Assert.Equal("1", Single(doc, "CURRPERIOD"));
-            Assert.Equal("3", Single(doc, "ACCTLEVEL"));
-            Assert.Equal("4,2,2", Single(doc, "ACCTACL"));
+            Assert.Equal("微宝", ConvServiceFixture.Field(doc, "SOFTNAME"));
+            Assert.Equal("20211201", ConvServiceFixture.Field(doc, "STARTDATE"));
+            Assert.Equal("12", ConvServiceFixture.Field(doc, "STARTPERIOD"));
+            Assert.Equal("2022", ConvServiceFixture.Field(doc, "CURRYEAR"));
+            Assert.Equal("1", ConvServiceFixture.Field(doc, "CURRPERIOD"));
+            Assert.Equal("3", ConvServiceFixture.Field(doc, "ACCTLEVEL"));
+            Assert.Equal("4,2,2", ConvServiceFixture.Field(doc, "ACCTACL"));
 
             string[] acct = ConvServiceFixture.Records(doc, "ACCT");
             Assert.Equal(10, acct.Length);

@@ -27,11 +27,6 @@ namespace ObvaLor.Tests
             return fixture.Export(new CXDYExporter(), User, Password, bookName);
         }
 
-        private static string Value(XmlDocument doc, string path)
-        {
-            return doc.SelectSingleNode("EXPDATA/" + path).InnerText;
-        }
-
         [Fact]
         public void Login_SkipsDisabledBooks()
         {
@@ -48,13 +43,13 @@ namespace ObvaLor.Tests
         {
             XmlDocument doc = Export("小蝶测试公司");
 
-            Assert.Equal("小蝶云代帐", Value(doc, "SOFTNAME"));
-            Assert.Equal("20210101", Value(doc, "STARTDATE"));
-            Assert.Equal("1", Value(doc, "STARTPERIOD"));
-            Assert.Equal("2021", Value(doc, "CURRYEAR"));
-            Assert.Equal("2", Value(doc, "CURRPERIOD"));
-            Assert.Equal("2", Value(doc, "ACCTLEVEL"));
-            Assert.Equal("4,2", Value(doc, "ACCTACL"));
+            Assert.Equal("小蝶云代帐", ConvServiceFixture.Field(doc, "SOFTNAME"));
+            Assert.Equal("20210101", ConvServiceFixture.Field(doc, "STARTDATE"));
+            Assert.Equal("1", ConvServiceFixture.Field(doc, "STARTPERIOD"));
+            Assert.Equal("2021", ConvServiceFixture.Field(doc, "CURRYEAR"));
+            Assert.Equal("2", ConvServiceFixture.Field(doc, "CURRPERIOD"));
+            Assert.Equal("2", ConvServiceFixture.Field(doc, "ACCTLEVEL"));
+            Assert.Equal("4,2", ConvServiceFixture.Field(doc, "ACCTACL"));
             Assert.Equal(new[]
             {
                 "1001\t1\t库存现金\t101\tD\t\tRMB\tFalse\tFalse\t\t",
@@ -124,9 +119,9 @@ namespace ObvaLor.Tests
         {
             XmlDocument doc = Export("小蝶跨年公司");
 
-            Assert.Equal("20201201", Value(doc, "STARTDATE"));
-            Assert.Equal("12", Value(doc, "STARTPERIOD"));
-            Assert.Equal("1", Value(doc, "CURRPERIOD"));
+            Assert.Equal("20201201", ConvServiceFixture.Field(doc, "STARTDATE"));
+            Assert.Equal("12", ConvServiceFixture.Field(doc, "STARTPERIOD"));
+            Assert.Equal("1", ConvServiceFixture.Field(doc, "CURRPERIOD"));
             // 2020-12 has one voucher, 2021-01 (after 2020-13) an empty reply
             Assert.Equal(new[]
             {

@@ -19,22 +19,17 @@ namespace ObvaLor.Tests
             this.fixture = fixture;
         }
 
-        private static string Single(XmlDocument doc, string name)
-        {
-            return ConvServiceFixture.Records(doc, name).Single();
-        }
-
         [Fact]
         public void ExportOneAcct_V4Book_WritesAccountsVouchersBalancesAndAssets()
         {
             XmlDocument doc = fixture.Export(new CYDExporter(), "yd_user", "yd_pass", "芸豆影视");
 
-            Assert.Equal("芸豆会计", Single(doc, "SOFTNAME"));
-            Assert.Equal("20211201", Single(doc, "STARTDATE"));
-            Assert.Equal("2022", Single(doc, "CURRYEAR"));
-            Assert.Equal("1", Single(doc, "CURRPERIOD"));
-            Assert.Equal("3", Single(doc, "ACCTLEVEL"));
-            Assert.Equal("4,2,2", Single(doc, "ACCTACL"));
+            Assert.Equal("芸豆会计", ConvServiceFixture.Field(doc, "SOFTNAME"));
+            Assert.Equal("20211201", ConvServiceFixture.Field(doc, "STARTDATE"));
+            Assert.Equal("2022", ConvServiceFixture.Field(doc, "CURRYEAR"));
+            Assert.Equal("1", ConvServiceFixture.Field(doc, "CURRPERIOD"));
+            Assert.Equal("3", ConvServiceFixture.Field(doc, "ACCTLEVEL"));
+            Assert.Equal("4,2,2", ConvServiceFixture.Field(doc, "ACCTACL"));
 
             // the "1122_7" row of the account list is an assist row and writes no ACCT
             string[] acct = ConvServiceFixture.Records(doc, "ACCT");
@@ -95,7 +90,7 @@ namespace ObvaLor.Tests
         {
             XmlDocument doc = fixture.Export(new CYDExporter(), "yd_user", "yd_pass", "芸豆旧版");
 
-            Assert.Equal("4,2", Single(doc, "ACCTACL"));
+            Assert.Equal("4,2", ConvServiceFixture.Field(doc, "ACCTACL"));
             Assert.Equal(6, ConvServiceFixture.Records(doc, "ACCT").Length);
             Assert.Equal(new[] { "3\t2021-03-08\t记\t1\t收现\t1001\tRMB\t1\t300.00\t300.00\t0\t0\t0\t王五\t王五\t王五\t1\tFalse\t\t\t1\t\t\t\t\t\t" },
                 ConvServiceFixture.Records(doc, "VOUCHER").Take(1).ToArray());

@@ -20,17 +20,6 @@ namespace ObvaLor.Tests
             this.fixture = fixture;
         }
 
-        /// <summary>
-        /// Shows the verify picture as the main window does and gives the code it carries.
-        /// </summary>
-        private string ShowVerifyCode(CYDZQYBExporter exporter)
-        {
-            PictureBox pb = new PictureBox();
-            Assert.True(exporter.DisplayVerifyPic(ref pb));
-            Assert.NotNull(pb.Image);
-            return fixture.Service.LastCode["4"];
-        }
-
         private static string[] Rows(XmlDocument doc, string xpath)
         {
             return doc.SelectNodes(xpath).Cast<XmlNode>().Select(n => n.InnerText).ToArray();
@@ -41,7 +30,7 @@ namespace ObvaLor.Tests
         {
             CYDZQYBExporter exporter = new CYDZQYBExporter();
             // the book is found by getacct only with the CustomerID of the list's fifth column
-            XmlDocument doc = fixture.Export(exporter, "qyb_user", "qyb_pass", "企业版测试", "", ShowVerifyCode(exporter));
+            XmlDocument doc = fixture.Export(exporter, "qyb_user", "qyb_pass", "企业版测试", "", fixture.ShowVerifyCode(exporter, "4"));
             XmlNode root = doc.SelectSingleNode("/EXPDATA");
 
             Assert.Equal("云代账企业版", root["SOFTNAME"].InnerText);
@@ -95,7 +84,7 @@ namespace ObvaLor.Tests
         {
             CYDZQYBExporter exporter = new CYDZQYBExporter();
             ListView lv = new ListView();
-            Assert.Equal("", exporter.Login("qyb_user", "qyb_pass", ref lv, "", ShowVerifyCode(exporter)));
+            Assert.Equal("", exporter.Login("qyb_user", "qyb_pass", ref lv, "", fixture.ShowVerifyCode(exporter, "4")));
 
             string[][] rows = lv.Items.Cast<ListViewItem>()
                 .Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()).ToArray();

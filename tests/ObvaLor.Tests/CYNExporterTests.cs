@@ -27,11 +27,6 @@ namespace ObvaLor.Tests
             return fixture.Export(new CYNExporter(), User, Password, bookName);
         }
 
-        private static string Value(XmlDocument doc, string name)
-        {
-            return doc.SelectSingleNode("EXPDATA/" + name).InnerText;
-        }
-
         [Fact]
         public void Login_BlanksOddCharactersOfNames_AndKeepsTheBookDate()
         {
@@ -50,13 +45,13 @@ namespace ObvaLor.Tests
         {
             XmlDocument doc = Export("一诺测试公司");
 
-            Assert.Equal("小蝶云代帐", Value(doc, "SOFTNAME"));
-            Assert.Equal("20210101", Value(doc, "STARTDATE"));
-            Assert.Equal("1", Value(doc, "STARTPERIOD"));
-            Assert.Equal("2021", Value(doc, "CURRYEAR"));
-            Assert.Equal("2", Value(doc, "CURRPERIOD"));
-            Assert.Equal("3", Value(doc, "ACCTLEVEL"));
-            Assert.Equal("4,2,2", Value(doc, "ACCTACL"));
+            Assert.Equal("小蝶云代帐", ConvServiceFixture.Field(doc, "SOFTNAME"));
+            Assert.Equal("20210101", ConvServiceFixture.Field(doc, "STARTDATE"));
+            Assert.Equal("1", ConvServiceFixture.Field(doc, "STARTPERIOD"));
+            Assert.Equal("2021", ConvServiceFixture.Field(doc, "CURRYEAR"));
+            Assert.Equal("2", ConvServiceFixture.Field(doc, "CURRPERIOD"));
+            Assert.Equal("3", ConvServiceFixture.Field(doc, "ACCTLEVEL"));
+            Assert.Equal("4,2,2", ConvServiceFixture.Field(doc, "ACCTACL"));
             Assert.Equal(new[]
             {
                 "1001\t1\t库存现金\t101\tD\t\tRMB\tFalse\tFalse\t\t",
@@ -109,10 +104,10 @@ namespace ObvaLor.Tests
         {
             XmlDocument doc = Export("一诺二号 公司");
 
-            Assert.Equal("20201201", Value(doc, "STARTDATE"));
-            Assert.Equal("12", Value(doc, "STARTPERIOD"));
-            Assert.Equal("2021", Value(doc, "CURRYEAR"));
-            Assert.Equal("1", Value(doc, "CURRPERIOD"));
+            Assert.Equal("20201201", ConvServiceFixture.Field(doc, "STARTDATE"));
+            Assert.Equal("12", ConvServiceFixture.Field(doc, "STARTPERIOD"));
+            Assert.Equal("2021", ConvServiceFixture.Field(doc, "CURRYEAR"));
+            Assert.Equal("1", ConvServiceFixture.Field(doc, "CURRPERIOD"));
             string[] vouchers = ConvServiceFixture.Records(doc, "VOUCHER");
             Assert.Equal(new[] { "12", "12", "1", "1" }, vouchers.Select(v => v.Split('\t')[0]).ToArray());
             Assert.Equal(new[] { "2020-12-31", "2021-01-05" }, vouchers.Select(v => v.Split('\t')[1]).Distinct().ToArray());

@@ -24,28 +24,23 @@ namespace ObvaLor.Tests
             return fixture.Export(new CYUNKJExporter(), "yunkj_user", "yunkj_pass", "云会计一号");
         }
 
-        private static string Node(XmlDocument doc, string name)
-        {
-            return doc.SelectSingleNode("EXPDATA/" + name).InnerText;
-        }
-
         [Fact]
         public void Export_WritesEverySectionOfTheBook()
         {
             XmlDocument doc = ExportBook();
 
-            Assert.Equal("云会计", Node(doc, "SOFTNAME"));
+            Assert.Equal("云会计", ConvServiceFixture.Field(doc, "SOFTNAME"));
             // a one-digit start month is padded
-            Assert.Equal("20210501", Node(doc, "STARTDATE"));
-            Assert.Equal("5", Node(doc, "STARTPERIOD"));
-            Assert.Equal("2021", Node(doc, "CURRYEAR"));
-            Assert.Equal("6", Node(doc, "CURRPERIOD"));
+            Assert.Equal("20210501", ConvServiceFixture.Field(doc, "STARTDATE"));
+            Assert.Equal("5", ConvServiceFixture.Field(doc, "STARTPERIOD"));
+            Assert.Equal("2021", ConvServiceFixture.Field(doc, "CURRYEAR"));
+            Assert.Equal("6", ConvServiceFixture.Field(doc, "CURRPERIOD"));
 
             string[] acct = ConvServiceFixture.Records(doc, "ACCT");
             Assert.Equal(10, acct.Length);
             Assert.Equal("1001\t1\t库存现金\t101\tD\t\tRMB\tFalse\tFalse\t\t", acct[0]);
-            Assert.Equal("2", Node(doc, "ACCTLEVEL"));
-            Assert.Equal("4,2", Node(doc, "ACCTACL"));
+            Assert.Equal("2", ConvServiceFixture.Field(doc, "ACCTLEVEL"));
+            Assert.Equal("4,2", ConvServiceFixture.Field(doc, "ACCTACL"));
 
             // no currency request: three fixed currencies
             Assert.Equal(new[] { "RMB\t人民币\t1\t*\t", "USD\t美元\t0\t*\t", "JPY\t日元\t0\t*\t" }, ConvServiceFixture.Records(doc, "CUR"));

@@ -74,6 +74,26 @@ namespace ObvaLor.Tests
             return doc.GetElementsByTagName(name).Cast<XmlNode>().Select(n => n.InnerText).ToArray();
         }
 
+        /// <summary>
+        /// The text of the one element of that name, such as a header field.
+        /// </summary>
+        public static string Field(XmlDocument doc, string name)
+        {
+            return Records(doc, name).Single();
+        }
+
+        /// <summary>
+        /// Shows the exporter's verify picture as the main window does and gives the code that
+        /// the stand-in handed out from that pictures folder.
+        /// </summary>
+        public string ShowVerifyCode(IAcctExporter exporter, string folder)
+        {
+            PictureBox pbVerify = new PictureBox();
+            Assert.True(exporter.DisplayVerifyPic(ref pbVerify));
+            Assert.NotNull(pbVerify.Image);
+            return Service.LastCode[folder];
+        }
+
         public void Dispose()
         {
             Service.Stop();

@@ -19,11 +19,6 @@ namespace ObvaLor.Tests
             this.fixture = fixture;
         }
 
-        private static string Single(XmlDocument doc, string name)
-        {
-            return ConvServiceFixture.Records(doc, name).Single();
-        }
-
         private static readonly string Zeros12 = string.Concat(Enumerable.Repeat("0\t", 12));
         private const string People = "周一\t吴二\t郑三\t1\tTrue\t\t\t";
 
@@ -32,13 +27,13 @@ namespace ObvaLor.Tests
         {
             XmlDocument doc = fixture.Export(new PWBExporter(), "pwb_user", "pwb_pass", "新微宝科技");
 
-            Assert.Equal("微宝新版", Single(doc, "SOFTNAME"));
-            Assert.Equal("20210801", Single(doc, "STARTDATE"));
-            Assert.Equal("8", Single(doc, "STARTPERIOD"));
-            Assert.Equal("2021", Single(doc, "CURRYEAR"));
-            Assert.Equal("9", Single(doc, "CURRPERIOD"));
-            Assert.Equal("2", Single(doc, "ACCTLEVEL"));
-            Assert.Equal("4,2", Single(doc, "ACCTACL"));
+            Assert.Equal("微宝新版", ConvServiceFixture.Field(doc, "SOFTNAME"));
+            Assert.Equal("20210801", ConvServiceFixture.Field(doc, "STARTDATE"));
+            Assert.Equal("8", ConvServiceFixture.Field(doc, "STARTPERIOD"));
+            Assert.Equal("2021", ConvServiceFixture.Field(doc, "CURRYEAR"));
+            Assert.Equal("9", ConvServiceFixture.Field(doc, "CURRPERIOD"));
+            Assert.Equal("2", ConvServiceFixture.Field(doc, "ACCTLEVEL"));
+            Assert.Equal("4,2", ConvServiceFixture.Field(doc, "ACCTACL"));
 
             string[] acct = ConvServiceFixture.Records(doc, "ACCT");
             Assert.Equal(11, acct.Length);

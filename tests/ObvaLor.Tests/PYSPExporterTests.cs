@@ -19,11 +19,6 @@ namespace ObvaLor.Tests
             this.fixture = fixture;
         }
 
-        private static string Single(XmlDocument doc, string name)
-        {
-            return doc.SelectSingleNode("/EXPDATA/" + name).InnerText;
-        }
-
         [Fact]
         public void Login_LeavesOutCompaniesOfStatus1()
         {
@@ -41,12 +36,12 @@ namespace ObvaLor.Tests
         public void Export_WritesTheWholeBook()
         {
             XmlDocument doc = fixture.Export(new PYSPExporter(), "ysp_user", "ysp_pass", "云算盘测试公司");
-            Assert.Equal("云算盘代帐", Single(doc, "SOFTNAME"));
-            Assert.Equal("XQY.Normal", Single(doc, "DBTYPE"));
-            Assert.Equal("20230101", Single(doc, "STARTDATE"));
-            Assert.Equal("2", Single(doc, "CURRPERIOD"));
-            Assert.Equal("2", Single(doc, "ACCTLEVEL"));
-            Assert.Equal("4,2", Single(doc, "ACCTACL"));
+            Assert.Equal("云算盘代帐", ConvServiceFixture.Field(doc, "SOFTNAME"));
+            Assert.Equal("XQY.Normal", ConvServiceFixture.Field(doc, "DBTYPE"));
+            Assert.Equal("20230101", ConvServiceFixture.Field(doc, "STARTDATE"));
+            Assert.Equal("2", ConvServiceFixture.Field(doc, "CURRPERIOD"));
+            Assert.Equal("2", ConvServiceFixture.Field(doc, "ACCTLEVEL"));
+            Assert.Equal("4,2", ConvServiceFixture.Field(doc, "ACCTACL"));
 
             string[] acct = ConvServiceFixture.Records(doc, "ACCT");
             Assert.Equal(10, acct.Length);
@@ -98,7 +93,7 @@ namespace ObvaLor.Tests
         public void Export_NonProfitStandardUsesTheNonProfitClasses()
         {
             XmlDocument doc = fixture.Export(new PYSPExporter(), "ysp_user", "ysp_pass", "云算盘民非单位");
-            Assert.Equal("MF.Normal", Single(doc, "DBTYPE"));
+            Assert.Equal("MF.Normal", ConvServiceFixture.Field(doc, "DBTYPE"));
             string[] acct = ConvServiceFixture.Records(doc, "ACCT");
             Assert.Equal("560201\t2\t折旧费\t505\tD\t\tRMB\tFalse\tFalse\t部门\t", acct[8]);
         }
