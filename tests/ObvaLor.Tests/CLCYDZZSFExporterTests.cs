@@ -20,11 +20,6 @@ namespace ObvaLor.Tests
             this.fixture = fixture;
         }
 
-        private static string[] Rows(XmlDocument doc, string xpath)
-        {
-            return doc.SelectNodes(xpath).Cast<XmlNode>().Select(n => n.InnerText).ToArray();
-        }
-
         [Fact]
         public void Export_WritesAccountsVouchersBalancesAndAssets()
         {
@@ -75,7 +70,7 @@ namespace ObvaLor.Tests
             Assert.Contains("2022\t1\t4001\tRMB\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t9900.00\t9900.00\t0\t\t\t\t", bals);
 
             Assert.Equal(new[] { "t1\t电子设备\t平均年限法\t0.05", "t2\t运输设备\t平均年限法\t0.03" },
-                Rows(doc, "//FIXEDASSETSGROUPRECORDS/FIXEDASSETSGROUP"));
+                ConvServiceFixture.Rows(doc, "//FIXEDASSETSGROUPRECORDS/FIXEDASSETSGROUP"));
             // the expense account is the level-1 account named in depreciationDebitAccount
             Assert.Equal(new[] { "FA01\t服务器\t电子设备\t行政部\t2021-06-15\t\t正常\t平均年限法\t60\t0.05\t1601\t1601\t6602\t12000.00\t10\t2000.00\t190.00\t" },
                 ConvServiceFixture.Records(doc, "FIXEDASSETS"));

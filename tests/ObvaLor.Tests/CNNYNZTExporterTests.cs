@@ -19,11 +19,6 @@ namespace ObvaLor.Tests
             this.fixture = fixture;
         }
 
-        private static string[] Rows(XmlDocument doc, string xpath)
-        {
-            return doc.SelectNodes(xpath).Cast<XmlNode>().Select(n => n.InnerText).ToArray();
-        }
-
         [Fact]
         public void Export_WritesAccountsVouchersBalancesAndAssets()
         {
@@ -80,7 +75,7 @@ namespace ObvaLor.Tests
                 "FA002\t旧货架\t未选择\t公司\t2019-07-01\t\t清理\t平均年限法\t5\t0.04\t1601\t1602\t6602\t2000.00\t0\t1500.00\t32.00\t",
             }, ConvServiceFixture.Records(doc, "FIXEDASSETS"));
             Assert.Equal(new[] { "03\t电子设备\t平均年限法\t5", "01\t未选择\t平均年限法\t4" },
-                Rows(doc, "//FIXEDASSETSGROUPRECORDS/FIXEDASSETSGROUP"));
+                ConvServiceFixture.Rows(doc, "//FIXEDASSETSGROUPRECORDS/FIXEDASSETSGROUP"));
         }
 
         [Fact]

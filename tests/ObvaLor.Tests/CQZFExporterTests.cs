@@ -35,11 +35,6 @@ namespace ObvaLor.Tests
             }
         }
 
-        private static string[] Find(XmlDocument doc, string name, string prefix)
-        {
-            return ConvServiceFixture.Records(doc, name).Single(r => r.StartsWith(prefix)).Split('\t');
-        }
-
         [Fact]
         public void ExportOneAcct_WritesTheCurrentBook()
         {
@@ -52,15 +47,15 @@ namespace ObvaLor.Tests
             // Accounts: segments padded with 'a' to the widest segment of their level.
             Assert.Equal("2", ConvServiceFixture.Records(doc, "ACCTLEVEL").Single());
             Assert.Equal("4,3", ConvServiceFixture.Records(doc, "ACCTACL").Single());
-            string[] acct = Find(doc, "ACCT", "1002a01\t");
+            string[] acct = ConvServiceFixture.Find(doc, "ACCT", "1002a01\t");
             Assert.Equal(new[] { "1002a01", "2", "工商银行" }, acct.Take(3));
             Assert.Equal("D", acct[4]);
-            Assert.Equal("美元", Find(doc, "ACCT", "1002a02\t")[6]);
-            acct = Find(doc, "ACCT", "1405\t");
+            Assert.Equal("美元", ConvServiceFixture.Find(doc, "ACCT", "1002a02\t")[6]);
+            acct = ConvServiceFixture.Find(doc, "ACCT", "1405\t");
             Assert.Equal(new[] { "件", "RMB", "True", "False", "" }, acct.Skip(5).Take(5));
-            Assert.Equal(new[] { "True", "其他往来" }, Find(doc, "ACCT", "1221\t").Skip(8).Take(2));
-            Assert.Equal("", Find(doc, "ACCT", "1001\t")[9]);
-            Assert.Equal("C", Find(doc, "ACCT", "2202001\t")[4]);
+            Assert.Equal(new[] { "True", "其他往来" }, ConvServiceFixture.Find(doc, "ACCT", "1221\t").Skip(8).Take(2));
+            Assert.Equal("", ConvServiceFixture.Find(doc, "ACCT", "1001\t")[9]);
+            Assert.Equal("C", ConvServiceFixture.Find(doc, "ACCT", "2202001\t")[4]);
 
             // Vouchers of both periods; the line without a code is left out.
             string[] vouchers = ConvServiceFixture.Records(doc, "VOUCHER");
@@ -84,10 +79,10 @@ namespace ObvaLor.Tests
 
             Assert.Equal(6, ConvServiceFixture.Records(doc, "CUR").Length);
 
-            string[] fa = Find(doc, "FIXEDASSETS", "FA001\t");
+            string[] fa = ConvServiceFixture.Find(doc, "FIXEDASSETS", "FA001\t");
             Assert.Equal(new[] { "FA001", "办公电脑", "电子设备", "财务部", "2020-06-01", "", "正常", "平均年限法", "36", "0.05",
                 "1601", "1602", "6602", "6000.00", "6", "1000.00", "158.33", "" }, fa);
-            Assert.Equal(new[] { "空", "2020-10-01", "", "不正常" }, Find(doc, "FIXEDASSETS", "FA002\t").Skip(3).Take(4));
+            Assert.Equal(new[] { "空", "2020-10-01", "", "不正常" }, ConvServiceFixture.Find(doc, "FIXEDASSETS", "FA002\t").Skip(3).Take(4));
             Assert.Equal(new[] { "04\t电子设备\t平均年限法\t0.05", "03\t飞机、火车、轮船以外的运输工具\t平均年限法\t0.05" },
                 ConvServiceFixture.Records(doc, "FIXEDASSETSGROUP").Skip(1));
         }
@@ -113,16 +108,16 @@ namespace ObvaLor.Tests
             XmlDocument doc = ExportQ1("");
             // 660201 only appears in a voucher: it is added as a level-2 account named after the
             // last part of VoucherBackInfo, and the voucher line gets its rebuilt code.
-            Assert.Equal(new[] { "6602a01", "2", "办公费" }, Find(doc, "ACCT", "6602a01\t").Take(3));
+            Assert.Equal(new[] { "6602a01", "2", "办公费" }, ConvServiceFixture.Find(doc, "ACCT", "6602a01\t").Take(3));
             Assert.Equal("6602a01", ConvServiceFixture.Records(doc, "VOUCHER")[2].Split('\t')[5]);
             string[] bal = ConvServiceFixture.Records(doc, "BAL");
             // A parent listed with its details keeps its code.
-            Assert.Equal("5650.00", Find(doc, "BAL", "2021\t1\t1002\tRMB")[17]);
+            Assert.Equal("5650.00", ConvServiceFixture.Find(doc, "BAL", "2021\t1\t1002\tRMB")[17]);
             // A foreign-currency account takes its currency from the chart.
-            string[] b = Find(doc, "BAL", "2021\t1\t1002a02\t美元");
+            string[] b = ConvServiceFixture.Find(doc, "BAL", "2021\t1\t1002a02\t美元");
             Assert.Equal(new[] { "100.00", "650.00" }, b.Skip(16).Take(2));
             // A parent balance without detail rows moves to its detail; credit opening is negated.
-            b = Find(doc, "BAL", "2021\t1\t2202001\tRMB");
+            b = ConvServiceFixture.Find(doc, "BAL", "2021\t1\t2202001\tRMB");
             Assert.Equal(new[] { "0", "0", "0", "-3000.00", "-3000.00", "0" }, b.Skip(16).Take(6));
             Assert.DoesNotContain(bal, r => r.Split('\t')[2] == "2202");
         }

@@ -20,11 +20,6 @@ namespace ObvaLor.Tests
             this.fixture = fixture;
         }
 
-        private static string[] Rows(XmlDocument doc, string xpath)
-        {
-            return doc.SelectNodes(xpath).Cast<XmlNode>().Select(n => n.InnerText).ToArray();
-        }
-
         [Fact]
         public void Export_WritesAccountsVouchersBalancesAndAssets()
         {
@@ -73,7 +68,7 @@ namespace ObvaLor.Tests
             // the padded code replaces 66021; without an item number the item columns stay empty
             Assert.Contains("2023\t3\t6602a1\tRMB\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t\t\t\t", bals);
 
-            Assert.Equal(new[] { "02\t办公设备\t平均年限法\t0.04" }, Rows(doc, "//FIXEDASSETSGROUPRECORDS/FIXEDASSETSGROUP"));
+            Assert.Equal(new[] { "02\t办公设备\t平均年限法\t0.04" }, ConvServiceFixture.Rows(doc, "//FIXEDASSETSGROUPRECORDS/FIXEDASSETSGROUP"));
             // cards are asked for the widened end period 202312; the expense account is the
             // level-1 account named in depreciationDebitAccount
             Assert.Equal(new[] { "EF01\t办公桌\t办公设备\t财务部\t2022-08-20\t\t正常\t平均年限法\t60\t0.04\t1601\t1601\t6602\t2400.00\t5\t380.00\t38.40\t" },

@@ -20,11 +20,6 @@ namespace ObvaLor.Tests
             this.fixture = fixture;
         }
 
-        private static string[] Rows(XmlDocument doc, string xpath)
-        {
-            return doc.SelectNodes(xpath).Cast<XmlNode>().Select(n => n.InnerText).ToArray();
-        }
-
         [Fact]
         public void Export_WritesCurrenciesAccountsVouchersBalancesAndAssets()
         {
@@ -74,7 +69,7 @@ namespace ObvaLor.Tests
             Assert.Contains("2022\t11\t2202A1\tRMB\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t1200\t1200\t0\t\t\t\t", bals);
             Assert.Contains("2022\t11\t4001\tRMB\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t5800\t5800\t0\t\t\t\t", bals);
 
-            Assert.Equal(new[] { "03\t电子设备\t平均年限法\t0.05" }, Rows(doc, "//FIXEDASSETSGROUPRECORDS/FIXEDASSETSGROUP"));
+            Assert.Equal(new[] { "03\t电子设备\t平均年限法\t0.05" }, ConvServiceFixture.Rows(doc, "//FIXEDASSETSGROUPRECORDS/FIXEDASSETSGROUP"));
             Assert.Equal(new[] { "QF01\t打印机\t电子设备\t管理\t2022-03-01\t\t正常\t平均年限法\t36\t0.05\t1601\t1601\t1601\t3600.00\t8\t800.00\t95.00\t" },
                 ConvServiceFixture.Records(doc, "FIXEDASSETS"));
         }

@@ -75,6 +75,22 @@ namespace ObvaLor.Tests
         }
 
         /// <summary>
+        /// The text of every element the XPath selects, in file order.
+        /// </summary>
+        public static string[] Rows(XmlDocument doc, string xpath)
+        {
+            return doc.SelectNodes(xpath).Cast<XmlNode>().Select(n => n.InnerText).ToArray();
+        }
+
+        /// <summary>
+        /// The values of the one record of that name that starts with prefix.
+        /// </summary>
+        public static string[] Find(XmlDocument doc, string name, string prefix)
+        {
+            return Records(doc, name).Single(r => r.StartsWith(prefix)).Split('\t');
+        }
+
+        /// <summary>
         /// The text of the one element of that name, such as a header field.
         /// </summary>
         public static string Field(XmlDocument doc, string name)
