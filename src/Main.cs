@@ -12,6 +12,12 @@ namespace ObvaLor
     public class Main : Form
     {
         private IAcctExporter m_acctExporter;
+        /// <summary>
+        /// 程序中所有的导出类，按名称排序，与软件列表一一对应
+        /// </summary>
+        private readonly Type[] exporterTypes = typeof(IAcctExporter).Assembly.GetTypes()
+            .Where(t => typeof(IAcctExporter).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract)
+            .OrderBy(t => t.Name).ToArray();
         private TabControl tabControl1;
         private TabPage tabExport;
         private TabPage tabConfig;
@@ -38,17 +44,14 @@ namespace ObvaLor
         public Main()
         {
             InitializeComponent();
-            // 列出程序中所有的导出类
-            cbSoft.Items.AddRange(typeof(IAcctExporter).Assembly.GetTypes()
-                .Where(t => typeof(IAcctExporter).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract)
-                .Select(t => t.Name).OrderBy(n => n).ToArray());
+            cbSoft.Items.AddRange(exporterTypes.Select(t => t.Name).ToArray());
             txtUserName.Text = Program.USERNAME;
             txtPassword.Text = Program.PASSWORD;
         }
 
         private void cbSoft_SelectedIndexChanged(object sender, EventArgs e)
         {
-            m_acctExporter = (IAcctExporter)Activator.CreateInstance(typeof(IAcctExporter).Assembly.GetTypes().First(t => t.Name == cbSoft.Text));
+            m_acctExporter = (IAcctExporter)Activator.CreateInstance(exporterTypes[cbSoft.SelectedIndex]);
             lvAcct.Items.Clear();
             ShowVerifyPic();
         }
