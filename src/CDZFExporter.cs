@@ -381,7 +381,7 @@ namespace ObvaLor
                     {
                         strFZHSType = dctKMFZHS[item["kmcode"].ToString()];
 
-                        if (item.Property("chid") == null || item.Property("chid").ToString() == "")//优先跳出核算项目
+                        if (item.Property("chid") == null || item.Property("chid").Value.ToString() == "")//优先跳出核算项目
                         {
                             JArray fzhslist = (JArray)item["fzhslist"];
                             if (fzhslist != null)
@@ -400,11 +400,11 @@ namespace ObvaLor
                         GetAssisItemFromID(sAssisItemID, ref dctASSISTITEMS, ref sAssistItemCode, ref sAssisItemName);
                     }
                     decimal wbje = 0, hj = 0;
-                    if (item.Property("jfmny") != null && item.Property("jfmny").ToString() != "")
+                    if (item.Property("jfmny") != null && item.Property("jfmny").Value.ToString() != "")
                     {
                         hj += Convert.ToDecimal(item["jfmny"].ToString());
                     }
-                    if (item.Property("dfmny") != null && item.Property("dfmny").ToString() != "")
+                    if (item.Property("dfmny") != null && item.Property("dfmny").Value.ToString() != "")
                     {
                         hj += Convert.ToDecimal(item["dfmny"].ToString());
                     }
@@ -421,9 +421,9 @@ namespace ObvaLor
                         wbje = Convert.ToDecimal(item["ybjfmny"].ToString() == "" ? "0" : item["ybjfmny"].ToString())
                             + Convert.ToDecimal(item["ybdfmny"].ToString() == "" ? "0" : item["ybdfmny"].ToString());
                     decimal sl = 0, dj = 0;
-                    if (item.Property("chnum") != null && item.Property("chnum").ToString() != "")
+                    if (item.Property("chnum") != null && item.Property("chnum").Value.ToString() != "")
                         sl = Convert.ToDecimal(item["chnum"].ToString());
-                    if (item.Property("chdj") != null && item.Property("chdj").ToString() != "")
+                    if (item.Property("chdj") != null && item.Property("chdj").Value.ToString() != "")
                         dj = Convert.ToDecimal(item["chdj"].ToString());
                     string zy = Program.TrimTabKey(item["zy"].ToString());
                     // The currency is fixed to RMB, so the original-currency amount is always
@@ -526,22 +526,22 @@ namespace ObvaLor
             decimal fs = 0, lf = 0, wbye = 0, fsws = 0, dfws = 0, wbyews = 0;
             try
             {
-                if (obj.Property("ndf") == null || obj.Property("ndf").ToString() == "")
+                if (obj.Property("ndf") == null || obj.Property("ndf").Value.ToString() == "")
                     lf = 0;
                 else
                     lf = Convert.ToDecimal(obj["ndf"].ToString());
-                if (obj.Property("njf") == null || obj.Property("njf").ToString() == "")
+                if (obj.Property("njf") == null || obj.Property("njf").Value.ToString() == "")
                     fs = 0;
                 else
                     fs = Convert.ToDecimal(obj["njf"].ToString());
                 // Foreign-currency balances are always zero because only RMB is exported.
                 wbye = 0;
                 wbyews = 0;
-                if (obj.Property("monthqc") == null || obj.Property("monthqc").ToString() == "")
+                if (obj.Property("monthqc") == null || obj.Property("monthqc").Value.ToString() == "")
                     fsws = 0;
                 else
                     fsws = Convert.ToDecimal(obj["monthqc"].ToString());
-                if (obj.Property("monthqmnum") == null || obj.Property("monthqmnum").ToString() == "")
+                if (obj.Property("monthqmnum") == null || obj.Property("monthqmnum").Value.ToString() == "")
                     dfws = 0;
                 else
                     dfws = Convert.ToDecimal(obj["monthqmnum"].ToString());
@@ -801,12 +801,24 @@ namespace ObvaLor
                 st = st.Replace(@"\", " ");
                 st = st.Replace("None,", "null,");
                 st = Program.jsonString(st);
-                json = (JObject)JsonConvert.DeserializeObject(st);
+                try
+                {
+                    json = (JObject)JsonConvert.DeserializeObject(st);
+                }
+                catch (Exception ex)
+                {
+                    return "凭证data";
+                }
                 try
                 {
                     // A month whose response has no usable rows is skipped rather than failing the
                     // whole export.
                     oSubject = (JArray)json["rows"];
+                    if (oSubject == null)
+                    {
+                        day++;
+                        continue;
+                    }
                 }
                 catch (Exception ex)
                 {
