@@ -59,9 +59,10 @@ namespace ObvaLor
             curUsername = username;
 
             // The password goes into a query string, so characters that URL syntax gives a meaning
-            // to are percent-encoded by hand. "+" must be replaced first: every later replacement
-            // only adds "%", never "+", so the order cannot corrupt an earlier step.
-            curPassword = password.Replace("+", "%2B");
+            // to are percent-encoded by hand. "%" must be replaced first: every later replacement
+            // adds "%", so encoding it afterwards would corrupt an earlier step.
+            curPassword = password.Replace("%", "%25");
+            curPassword = curPassword.Replace("+", "%2B");
             curPassword = curPassword.Replace(" ", "%20");
             curPassword = curPassword.Replace("/", "%2F");
             curPassword = curPassword.Replace("?", "%3F");
@@ -747,9 +748,9 @@ namespace ObvaLor
                 string sTpye = ele["VoucherCurrency"].ToString();
                 string sRate = ele["VoucherExchange"].ToString();
                 string sAcctCode = ele["VoucherCode"].ToString().Trim();
-                // VoucherMoneyFor is converted without an empty-string default, so an empty
-                // original-currency amount throws. The other amounts default to 0.
-                Decimal dDe = Convert.ToDecimal(ele["VoucherMoneyFor"].ToString());
+                // Empty amounts default to 0. An empty original-currency amount is filled in
+                // further below.
+                Decimal dDe = Convert.ToDecimal(ele["VoucherMoneyFor"].ToString() == "" ? "0" : ele["VoucherMoneyFor"]);
                 Decimal dDeLocal = Convert.ToDecimal(ele["VoucherDeMoney"].ToString() == "" ? "0" : ele["VoucherDeMoney"]);
                 Decimal dCrLocal = Convert.ToDecimal(ele["VoucherCrMoney"].ToString() == "" ? "0" : ele["VoucherCrMoney"]);
                 Decimal dNum = Convert.ToDecimal(ele["VoucherQuantity"].ToString() == "" ? "0" : ele["VoucherQuantity"]);
