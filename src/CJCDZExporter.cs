@@ -56,9 +56,8 @@ namespace ObvaLor
         {
             this.curUsername = username;
             this.curPassword = password;
-            // The password goes into the query string unencoded, so characters such as & or # in a
-            // credential change the URL.
-            string url = Program.IP + "/login?webdisplay=0&" + "loginname=" + username + "&" + "loginpwd=" + password + "&" + "etype="+iType.ToString();
+            // The credentials are URL-encoded, so characters such as & or # keep the query intact.
+            string url = Program.IP + "/login?webdisplay=0&" + "loginname=" + Uri.EscapeDataString(username) + "&" + "loginpwd=" + Uri.EscapeDataString(password) + "&" + "etype="+iType.ToString();
             string result = "";
             try
             {
@@ -72,8 +71,11 @@ namespace ObvaLor
                 return "LoginZWY";
             }
             JObject o1 = (JObject)JsonConvert.DeserializeObject(result);
-            // Throws if the response has no value.list, for example on a login error body.
-            JArray oAccounts = (JArray)o1["value"]["list"];
+            // A response without value.list, for example a login error body, is reported as a
+            // failed login.
+            JArray oAccounts = (JArray)o1?["value"]?["list"];
+            if (oAccounts == null)
+                return "LoginZWY";
             lvAcct.Items.Clear();
             lvAcct.BeginUpdate();
             for (int i = 0; i < oAccounts.Count; i++)
@@ -768,20 +770,19 @@ namespace ObvaLor
                 if (dctKMFZHS.TryGetValue(strAcctCode, out strTmpJz))
                 {
                     string sID = "";
-                    // JProperty.ToString() includes the property name, so this test is true
-                    // whenever the property exists. When several id fields are present, the last
-                    // one checked wins: exCalc1, then inventoryId, and so on.
-                    if (oAccount.Property("customerId") != null && oAccount.Property("customerId").ToString() != "")
+                    // An id field counts only when its value is not empty. When several id fields
+                    // have values, the last one checked wins: exCalc1, then inventoryId, and so on.
+                    if (oAccount.Property("customerId") != null && oAccount["customerId"].ToString() != "")
                         sID = oAccount["customerId"].ToString().Trim();
-                    if (oAccount.Property("supplierId") != null && oAccount.Property("supplierId").ToString() != "")
+                    if (oAccount.Property("supplierId") != null && oAccount["supplierId"].ToString() != "")
                         sID = oAccount["supplierId"].ToString().Trim();
-                    if (oAccount.Property("personId") != null && oAccount.Property("personId").ToString() != "")
+                    if (oAccount.Property("personId") != null && oAccount["personId"].ToString() != "")
                         sID = oAccount["personId"].ToString().Trim();
-                    if (oAccount.Property("projectId") != null && oAccount.Property("projectId").ToString() != "")
+                    if (oAccount.Property("projectId") != null && oAccount["projectId"].ToString() != "")
                         sID = oAccount["projectId"].ToString().Trim();
-                    if (oAccount.Property("inventoryId") != null && oAccount.Property("inventoryId").ToString() != "")
+                    if (oAccount.Property("inventoryId") != null && oAccount["inventoryId"].ToString() != "")
                         sID = oAccount["inventoryId"].ToString().Trim();
-                    if (oAccount.Property("exCalc1") != null && oAccount.Property("exCalc1").ToString() != "")
+                    if (oAccount.Property("exCalc1") != null && oAccount["exCalc1"].ToString() != "")
                         sID = oAccount["exCalc1"].ToString().Trim();
                     GetAssisItemFromID(sID, ref dctASSISTITEMS, ref FZHSXJBM, ref FZHSMC, ref spec, ref unit);
                     // The placeholder is used only when some id was given but did not resolve.
@@ -813,8 +814,7 @@ namespace ObvaLor
                     Currency = "RMB";
                 }
 
-                // A value that fails to parse leaves that field and every later field at 0, and no
-                // error is reported.
+                // A value that fails to parse stops the balance export with an error.
                 try
                 {
                     if (oAccount.Property("amountCr") != null && oAccount.Property("amountCr").ToString() != "")
@@ -840,6 +840,7 @@ namespace ObvaLor
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
                 // Credit-side opening amounts are written negated. Quantity is never negated.
                 // sumamount and qamount are always 0.
@@ -1241,8 +1242,8 @@ namespace ObvaLor
                 catch (Exception e)
                 {
                     Tbool = true;
-                    // Up to 10 retries, made even after one succeeds. If all fail, the month is
-                    // skipped silently.
+                    // Up to 10 retries, made even after one succeeds. If all fail, the export
+                    // stops with an error code.
                     for (int i = 1; i <= 10; i++)
                     {
                         try
@@ -1259,8 +1260,7 @@ namespace ObvaLor
                     }
                     if (Tbool)
                     {
-                        vstartdate++;
-                        continue;
+                        return "凭证url";
                     }
                 }
                 jsonStr = Program.jsonString(jsonStr);
