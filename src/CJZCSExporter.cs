@@ -216,9 +216,9 @@ namespace ObvaLor
                 // seconds-based converter.
                 string sDate =Program.ConvertIntDateTime(Convert.ToDouble(oJO["accountDate"]) / 1000);
                 // Opening accumulated depreciation is accumulated depreciation less one month's
-                // charge. For example, 1200 − 100 = 1100. This line does not replace "" with "0"
-                // the way the two lines above do.
-                decimal iStartDeprAmt = Convert.ToDecimal(oJO["accuDeprAmt"].ToString()) - Convert.ToDecimal(oJO["monthDeprAmt"].ToString());
+                // charge. For example, 1200 − 100 = 1100. Like the two lines above, this line
+                // treats "" as "0".
+                decimal iStartDeprAmt = Convert.ToDecimal(oJO["accuDeprAmt"].ToString() == "" ? "0" : oJO["accuDeprAmt"].ToString()) - iMonthDeprAmt;
                 string sTypeName = oJO["typeName"].ToString() == "" ? sDefTypeName : oJO["typeName"].ToString();
                 // The server gives the residual rate as a percent: 5 becomes 0.05.
                 decimal dyJzl = Convert.ToDecimal(Program.CNulls(oJO["residualRate"].ToString(), "0")) / 100;
