@@ -47,7 +47,7 @@ namespace ObvaLor
 
             string url;
             string str_json;
-            url = Program.IP + "/login?loginname=" + username + "&loginpwd=" + password + "&etype=" + iType;
+            url = Program.IP + "/login?loginname=" + Uri.EscapeDataString(username) + "&loginpwd=" + Uri.EscapeDataString(password) + "&etype=" + iType;
             str_json = "";
             try
             {
@@ -406,12 +406,15 @@ namespace ObvaLor
 
             try
             {
-                jA = new JArray();
-                jA = JArray.Parse(str_json);
-                // This must run before the asset cards are exported, because
-                // AppendFixedAssetsToXML looks up each card's category in dctFIXS, which is filled
-                // here.
-                AppendFixedAssetTypesToXML(AcctName, jA);
+                if (str_json != "")
+                {
+                    jA = new JArray();
+                    jA = JArray.Parse(str_json);
+                    // This must run before the asset cards are exported, because
+                    // AppendFixedAssetsToXML looks up each card's category in dctFIXS, which is filled
+                    // here.
+                    AppendFixedAssetTypesToXML(AcctName, jA);
+                }
             }
             catch (Exception ex)
             {
