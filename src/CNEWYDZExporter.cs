@@ -55,6 +55,7 @@ namespace ObvaLor
             // Characters that would change the meaning of the query string are percent-encoded by
             // hand before the password goes into the login URL.
             curPassword = password
+                .Replace("%", "%25")
                 .Replace("+", "%2B")
                 .Replace(" ", "%20")
                 .Replace("/", "%2F")
@@ -382,7 +383,7 @@ namespace ObvaLor
             webData = webData.Replace("None,", "null,");
             try
             {
-                arrayAccounts = JArray.Parse(webData);
+                arrayAccounts = webData != "" ? JArray.Parse(webData) : new JArray();
                 AppendFixedAssetTypesToXML(AcctName, arrayAccounts);
             }
             catch (Exception ex)
@@ -748,7 +749,7 @@ namespace ObvaLor
                 string VoucherCurrency = item["VoucherCurrency"].ToString();
                 string VoucherExchange = item["VoucherExchange"].ToString();
                 string VoucherCode = item["VoucherCode"].ToString().Trim();
-                decimal VoucherMoneyFor = Convert.ToDecimal(item["VoucherMoneyFor"].ToString());
+                decimal VoucherMoneyFor = Convert.ToDecimal(item["VoucherMoneyFor"].ToString() == "" ? "0" : item["VoucherMoneyFor"].ToString());
                 // An empty amount becomes 0. A value that is not numeric throws and fails the
                 // voucher step.
                 decimal VoucherDeMoney = Convert.ToDecimal(item["VoucherDeMoney"].ToString() == ""? "0" : item["VoucherDeMoney"]);
