@@ -104,7 +104,7 @@ namespace ObvaLor
             // The password is spliced into a query string, so these reserved characters are
             // percent-encoded first. Without this, '&' or '#' would cut the password short. The
             // encoded form is stored and reused in the getacct URL.
-            curPassword = password.Replace("+", "%2B").Replace(" ", "%20").Replace("/", "%2F").Replace("?", "%3F").Replace("#", "%23").Replace("&", "%26");
+            curPassword = password.Replace("%", "%25").Replace("+", "%2B").Replace(" ", "%20").Replace("/", "%2F").Replace("?", "%3F").Replace("#", "%23").Replace("&", "%26");
             string url = Program.IP + "/login?webdisplay=0&loginname=" + username + "&loginpwd=" + curPassword + "&verifycode=" + verifycode + "&etype=" + iType;
             var JSONObj = ""; ;
             try
@@ -207,6 +207,7 @@ namespace ObvaLor
             Program.AppendXMLNode(xmldoc, root, "EARNACCT", "3103");
             Program.AppendXMLNode(xmldoc, root, "EARNDIVACCT", "3104");
             string sDbType = "XQY.Normal";
+            KJType = 1;
             // Only account standard "3" switches the database type and KJType. Every other value
             // keeps the default.
             if (accounting == "3")
@@ -515,11 +516,11 @@ namespace ObvaLor
 
                     decimal QUANTITY;
                     decimal PRICE;
-                    if(joJournalItem.Property("QUANTITY") == null || joJournalItem.Property("QUANTITY").ToString() == "")
+                    if(joJournalItem.Property("QUANTITY") == null || joJournalItem["QUANTITY"].ToString() == "")
                         QUANTITY = 0;
                     else
                         QUANTITY = Convert.ToDecimal(joJournalItem["QUANTITY"].ToString());
-					if(joJournalItem.Property("PRICE") == null || joJournalItem.Property("PRICE").ToString() == "")
+					if(joJournalItem.Property("PRICE") == null || joJournalItem["PRICE"].ToString() == "")
                         PRICE = 0;
                     else
                         PRICE = Convert.ToDecimal(joJournalItem["PRICE"].ToString());
@@ -555,8 +556,8 @@ namespace ObvaLor
                     string KMBM = joJournalItem["ASUB_CODE"].ToString();
                     string JF = "0";
                     string DF = "0";
-                    decimal dJF = Convert.ToDecimal(joJournalItem["DEBIT"].ToString());
-                    decimal dDF = Convert.ToDecimal(joJournalItem["CREDIT"].ToString());
+                    decimal dJF = Convert.ToDecimal(joJournalItem["DEBIT"].ToString() == "" ? "0" : joJournalItem["DEBIT"].ToString());
+                    decimal dDF = Convert.ToDecimal(joJournalItem["CREDIT"].ToString() == "" ? "0" : joJournalItem["CREDIT"].ToString());
 
                     // Zero amounts stay as the literal "0". Non-zero amounts use the decimal's own
                     // text.
@@ -780,13 +781,13 @@ namespace ObvaLor
                 string sItemName = "";
                 // Accounts without a foreign currency produce no rows here. Their local-currency
                 // rows come from AppendInitBalanceToXML.
-                if (!dctCurrBal.ContainsKey(sAsubCode))
+                if (!dctCurrBal.ContainsKey(sAsubCode.Split('_')[0]))
                 {
                     
                 }
                 else 
                 {
-                    sCurrency = dctCurrBal[sAsubCode];
+                    sCurrency = dctCurrBal[sAsubCode.Split('_')[0]];
                     // A code such as "1122_C001" splits into account "1122" and item code "C001".
                     // The assist type then comes from dctKMFZHS.
                     if (sAsubCode.IndexOf("_") > 0)//审计云返回的科目编码带辅助项编码codein_countno，将辅助项的编码属性换成暂时无用的属性countno
@@ -800,7 +801,7 @@ namespace ObvaLor
                         {
                             FuNumber = dctKMFZHS[sAsubCode];
                             //取科目辅助项，从辅助项索引库获取辅助项名称和编码
-                            sItemName = GetAssistItemNameByCode(dctASSISTITEMS, FuNumber, sItemCode);
+                            sItemName = GetAssistItemNameByCodeCopy(dctASSISTITEMS, sItemCode);
                         }
                     }
                     // The FC fields fill the original-currency columns and the plain fields fill
@@ -1280,6 +1281,7 @@ namespace ObvaLor
                     try
                     {
                         jA2 = (JArray)parsedData["vouchers"];
+                        if (jA2 == null) continue;
                     }
                     catch (System.Exception)
                     {
