@@ -49,7 +49,7 @@ namespace ObvaLor
         public string Login(string username, string password,ref ListView lvAcct, string enterpriseno, string verifycode)
         {
             curUsername = username;
-            curPassword = password.Replace("+", "%2B").Replace(" ", "%20").Replace("/", "%2F").Replace("?", "%3F").Replace("#", "%23").Replace("&", "%26");
+            curPassword = password.Replace("%", "%25").Replace("+", "%2B").Replace(" ", "%20").Replace("/", "%2F").Replace("?", "%3F").Replace("#", "%23").Replace("&", "%26");
             string url = Program.IP + "/login?webdisplay=0&loginname=" + username + "&loginpwd=" + curPassword + "&verifycode=" + verifycode+"&etype="+iType.ToString();
             string sResult = "";
             try
@@ -372,11 +372,11 @@ namespace ObvaLor
 
                     decimal sl, dj;
 
-                    if (ItemFL.Property("QUANTITY") == null || ItemFL.Property("QUANTITY").ToString() == "")
+                    if (ItemFL.Property("QUANTITY") == null || ItemFL["QUANTITY"].ToString() == "")
                         sl = 0;
                     else
                         sl = Convert.ToDecimal(ItemFL["QUANTITY"].ToString());//数量
-                    if (ItemFL.Property("PRICE") == null || ItemFL.Property("PRICE").ToString() == "")
+                    if (ItemFL.Property("PRICE") == null || ItemFL["PRICE"].ToString() == "")
                         dj = 0;
                     else
                         dj = Convert.ToDecimal(ItemFL["PRICE"].ToString());//单价
@@ -409,8 +409,8 @@ namespace ObvaLor
                     string kmdm = ItemFL["ASUB_CODE"].ToString();//科目代码
                     string sjje = "0";
                     string dfje = "0";
-                    decimal adfje = Convert.ToDecimal(ItemFL["DEBIT"].ToString());//借
-                    decimal asjje = Convert.ToDecimal(ItemFL["CREDIT"].ToString());//贷
+                    decimal adfje = Convert.ToDecimal(ItemFL["DEBIT"].ToString() == "" ? "0" : ItemFL["DEBIT"].ToString());//借
+                    decimal asjje = Convert.ToDecimal(ItemFL["CREDIT"].ToString() == "" ? "0" : ItemFL["CREDIT"].ToString());//贷
                     if (!adfje.Equals(0))
                         sjje = adfje.ToString();
                     if (!asjje.Equals(0))
@@ -580,12 +580,12 @@ namespace ObvaLor
                 string assistCode = "";
                 string assistItenName = "";
                 string sID = "";
-                if (!dctCurrBal.ContainsKey(subjectCode))
+                if (!dctCurrBal.ContainsKey(subjectCode.Split('_')[0]))
                 {
                     continue;
                 }
                 
-                currencyCode = dctCurrBal[subjectCode];
+                currencyCode = dctCurrBal[subjectCode.Split('_')[0]];
                 if (subjectCode.IndexOf("_") > 0)
                 {
                     string[] arrSubjectCode = Regex.Split(subjectCode, "_", RegexOptions.IgnoreCase);
