@@ -113,7 +113,7 @@ namespace ObvaLor
             ssername = username;
             priseno = enterpriseno;
 
-            string url = Program.IP + "/login?loginname=" + username + "&loginpwd=" + password + "&verifycode=" + verifycode + "&etype=" + iType.ToString();
+            string url = Program.IP + "/login?loginname=" + Uri.EscapeDataString(username) + "&loginpwd=" + Uri.EscapeDataString(password) + "&verifycode=" + verifycode + "&etype=" + iType.ToString();
             string responseMsg = "";
             try
             {
@@ -487,7 +487,6 @@ namespace ObvaLor
                     {
                         dAmt = Convert.ToDecimal(oVoucherItem["currencyAmt"].ToString());
                     }
-                    dAmt = Convert.ToDecimal(oVoucherItem["currencyAmt"].ToString());
                     if (sRemark.Trim().Length < 1) sRemark = "";
                     string sSCode = "";
 
