@@ -106,7 +106,7 @@ namespace ObvaLor
         {
             // The password is percent-encoded by hand because it is placed in the query string.
             // Without this, "+", "&", "#" and the like would split or change the query.
-            password = password.Replace("+", "%2B").Replace(" ", "%20").Replace("/", "%2F").Replace("?", "%3F").Replace("#", "%23").Replace("&", "%26");
+            password = password.Replace("%", "%25").Replace("+", "%2B").Replace(" ", "%20").Replace("/", "%2F").Replace("?", "%3F").Replace("#", "%23").Replace("&", "%26");
             curUsername = username;
             curPassword = password;
             ssername = username;
@@ -557,11 +557,10 @@ namespace ObvaLor
                                         + Convert.ToDecimal((((JValue)ojSub["creditAmt"]).ToString() == "" ? (JToken)"0" : ojSub["creditAmt"]));
                     decimal quantity = Convert.ToDecimal(((JValue)ojSub["quantity"]).ToString() == "" ? (JToken)"0" : ojSub["quantity"]);//数量
                     string summary = Program.TrimTabKey(((JValue)ojSub["summary"]).ToString());
-                    if (((JValue)ojSub["currencyAmt"]).ToString() != "0")
+                    if (((JValue)ojSub["currencyAmt"]).ToString() != "0" && ((JValue)ojSub["currencyAmt"]).ToString() != "")
                     {
                         cost = Convert.ToDecimal(((JValue)ojSub["currencyAmt"]).ToString());
                     }
-                    cost = Convert.ToDecimal(((JValue)ojSub["currencyAmt"]).ToString());
                     if (summary.Trim().Length < 1) summary = "";
                     String newSKMDM = "";
 
@@ -797,7 +796,7 @@ namespace ObvaLor
                 string sKMDM = ((JValue)oJObject["subjectCode"]).ToString().Trim();
                 // The first currency in cyList is used by default. A non-empty currencyCode on the
                 // account itself then overrides it.
-                if (oJObject["cyList"] != null && oJObject["cyList"].ToString() != "")
+                if (oJObject["cyList"] != null && oJObject["cyList"].ToString() != "" && oJObject["cyList"].ToString() != "[]")
                 {
                     JArray oSubAccounts = (JArray)oJObject["cyList"];
                     JObject ojSub = (JObject)oSubAccounts[0];
