@@ -76,7 +76,7 @@ namespace ObvaLor
             curUsername = username;
             curPassword = password;
 
-            string loginurl = Program.IP + "/login?loginname=" + username + "&loginpwd=" + password + "&verifycode=" + verifycode + "&etype=" + iType.ToString();
+            string loginurl = Program.IP + "/login?loginname=" + Uri.EscapeDataString(username) + "&loginpwd=" + Uri.EscapeDataString(password) + "&verifycode=" + verifycode + "&etype=" + iType.ToString();
             string rs;
             try
             {
