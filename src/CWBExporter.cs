@@ -32,7 +32,7 @@ namespace ObvaLor
         {
             curUsername = username;
             curPassword = password;
-            string LoginURL = Program.IP + "/login?webdisplay=0&loginname=" + username + "&loginpwd=" + password + "&verifycode=" + verifycode + "&etype=" +  iType.ToString(); ;
+            string LoginURL = Program.IP + "/login?webdisplay=0&loginname=" + Uri.EscapeDataString(username) + "&loginpwd=" + Uri.EscapeDataString(password) + "&verifycode=" + verifycode + "&etype=" +  iType.ToString(); ;
 
             string str = "";
             try
@@ -398,11 +398,10 @@ namespace ObvaLor
                     string vchNO = bizVoucher["vchNo"].ToString();
                     string var_deb = "0";
                     string var_len = "0";
-                    // These two conversions do not treat an empty string as 0 the way the line
-                    // above does, so an empty debtor or lender value throws and the period fails
-                    // with a data error.
-                    decimal convar_debtor = Convert.ToDecimal(obj["debtor"].ToString());
-                    decimal convar_lender = Convert.ToDecimal(obj["lender"].ToString());
+                    // These two conversions treat an empty string as 0 the way the line above
+                    // does.
+                    decimal convar_debtor = Convert.ToDecimal(obj["debtor"].ToString() == "" ? "0" : obj["debtor"].ToString());
+                    decimal convar_lender = Convert.ToDecimal(obj["lender"].ToString() == "" ? "0" : obj["lender"].ToString());
                     if (!convar_debtor.Equals(decimal.Zero))
                         var_deb = convar_debtor.ToString();
                     if (!convar_lender.Equals(decimal.Zero))
