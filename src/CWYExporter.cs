@@ -50,7 +50,7 @@ namespace ObvaLor
             curUsername = username;
             curPassword = password;
 
-            string url = Program.IP + "/login?loginname=" + username.ToString() + "&loginpwd=" + password.ToString() + "&etype=" + iType.ToString();
+            string url = Program.IP + "/login?loginname=" + Uri.EscapeDataString(username) + "&loginpwd=" + Uri.EscapeDataString(password) + "&etype=" + iType.ToString();
             string strHtml = "";
             try
             {
@@ -755,7 +755,7 @@ namespace ObvaLor
                 string sGD = jObj["VoucherCurrency"].ToString();          //货币代码
                 string sHL = jObj["VoucherExchange"].ToString();          //汇率
                 string sKMDM = jObj["VoucherCode"].ToString().Trim();            //科目代码
-                decimal dbFor = Convert.ToDecimal(jObj["VoucherMoneyFor"].ToString());           //原币金额
+                decimal dbFor = Convert.ToDecimal(jObj["VoucherMoneyFor"].ToString() == "" ? "0" : jObj["VoucherMoneyFor"]);           //原币金额
                 decimal dbResult = Convert.ToDecimal(jObj["VoucherDeMoney"].ToString() == "" ? "0" : jObj["VoucherDeMoney"]);        //借方金额
                 decimal dbLoan = Convert.ToDecimal(jObj["VoucherCrMoney"].ToString() == "" ? "0" : jObj["VoucherCrMoney"]);          //贷方金额
                 decimal dbAmount = Convert.ToDecimal(jObj["VoucherQuantity"].ToString() == "" ? "0" : jObj["VoucherQuantity"]);      //数量
