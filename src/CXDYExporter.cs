@@ -40,7 +40,7 @@ namespace ObvaLor
         {
             curUsername = username;
             curPassword = password;
-            String url = Program.IP + "/login?" + "loginname=" + username + "&loginpwd=" + password + "&etype=" + iType;
+            String url = Program.IP + "/login?" + "loginname=" + Uri.EscapeDataString(username) + "&loginpwd=" + Uri.EscapeDataString(password) + "&etype=" + iType;
             String res = "";
             try
             {
@@ -438,9 +438,9 @@ namespace ObvaLor
                     string sRate = oAcct["FExchangeRate"].ToString();    //汇率
                     decimal iQuantity = 0;
                     decimal iUnitPrice = 0;
-                    if (oAcct.Property("quantity") != null && oAcct.Property("quantity").ToString() != "")
+                    if (oAcct["quantity"] != null && oAcct["quantity"].ToString() != "")
                         iQuantity = Convert.ToDecimal(oAcct["quantity"].ToString()); //数量
-                    if (oAcct.Property("unitPrice") != null && oAcct.Property("unitPrice").ToString() != "")
+                    if (oAcct["unitPrice"] != null && oAcct["unitPrice"].ToString() != "")
                         iUnitPrice = Convert.ToDecimal(oAcct["unitPrice"].ToString()); //单价
                     sTemp = Program.TrimTabKey(oAcct["FExplanation"].ToString()); //摘要
                     // This comparison has no effect.
