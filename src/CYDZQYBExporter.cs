@@ -1026,7 +1026,7 @@ namespace ObvaLor
                     dMoneyFor = Convert.ToDecimal((oJson["beginbalanceFor"].ToString() == "" ? "0.0" : oJson["beginbalanceFor"].ToString()));
                     dMoney = Convert.ToDecimal((oJson["beginbalance"].ToString() == "" ? "0.0" : oJson["beginbalance"].ToString()));
                     dNum = Convert.ToDecimal((oJson["beginbalanceqty"].ToString() == "" ? "0" : oJson["beginbalanceqty"].ToString()));
-                } catch(Exception e) { }
+                } catch(Exception e) { throw; }
 
                 string getDctKMDM = "";
                 if (dctKMDM.TryGetValue(sAcct, out getDctKMDM)) sAcct = dctKMDM[sAcct];
