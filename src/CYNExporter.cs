@@ -37,7 +37,7 @@ namespace ObvaLor
             this.curPassword = password;
             string IP = Program.IP;
 
-            string url = IP + "/login?loginname=" + username + "&loginpwd=" + password + "&etype=" + iType.ToString();
+            string url = IP + "/login?loginname=" + Uri.EscapeDataString(username) + "&loginpwd=" + Uri.EscapeDataString(password) + "&etype=" + iType.ToString();
             string strRtn = "";
             
             
@@ -363,7 +363,7 @@ namespace ObvaLor
                     exchCur = System.Convert.ToDecimal(o["cSljf"].ToString());
 
                 //相关数量
-                if (o["cSldf"].ToString() != "" && o["cSldf"].ToString() != null)
+                if (o["cSldf"].ToString() != "" && o["cSldf"].ToString() != null && exchCur == 0)
                     exchCur = System.Convert.ToDecimal(o["cSldf"].ToString());
 
                 //单价
