@@ -177,7 +177,7 @@ namespace ObvaLor
                     XElement pwd = pr.Element(PASSWORD_TEST);
                     UserName = username.Value;
                     PWD = pwd.Value;
-                    // A name not listed here keeps the exporter chosen for the previous product.
+                    // A name not listed here leaves no exporter, and the product is skipped.
                     switch (productname.Value)
                     {
                         case "账益达":
@@ -285,9 +285,14 @@ namespace ObvaLor
                             AcctNameTest = "唯易";
                             m_acctExporter = new CWYExporter();
                             break;
+                        default:
+                            m_acctExporter = null;
+                            break;
                     }
                     // entno and verifycode are not assigned anywhere in this class, so they stay
                     // empty here.
+                    if (m_acctExporter == null)
+                        continue;
                     string result = m_acctExporter.Login(UserName, PWD, ref lvAcct, entno, verifycode);
 
                     XElement acct = pr.Element(ACCTS_ACCT);
@@ -361,7 +366,7 @@ namespace ObvaLor
                                 //判断账套是否存在不同
                                 for (int count = 0; count < strArray.Count(); count++)
                                 {
-                                    F_EqualityResult = strArray[count].Equals(strArray1[count]);
+                                    F_EqualityResult = count < strArray1.Length && strArray[count].Equals(strArray1[count]);
                                     if (strArray[count].Contains("<ACCTRECORDS>") == true
                                         || strArray[count].Contains("<CURRECORDS>") == true
                                         || strArray[count].Contains("<VOUCHERRECORDS>") == true
@@ -383,7 +388,7 @@ namespace ObvaLor
                                             rhText.Invoke(d, Color.Red,
                                             AcctNameTest + "："+ AcctName + es[g] + "（发现异常）"
                                             + "\n【测试异常位置】：第" + (count + PositioningLine).ToString() + "行"
-                                            + "\n【测试异常内容】：" +  strArray1[count]
+                                            + "\n【测试异常内容】：" +  (count < strArray1.Length ? strArray1[count] : "")
                                             + "\n");
                                         }
                                         else
@@ -391,7 +396,7 @@ namespace ObvaLor
                                             rhText.Invoke(d, Color.Red,
                                             AcctNameTest + "：" + AcctName + "（发现异常）"
                                             + "\n【测试异常位置】：第" + (count + PositioningLine).ToString() + "行"
-                                            + "\n【测试异常内容】：" + strArray1[count]
+                                            + "\n【测试异常内容】：" + (count < strArray1.Length ? strArray1[count] : "")
                                             + "\n");
                                         }
                                         // Once set, this stays false for the rest of the product's
