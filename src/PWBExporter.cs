@@ -38,7 +38,7 @@ namespace ObvaLor
         {
             curUsername = username;
             curPassword = password;
-            string postString = Program.IP + "/login?loginname=" + username + "&loginpwd=" + password + "&etype=" + iType;
+            string postString = Program.IP + "/login?loginname=" + Uri.EscapeDataString(username) + "&loginpwd=" + Uri.EscapeDataString(password) + "&etype=" + iType;
             string sLoginInfo = "";
             try
             {
