@@ -173,9 +173,10 @@ namespace ObvaLor
                 return "辅助核算信息 data";
             }
             str3 = Program.IP + "/getvouchernum?bookid=" + bookId + "&accountid=" + str8 + "&startperiod=" + str6 + "&endperiod=" + str7 + "&etype=" + iType.ToString() + "&username=" + curUsername;
-            // dctVOUCHERITEMS is reset per export, but dctBALITEMS is not reset here and keeps
-            // entries across exports.
+            // dctVOUCHERITEMS and dctBALITEMS are reset per export, so items from a previous
+            // company never leak into this one.
             this.dctVOUCHERITEMS = new Dictionary<string, string>();
+            this.dctBALITEMS = new Dictionary<string, string>();
             try
             {
                 responseStream = client.OpenRead(str3);
@@ -343,7 +344,7 @@ namespace ObvaLor
             // Kept for the export requests, which send the username with every call.
             curUsername = username;
             curPassword = password;
-            string strurl = Program.IP + "/login?loginname=" + username + "&loginpwd=" + password + "&etype=" + iType.ToString();
+            string strurl = Program.IP + "/login?loginname=" + HttpUtility.UrlEncode(username) + "&loginpwd=" + HttpUtility.UrlEncode(password) + "&etype=" + iType.ToString();
             string response = "";
             try
             {
