@@ -37,7 +37,7 @@ namespace ObvaLor
         {
             this.curUsername = username;
             this.curPassword = password;
-            string Url = Program.IP + "/login?webdisplay=0&loginname=" + username + "&loginpwd=" + password + "&verifycode=" + verifycode + "&etype=" + this.iType;
+            string Url = Program.IP + "/login?webdisplay=0&loginname=" + Uri.EscapeDataString(username) + "&loginpwd=" + Uri.EscapeDataString(password) + "&verifycode=" + verifycode + "&etype=" + this.iType;
             string sResponse = "";
             try
             {
@@ -299,11 +299,11 @@ namespace ObvaLor
                     decimal dcAmount = 0;
                     decimal dcQuantity;
                     decimal dcUnitPrice;
-                    if (v_jObject_J.Property("QUANTITY") == null || v_jObject_J.Property("QUANTITY").ToString() == "")
+                    if (v_jObject_J.Property("QUANTITY") == null || v_jObject_J["QUANTITY"].ToString() == "")
                         dcQuantity = 0;
                     else
                         dcQuantity = Convert.ToDecimal(v_jObject_J["QUANTITY"].ToString());
-                    if (v_jObject_J.Property("PRICE") == null || v_jObject_J.Property("PRICE").ToString() == "")
+                    if (v_jObject_J.Property("PRICE") == null || v_jObject_J["PRICE"].ToString() == "")
                         dcUnitPrice = 0;
                     else
                         dcUnitPrice = Convert.ToDecimal(v_jObject_J["PRICE"].ToString());
@@ -327,8 +327,8 @@ namespace ObvaLor
                     string kemu = v_jObject_J["ASUB_CODE"].ToString();
                     string DebitAmount = "0";
                     string CreditAmount = "0";
-                    decimal DebitAmount100 = Convert.ToDecimal(v_jObject_J["DEBIT"].ToString());
-                    decimal CreditAmount100 = Convert.ToDecimal(v_jObject_J["CREDIT"].ToString());
+                    decimal DebitAmount100 = Convert.ToDecimal(v_jObject_J["DEBIT"].ToString() == "" ? "0" : v_jObject_J["DEBIT"].ToString());
+                    decimal CreditAmount100 = Convert.ToDecimal(v_jObject_J["CREDIT"].ToString() == "" ? "0" : v_jObject_J["CREDIT"].ToString());
                     if (DebitAmount100 != 0) DebitAmount = DebitAmount100.ToString();
                     if (CreditAmount100 != 0) CreditAmount = CreditAmount100.ToString();
                     Program.AppendXMLNode(xmldoc, root, "VOUCHER",
@@ -508,7 +508,7 @@ namespace ObvaLor
         public string ExportOneAcct(string userId, string bookId, string AcctName, string extInfo = "")
         {
             //账套基本信息
-            string url = Program.IP + "/getacct?bookid=" + userId + "&username=" + this.curUsername + "&password=" + this.curPassword + "&etype=" + this.iType + "&appasid=" + bookId;
+            string url = Program.IP + "/getacct?bookid=" + userId + "&username=" + Uri.EscapeDataString(this.curUsername) + "&password=" + Uri.EscapeDataString(this.curPassword) + "&etype=" + this.iType + "&appasid=" + bookId;
             System.Net.WebClient wc = new System.Net.WebClient();
             wc.BaseAddress = url;
             wc.Encoding = Encoding.UTF8;
@@ -689,6 +689,7 @@ namespace ObvaLor
                     {
                         continue;
                     }
+                    if (tmpjr == null) continue;
                     AppendVoucherToXML(AcctName, tmpjr, iCurMonth);
                 }
                 catch (Exception)
