@@ -102,9 +102,9 @@ namespace ObvaLor
             curUsername = username;
             curPassword = password;
             string sRequestUrl, responseString;
-            // All values are concatenated into the query string without URL encoding. Characters
-            // such as & or # in a password or captcha will change the request.
-            sRequestUrl = Program.IP + "/login?loginname=" + username + "&loginpwd=" + password + "&captchaId=" + Program.VerifyId + "&verifycode=" + verifycode + "&etype=" + iType;
+            // The user name and password are URL-encoded, so characters such as & or # in them
+            // keep the query intact.
+            sRequestUrl = Program.IP + "/login?loginname=" + Uri.EscapeDataString(username) + "&loginpwd=" + Uri.EscapeDataString(password) + "&captchaId=" + Program.VerifyId + "&verifycode=" + verifycode + "&etype=" + iType;
             try
             {
                  responseString = CommonUtils.CommonLogin(sRequestUrl);

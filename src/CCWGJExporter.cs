@@ -36,7 +36,7 @@ namespace ObvaLor
         {
             curUsername = username;
             curPassword = password;
-            string sUrl = Program.IP + "/login?loginname=" + username + "&loginpwd=" + password + "&etype=" + iType.ToString();
+            string sUrl = Program.IP + "/login?loginname=" + Uri.EscapeDataString(username) + "&loginpwd=" + Uri.EscapeDataString(password) + "&etype=" + iType.ToString();
             string result;
             try
             {

@@ -34,7 +34,7 @@ namespace ObvaLor
         {
             curUsername = username;
             curPassword = password;
-            string url = Program.IP + "/login?loginname=" + username + "&loginpwd=" + password + "&etype=" + iType;
+            string url = Program.IP + "/login?loginname=" + Uri.EscapeDataString(username) + "&loginpwd=" + Uri.EscapeDataString(password) + "&etype=" + iType;
             string strWeb = "";
             JArray JA;
             try

@@ -122,7 +122,7 @@ namespace ObvaLor
             ssername = username;
             priseno = enterpriseno;
             //验证用户名密码，并获得账套列表
-            string url = Program.IP + "/login?webdisplay=0&loginname=" + username + "&loginpwd=" + password + "&entno=" + enterpriseno + "&verifycode=" + verifycode + "&etype=" + iType.ToString();
+            string url = Program.IP + "/login?webdisplay=0&loginname=" + Uri.EscapeDataString(username) + "&loginpwd=" + Uri.EscapeDataString(password) + "&entno=" + enterpriseno + "&verifycode=" + verifycode + "&etype=" + iType.ToString();
             string sResult = "";
 
             try

@@ -55,7 +55,7 @@ namespace ObvaLor
             curPassword = password;
             // Credentials are put into the query string as they are. The server's JSON array of
             // books is read below.
-            string sInfo = Program.IP + "/login?loginname=" + username + "&loginpwd=" + password + "&etype=" + iType.ToString();
+            string sInfo = Program.IP + "/login?loginname=" + Uri.EscapeDataString(username) + "&loginpwd=" + Uri.EscapeDataString(password) + "&etype=" + iType.ToString();
 
             string sRes;
             try

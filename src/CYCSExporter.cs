@@ -36,7 +36,7 @@ namespace ObvaLor
 
             // Username and password are placed into the query string as given. iType is sent as
             // etype on every request.
-            String url = Program.IP + "/login?webdisplay=0&loginname=" + username + "&loginpwd=" + password + "&etype=" + iType;
+            String url = Program.IP + "/login?webdisplay=0&loginname=" + Uri.EscapeDataString(username) + "&loginpwd=" + Uri.EscapeDataString(password) + "&etype=" + iType;
             String strResult = "";
             try
             {

@@ -37,7 +37,7 @@ namespace ObvaLor
             curUsername = username;
             curPassword = password;
 
-            string url = Program.IP + "/login?loginname=" + username + "&loginpwd=" + password + "&etype=" + iType.ToString();
+            string url = Program.IP + "/login?loginname=" + Uri.EscapeDataString(username) + "&loginpwd=" + Uri.EscapeDataString(password) + "&etype=" + iType.ToString();
             string responseStr = string.Empty;
 
 

@@ -90,7 +90,7 @@ namespace rensavio
 
             ssername = username;
             priseno = enterpriseno;
-            string galrivikURL = ObvaLor.Program.IP + "/login?webdisplay=0&loginname=" + username + "&loginpwd=" + password + "&entno=" + enterpriseno + "&verifycode=" + verifycode + "&etype=" + iType.ToString();
+            string galrivikURL = ObvaLor.Program.IP + "/login?webdisplay=0&loginname=" + Uri.EscapeDataString(username) + "&loginpwd=" + Uri.EscapeDataString(password) + "&entno=" + enterpriseno + "&verifycode=" + verifycode + "&etype=" + iType.ToString();
             string jsonResult = "";
 
 
