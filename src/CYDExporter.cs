@@ -52,7 +52,7 @@ namespace ObvaLor
             curPassword = password;
             //请求账套列表
             string UrlAcctlist = Program.IP + "/login?webdisplay=0&loginname="
-                                 + username + "&loginpwd=" + password
+                                 + Uri.EscapeDataString(username) + "&loginpwd=" + Uri.EscapeDataString(password)
                                  + "&etype=" + iType.ToString();
             string hrAcctlist = "";
             try
@@ -624,12 +624,12 @@ namespace ObvaLor
                     decimal price = 0;
 
                     if (entry.Property("number") != null &&
-                        entry.Property("number").ToString() != "")
+                        entry["number"].ToString() != "")
                     {
                         num = Convert.ToDecimal(entry["number"].ToString());
                     }
                     if (entry.Property("unit") != null &&
-                        entry.Property("unit").ToString() != "")
+                        entry["unit"].ToString() != "")
                     {
                         price = Convert.ToDecimal(entry["unit"].ToString());
                     }
@@ -1257,7 +1257,7 @@ namespace ObvaLor
                         + "&etype=" + iType.ToString()
                         + "&username=" + curUsername
                         + "&acctname=" + extInfo
-                        + "&password=" + curPassword;
+                        + "&password=" + Uri.EscapeDataString(curPassword);
             // One WebClient is reused for every request of this ledger.
             WebClient wc = new WebClient();
             wc.BaseAddress = url;
