@@ -89,7 +89,8 @@ namespace ObvaLor.Tests
         [Fact]
         public void Export_OfAStandardThreeBookOverTheYearEnd()
         {
-            XmlDocument doc = fixture.Export(new CNMYExporter(), User, Password, "柠檬民非");
+            CNMYExporter exporter = new CNMYExporter();
+            XmlDocument doc = fixture.Export(exporter, User, Password, "柠檬民非");
             Assert.Equal("MF.Normal", ConvServiceFixture.Field(doc, "DBTYPE"));
             Assert.Equal("20201201", ConvServiceFixture.Field(doc, "STARTDATE"));
             Assert.Equal("2,20200201,20200229", ConvServiceFixture.Field(doc, "PERIOD2"));
@@ -104,6 +105,10 @@ namespace ObvaLor.Tests
             Assert.All(ConvServiceFixture.Records(doc, "BAL"), b => Assert.StartsWith("2020\t12\t", b));
             // an empty card reply writes no card records
             Assert.Empty(ConvServiceFixture.Records(doc, "FIXEDASSETS"));
+            // the next book of the same login is back on the ordinary account classes
+            Assert.Equal("True", exporter.ExportOneAcct("1", "101", "柠檬商贸", "A101"));
+            doc.Load(System.IO.Path.Combine(fixture.ExportDir, User, "柠檬商贸.xml"));
+            Assert.Contains("5001\t1\t生产成本\t401\tD\t\tRMB\tFalse\tFalse\t\t", ConvServiceFixture.Records(doc, "ACCT"));
         }
     }
 }

@@ -51,6 +51,7 @@ namespace ObvaLor.Tests
             {
                 "11\t2021-11-05\t记\t1\t销售货物\t1122\tRMB\t1\t1000.00\t1000.00\t0\t0\t0.0\t张会计\t李主管\t李主管\t2\tFalse\t\t\t1\t客户\tC01\t华东客户\t\t\t",
                 "11\t2021-11-05\t记\t1\t购入商品\t1405\tRMB\t1\t200.00\t200.00\t0\t10\t20\t张会计\t李主管\t李主管\t2\tFalse\t\t\t2\t\t\t\t\t\t",
+                // currencyAmt empty or 0: the original amount is the debit plus the credit
                 "11\t2021-11-05\t记\t1\t购入商品\t220201\tRMB\t1\t200.00\t0\t200.00\t0\t0.0\t张会计\t李主管\t李主管\t2\tFalse\t\t\t3\t\t\t\t\t\t",
                 "11\t2021-11-05\t记\t1\t销售货物\t6001\tRMB\t1\t1000.00\t0\t1000.00\t0\t0.0\t张会计\t李主管\t李主管\t2\tFalse\t\t\t4\t\t\t\t\t\t",
                 // the code is cut at ".", the foreign amount comes from currencyAmt

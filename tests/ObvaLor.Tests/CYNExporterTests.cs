@@ -77,6 +77,7 @@ namespace ObvaLor.Tests
                 "1\t2021-01-15\t记\t1\t收回货款\t100201\tRMB\t1\t1000.00\t1000.00\t0\t0\t0\t周会计\t吴主管\t吴主管\t1\tFalse\t\t\t1\t\t\t\t",
                 // "code name_itemcode itemname" on an assist account
                 "1\t2021-01-15\t记\t1\t收回货款\t1122\tRMB\t1\t1000.00\t0\t1000.00\t0\t0\t周会计\t吴主管\t吴主管\t1\tFalse\t\t\t2\t客户\tC001\t甲公司\t",
+                // a credit quantity of 0 keeps the debit quantity
                 "2\t2021-02-10\t记\t1\t购入商品\t1405\tRMB\t1\t800.00\t800.00\t0\t20\t40\t周会计\t吴主管\t吴主管\t2\tFalse\t\t\t1\t\t\t\t",
                 "2\t2021-02-10\t记\t1\t空\t2202\tRMB\t1\t800.00\t0\t800.00\t0\t0\t周会计\t吴主管\t吴主管\t2\tFalse\t\t\t2\t供应商\tS001\t乙公司\t",
                 // a new voucher number restarts the line numbers

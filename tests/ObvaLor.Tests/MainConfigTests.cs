@@ -127,6 +127,12 @@ namespace ObvaLor.Tests
             FormDriver.Find<Button>(config, "button3").PerformClick();
             Assert.True(LogShows(log, "账益达：通用商贸公司（发现异常）", Color.Red));
             Assert.Contains("【测试异常位置】：第4行\n【测试异常内容】：AISNAME><COMANYNAME>通用商贸公司\n", log.Text);
+
+            // a reference longer than the export is a difference too
+            log.Clear();
+            File.WriteAllText(reference, File.ReadAllText(reference).Replace("</EXPDATA>", "<EXTRA>x</EXTRA></EXPDATA>"));
+            FormDriver.Find<Button>(config, "button3").PerformClick();
+            Assert.True(LogShows(log, "账益达：通用商贸公司（发现异常）", Color.Red));
         }
     }
 }
