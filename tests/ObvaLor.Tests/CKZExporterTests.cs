@@ -26,6 +26,9 @@ namespace ObvaLor.Tests
             Assert.Equal("", new CKZExporter().Login("kz_user", "kz_pass", ref lv, "", ""));
             Assert.Equal(new[] { "K1|1|快账测试公司|KU1|202101", "K2|2|快账二号公司|KU1|202102" },
                 lv.Items.Cast<ListViewItem>().Select(i => string.Join("|", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text))));
+            // a password with the signs of a query arrives whole (a refusal's message box is closed)
+            using (new FormDriver().On(f => true, f => f.Close()))
+                Assert.Equal("", new CKZExporter().Login("kz_sign", "k&z#+ %1", ref lv, "", ""));
         }
 
         [Fact]
