@@ -1108,7 +1108,7 @@ namespace ObvaLor
                 // 开始折旧日期
                 string startDepreciationDate = ele["FixedBeginDepraciation"].ToString();
                 // 已计提月份
-                string yearder = ele["FixedPeriods"].ToString();
+                string sFixedPeriods = ele["FixedPeriods"].ToString();
                 // 月折旧额（元）
                 string ydjje = ele["FixedMonthDepraciation"].ToString();
 
@@ -1122,9 +1122,9 @@ namespace ObvaLor
                 {
                     DepartName = "空";
                 }
-                if (yearder == "")
+                if (sFixedPeriods == "")
                 {
-                    yearder = "0";
+                    sFixedPeriods = "0";
                 }
                 // The field order must match Program.FIXEDASSETSRFIELD. The usable-years column is
                 // always empty, and the method is always written as "平均年限法".
@@ -1143,7 +1143,7 @@ namespace ObvaLor
                     DebitSubject + "\t" +                               //折旧(摊销费用)
                     AssetsDebitSubject + "\t" +                               //固定资产贷方科目
                     AuxiliaryOriginalValue.ToString() + "\t" +                               //固定资产原值
-                    yearder + "\t" +                                      //已计提月份
+                    sFixedPeriods + "\t" +                                      //已计提月份
                     startDepreciationDate + "\t" +                                      //开始折旧日期
                     ydjje + "\t" +                                      //月折旧额（元）
                     ""

@@ -143,8 +143,6 @@ namespace ObvaLor
             dctKMFZHS = new Dictionary<string, string>();
             dctCurr = new Dictionary<string, string>();
             dctWBHS = new Dictionary<string, string>();
-            // Filled nowhere in this method.
-            Dictionary<string, int> dctAetherialKMDM = new Dictionary<string, int>();
             for (int i = 0; i < oAccounts.Count; i++)
             {
                 JObject oAccount = (JObject)oAccounts[i];
@@ -569,7 +567,7 @@ namespace ObvaLor
                     string unit = "";
                     string exchangeRate = "";
                     string subAccountDm = "", projectDm = "";
-                    decimal iQuantity = 0, iUnitPrice = 0, iOemAmount = 0, idebit = 0, iCredit = 0, sumamount = 0;
+                    decimal iQuantity = 0, iUnitPrice = 0, iOrigAmount = 0, idebit = 0, iCredit = 0, sumamount = 0;
                     JObject detail = (JObject)details[i];
                     // Line number within the voucher, starting at 1.
                     inumber = inumber + 1;
@@ -643,7 +641,7 @@ namespace ObvaLor
                     strCashier = strAuditer;
                     if (detail.Property("origAmount") != null && detail["origAmount"].ToString() != "")
                     {
-                        iOemAmount = ConvertDec(detail["origAmount"].ToString());
+                        iOrigAmount = ConvertDec(detail["origAmount"].ToString());
                     }
                     if (detail.Property("amountDr") != null && detail["amountDr"].ToString() != "")
                     {
@@ -667,7 +665,7 @@ namespace ObvaLor
                     // non-zero.
                     if (dctWBHS.TryGetValue(kmdm, out strCur))
                     {
-                        sumamount = iOemAmount;
+                        sumamount = iOrigAmount;
                     }
                     else
                     {

@@ -209,7 +209,7 @@ namespace ObvaLor
                 }
                 
                 string sStutus = "使用中";
-                string sRethTr = "";
+                string sCleanDate = "";
                 decimal iMonthDeprAmt = Convert.ToDecimal(oJO["monthDeprAmt"].ToString()==""?"0":oJO["monthDeprAmt"].ToString());
                 decimal iDeprPeriod = Convert.ToDecimal(oJO["deprPeriods"].ToString() == "" ? "0" : oJO["deprPeriods"].ToString());
                 // accountDate is in milliseconds. It is divided by 1000 before being passed to the
@@ -229,12 +229,12 @@ namespace ObvaLor
                     sStutus = "清理";
                     // cleanAcctPeriod is yyyymm: "201905" becomes "2019-05-01". A value shorter
                     // than six characters throws here.
-                    sRethTr = oJO["cleanAcctPeriod"].ToString().Trim().Substring(0, 4) + "-" + oJO["cleanAcctPeriod"].ToString().Trim().Substring(4, 2) + "-01";
+                    sCleanDate = oJO["cleanAcctPeriod"].ToString().Trim().Substring(0, 4) + "-" + oJO["cleanAcctPeriod"].ToString().Trim().Substring(4, 2) + "-01";
                 }
 
                 // The department is always "总部" and the method is always straight-line. Empty
                 // subject codes become a single space.
-                Program.AppendXMLNode(xmldoc, recordsXMLElem, "FIXEDASSETS", oJO["code"].ToString() + "\t" + oJO["name"].ToString() + "\t" + sTypeName + "\t总部\t" + sDate + "\t\t" + sStutus + "\t平均年限法\t" + Program.CNulls(oJO["usePeriods"].ToString(),"0") + "\t" + dyJzl .ToString()+ "\t" + Program.CNulls(oJO["fixAssetSubjCode"].ToString()," ") + "\t" + Program.CNulls(oJO["accuDeprSubjCode"].ToString(), " ") + "\t" + Program.CNulls(oJO["deprChargeSubjCode"].ToString(), " ") + "\t" + Program.CNulls(oJO["orginAmt"].ToString(),"0") + "\t" + iDeprPeriod.ToString() + "\t" + iStartDeprAmt.ToString() + "\t" + iMonthDeprAmt.ToString() + "\t" + sRethTr + "\t");
+                Program.AppendXMLNode(xmldoc, recordsXMLElem, "FIXEDASSETS", oJO["code"].ToString() + "\t" + oJO["name"].ToString() + "\t" + sTypeName + "\t总部\t" + sDate + "\t\t" + sStutus + "\t平均年限法\t" + Program.CNulls(oJO["usePeriods"].ToString(),"0") + "\t" + dyJzl .ToString()+ "\t" + Program.CNulls(oJO["fixAssetSubjCode"].ToString()," ") + "\t" + Program.CNulls(oJO["accuDeprSubjCode"].ToString(), " ") + "\t" + Program.CNulls(oJO["deprChargeSubjCode"].ToString(), " ") + "\t" + Program.CNulls(oJO["orginAmt"].ToString(),"0") + "\t" + iDeprPeriod.ToString() + "\t" + iStartDeprAmt.ToString() + "\t" + iMonthDeprAmt.ToString() + "\t" + sCleanDate + "\t");
             }
 
             currNode.AppendChild(recordsXMLElem);

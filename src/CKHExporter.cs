@@ -222,8 +222,8 @@ namespace ObvaLor
             //利润分配
             Program.AppendXMLNode(xmldoc, root, "EARNDIVACCT", "3104");
             //账套类型
-            string dbToneType = "XQY.Normal";
-            Program.AppendXMLNode(xmldoc, root, "DBTYPE", dbToneType);
+            string dbType = "XQY.Normal";
+            Program.AppendXMLNode(xmldoc, root, "DBTYPE", dbType);
             //账套周期数
             Program.AppendXMLNode(xmldoc, root, "PERIODCOUNT", "12");
             // Gregorian leap rule applied to the start year only: divisible by 400, or by 4 but

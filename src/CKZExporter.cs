@@ -732,7 +732,7 @@ namespace ObvaLor
             {
                 JObject oTmp = (JObject)oAccounts[i];
                 string SubjectName = "";
-                string FZHomogeneity1 = "";
+                string FZItemClass = "";
                 string FZ1 = "";
                 string K1 = "";
                 string SY1 = "";
@@ -778,9 +778,9 @@ namespace ObvaLor
 
                 string VoucherData = oTmp["VoucherData"].ToString();
 
-                // When the subject is not in dctKMFZHS, TryGetValue leaves FZHomogeneity1 null, so
+                // When the subject is not in dctKMFZHS, TryGetValue leaves FZItemClass null, so
                 // the placeholder below is not applied and an empty class column is written.
-                if (dctKMFZHS.TryGetValue(SubjectCode, out FZHomogeneity1))
+                if (dctKMFZHS.TryGetValue(SubjectCode, out FZItemClass))
                 {
                     if (aFZHXID != "")
                         GetAssisItemFromID(aFZHXID, ref dctASSISTITEMS, ref FZ1, ref K1, ref SY1, ref SubjectName);
@@ -790,7 +790,7 @@ namespace ObvaLor
                     // For a subject with auxiliary accounting whose item could not be resolved,
                     // the placeholder code 001 and a name asking the user to edit it are written,
                     // so the row still carries an item.
-                    if ((FZHomogeneity1 != null && FZ1 == "") || (FZHomogeneity1 != null && K1 == ""))
+                    if ((FZItemClass != null && FZ1 == "") || (FZItemClass != null && K1 == ""))
                     {
                         FZ1 = "001";
                         K1 = "空（请修改）";
@@ -798,7 +798,7 @@ namespace ObvaLor
                 }
                 else
                 {
-                    FZHomogeneity1 = "";
+                    FZItemClass = "";
                 }
 
                 // sCurPeriod is yyyymm, and only its month part goes into the period column.
@@ -847,7 +847,7 @@ namespace ObvaLor
                 if (VoucherMoneyFor == 0 && VoucherDeMoney == 0 && VoucherCrMoney == 0)
                 { }
                 else
-                Program.AppendXMLNode(xmldoc, node, "VOUCHER", iMonth + Program.tabKey + VoucherData + Program.tabKey + VoucherWord + Program.tabKey + VoucherNumber + Program.tabKey + VoucherSummary + Program.tabKey + SubjectCode + Program.tabKey + VoucherCurrency + Program.tabKey + VoucherExchange + Program.tabKey + VoucherMoneyFor + Program.tabKey + VoucherDeMoney + Program.tabKey + VoucherCrMoney + Program.tabKey + VoucherQuantity + Program.tabKey + VoucherPrice + Program.tabKey + VoucherPrepare + Program.tabKey + VoucherAudit + Program.tabKey + VoucherCarry + Program.tabKey + VoucherAttached + Program.tabKey + VoucherIsCarry + Program.tabKey + Program.tabKey + Program.tabKey + VoucherEntryNo + Program.tabKey + FZHomogeneity1 + Program.tabKey + FZ1 + Program.tabKey + K1 + Program.tabKey + SY1 + Program.tabKey + SubjectName + Program.tabKey);
+                Program.AppendXMLNode(xmldoc, node, "VOUCHER", iMonth + Program.tabKey + VoucherData + Program.tabKey + VoucherWord + Program.tabKey + VoucherNumber + Program.tabKey + VoucherSummary + Program.tabKey + SubjectCode + Program.tabKey + VoucherCurrency + Program.tabKey + VoucherExchange + Program.tabKey + VoucherMoneyFor + Program.tabKey + VoucherDeMoney + Program.tabKey + VoucherCrMoney + Program.tabKey + VoucherQuantity + Program.tabKey + VoucherPrice + Program.tabKey + VoucherPrepare + Program.tabKey + VoucherAudit + Program.tabKey + VoucherCarry + Program.tabKey + VoucherAttached + Program.tabKey + VoucherIsCarry + Program.tabKey + Program.tabKey + Program.tabKey + VoucherEntryNo + Program.tabKey + FZItemClass + Program.tabKey + FZ1 + Program.tabKey + K1 + Program.tabKey + SY1 + Program.tabKey + SubjectName + Program.tabKey);
             }
             //end for
             xmldoc.Save(GetExportFile(FileName));
@@ -894,7 +894,7 @@ namespace ObvaLor
                 decimal BalanceCrBegin = ((oTmp["BalanceCrBegin"].ToString()) == "" ? 0 : Convert.ToDecimal(oTmp["BalanceCrBegin"]));//本位币期初余额贷方
                 decimal BalanceCrBeginNum = ((oTmp["BalanceCrBeginNum"].ToString()) == "" ? 0 : Convert.ToDecimal(oTmp["BalanceCrBeginNum"]));//期初余额贷方数量
                 string aFZHXID = oTmp["BalanceItemClass"].ToString(); //辅助核算
-                string FZHomogeneity1 = "";
+                string FZItemClass = "";
                 string FZ1 = "";
                 string K1 = "";
                 string SY1 = "";
@@ -908,14 +908,14 @@ namespace ObvaLor
 
                 // The auxiliary item rules are the same as for vouchers, except that here the item
                 // id comes straight from BalanceItemClass.
-                if (dctKMFZHS.TryGetValue(SubjectCode, out FZHomogeneity1))
+                if (dctKMFZHS.TryGetValue(SubjectCode, out FZItemClass))
                 {
                     if (aFZHXID != "")
                         GetAssisItemFromID(aFZHXID, ref dctASSISTITEMS, ref FZ1, ref K1, ref SY1, ref SubjectName);
                 }
                 if (aFZHXID != "")
                 {
-                    if ((FZHomogeneity1 != null && FZ1 == "") || (FZHomogeneity1 != null && K1 == ""))
+                    if ((FZItemClass != null && FZ1 == "") || (FZItemClass != null && K1 == ""))
                     {
                         FZ1 = "001";
                         K1 = "空（请修改）";
@@ -923,10 +923,10 @@ namespace ObvaLor
                 }
                 else
                 {
-                    FZHomogeneity1 = "";
+                    FZItemClass = "";
                 }
-                Program.AppendXMLNode(xmldoc, balanceElem, "BAL", StartYear + Program.tabKey + BeginMonth + Program.tabKey + SubjectCode + Program.tabKey + BalanceCurrency + Program.tabKey + BalanceDeCurrFor + Program.tabKey + BalanceDeCurr + Program.tabKey + BalanceDeCurrNum + Program.tabKey + BalanceCrCurrFor + Program.tabKey + BalanceCrCurr + Program.tabKey + BalanceCrCurrNum + Program.tabKey + BalanceDeEndFor + Program.tabKey + BalanceDeEnd + Program.tabKey + BalanceDeEndNum + Program.tabKey + BalanceCrEndFor + Program.tabKey + BalanceCrEnd + Program.tabKey + BalanceCrEndNum + Program.tabKey + BalanceDeBeginFor + Program.tabKey + BalanceDeBegin + Program.tabKey + BalanceDeBeginNum + Program.tabKey + BalanceCrBeginFor * -1 + Program.tabKey + BalanceCrBegin * -1 + Program.tabKey + BalanceCrBeginNum + Program.tabKey + FZHomogeneity1 + Program.tabKey + FZ1 + Program.tabKey + K1 + Program.tabKey + SY1 + Program.tabKey + SubjectName + Program.tabKey);
-                Program.AppendXMLNode(xmldoc, balanceElem, "BAL", StartYear + Program.tabKey + BeginMonth + Program.tabKey + SubjectCode + Program.tabKey + "*" + Program.tabKey + BalanceDeCurrFor + Program.tabKey + BalanceDeCurr + Program.tabKey + BalanceDeCurrNum + Program.tabKey + BalanceCrCurrFor + Program.tabKey + BalanceCrCurr + Program.tabKey + BalanceCrCurrNum + Program.tabKey + BalanceDeEndFor + Program.tabKey + BalanceDeEnd + Program.tabKey + BalanceDeEndNum + Program.tabKey + BalanceCrEndFor + Program.tabKey + BalanceCrEnd + Program.tabKey + BalanceCrEndNum + Program.tabKey + BalanceDeBeginFor + Program.tabKey + BalanceDeBegin + Program.tabKey + BalanceDeBeginNum + Program.tabKey + BalanceCrBeginFor * -1 + Program.tabKey + BalanceCrBegin * -1 + Program.tabKey + BalanceCrBeginNum + Program.tabKey + FZHomogeneity1 + Program.tabKey + FZ1 + Program.tabKey + K1 + Program.tabKey + SY1 + Program.tabKey + SubjectName + Program.tabKey);
+                Program.AppendXMLNode(xmldoc, balanceElem, "BAL", StartYear + Program.tabKey + BeginMonth + Program.tabKey + SubjectCode + Program.tabKey + BalanceCurrency + Program.tabKey + BalanceDeCurrFor + Program.tabKey + BalanceDeCurr + Program.tabKey + BalanceDeCurrNum + Program.tabKey + BalanceCrCurrFor + Program.tabKey + BalanceCrCurr + Program.tabKey + BalanceCrCurrNum + Program.tabKey + BalanceDeEndFor + Program.tabKey + BalanceDeEnd + Program.tabKey + BalanceDeEndNum + Program.tabKey + BalanceCrEndFor + Program.tabKey + BalanceCrEnd + Program.tabKey + BalanceCrEndNum + Program.tabKey + BalanceDeBeginFor + Program.tabKey + BalanceDeBegin + Program.tabKey + BalanceDeBeginNum + Program.tabKey + BalanceCrBeginFor * -1 + Program.tabKey + BalanceCrBegin * -1 + Program.tabKey + BalanceCrBeginNum + Program.tabKey + FZItemClass + Program.tabKey + FZ1 + Program.tabKey + K1 + Program.tabKey + SY1 + Program.tabKey + SubjectName + Program.tabKey);
+                Program.AppendXMLNode(xmldoc, balanceElem, "BAL", StartYear + Program.tabKey + BeginMonth + Program.tabKey + SubjectCode + Program.tabKey + "*" + Program.tabKey + BalanceDeCurrFor + Program.tabKey + BalanceDeCurr + Program.tabKey + BalanceDeCurrNum + Program.tabKey + BalanceCrCurrFor + Program.tabKey + BalanceCrCurr + Program.tabKey + BalanceCrCurrNum + Program.tabKey + BalanceDeEndFor + Program.tabKey + BalanceDeEnd + Program.tabKey + BalanceDeEndNum + Program.tabKey + BalanceCrEndFor + Program.tabKey + BalanceCrEnd + Program.tabKey + BalanceCrEndNum + Program.tabKey + BalanceDeBeginFor + Program.tabKey + BalanceDeBegin + Program.tabKey + BalanceDeBeginNum + Program.tabKey + BalanceCrBeginFor * -1 + Program.tabKey + BalanceCrBegin * -1 + Program.tabKey + BalanceCrBeginNum + Program.tabKey + FZItemClass + Program.tabKey + FZ1 + Program.tabKey + K1 + Program.tabKey + SY1 + Program.tabKey + SubjectName + Program.tabKey);
             }
             //end for
             node.AppendChild(balanceElem);
@@ -988,7 +988,7 @@ namespace ObvaLor
                 // is kept as it is.
                 if (assetsRatio > 1)
                     assetsRatio = assetsRatio / 100;
-                string prereRatio = assetsRatio.ToString();
+                string residualRatio = assetsRatio.ToString();
                 //资产编号
                 string assetsID = oTmp["FixedNumber"].ToString();
                 string assetsName = Program.TrimTabKey(oTmp["FixedName"].ToString());
@@ -1022,7 +1022,7 @@ namespace ObvaLor
                 // Life must be an integer string, otherwise Int32.Parse throws.
                 double assetsExpires = Int32.Parse(tempLBBH[1]);
                 //原值科目
-                string f_RendorLeft = oTmp["FixedSubjectF"].ToString().Split(' ')[0];
+                string f_AssetLeft = oTmp["FixedSubjectF"].ToString().Split(' ')[0];
                 string f_DeprLeft = oTmp["FixedSubjectD"].ToString().Split(' ')[0];
                 string f_DeprRight = oTmp["FixedSubjectDF"].ToString().Split(' ')[0];
 
@@ -1033,7 +1033,7 @@ namespace ObvaLor
 
                 // The account codes from the category replace the ones read from the card, and
                 // index 4 is used both for the depreciation left and right columns.
-                f_RendorLeft = tempLBBH[3];
+                f_AssetLeft = tempLBBH[3];
                 f_DeprLeft = tempLBBH[4];
                 f_DeprRight = tempLBBH[4];
 
@@ -1058,7 +1058,7 @@ namespace ObvaLor
 
                 Program.AppendXMLNode(xmldoc, fixedassetsElem, "FIXEDASSETS", assetsID + Program.tabKey + assetsName + Program.tabKey + s_ZILB + Program.tabKey + department + Program.tabKey + assetsDate + Program.tabKey
                                                                              + Program.tabKey + assetsStatus + Program.tabKey + assetsWay + Program.tabKey + assetsExpires + Program.tabKey
-                                                                             + prereRatio + Program.tabKey + f_RendorLeft + Program.tabKey + f_DeprLeft + Program.tabKey + f_DeprRight + Program.tabKey
+                                                                             + residualRatio + Program.tabKey + f_AssetLeft + Program.tabKey + f_DeprLeft + Program.tabKey + f_DeprRight + Program.tabKey
                                                                              + current + Program.tabKey + prereCode + Program.tabKey + depreCode + Program.tabKey + deprePeriod + Program.tabKey);
             }
             //end for

@@ -476,7 +476,7 @@ namespace ObvaLor
             
             
             //root EXPDATA
-            string tETP = "XQY.Normal";
+            string sDBType = "XQY.Normal";
             xmlelem = xmldoc.CreateElement("", "EXPDATA", "");
             xmldoc.AppendChild(xmlelem);
             XmlNode nodeExpData = xmldoc.SelectSingleNode("EXPDATA");
@@ -508,11 +508,11 @@ namespace ObvaLor
             Program.AppendXMLNode(xmldoc, nodeExpData, "EARNACCT", "3103");
             Program.AppendXMLNode(xmldoc, nodeExpData, "EARNDIVACCT", "3104");
 
-            Program.AppendXMLNode(xmldoc, nodeExpData, "DBTYPE", tETP);
+            Program.AppendXMLNode(xmldoc, nodeExpData, "DBTYPE", sDBType);
             Program.AppendXMLNode(xmldoc, nodeExpData, "PERIODCOUNT", "12");
             // Gregorian leap-year rule. For example, 2024 gives PERIOD2 "2,20240201,20240229", and
             // 2100 gives the 28th.
-            bool isContainFebz29 = (iYear % 400 == 0 || iYear % 4 == 0 && iYear % 100 != 0);
+            bool isLeapYear = (iYear % 400 == 0 || iYear % 4 == 0 && iYear % 100 != 0);
             // All twelve PERIODn entries use the start year. The month is padded to two digits
             // here, so March becomes "3,20230301,20230331".
             for (int month = 1; month <= 12; month++) {
@@ -528,7 +528,7 @@ namespace ObvaLor
                         Program.AppendXMLNode(xmldoc, nodeExpData, "PERIOD" + month.ToString(), month.ToString() + "," + iYear.ToString() + (month > 9 ? month.ToString() : "0" + month.ToString()) + "01," + iYear.ToString() + (month > 9 ? month.ToString() : "0" + month.ToString()) + "31");
                         break;
                     case 2:
-                        if (isContainFebz29)
+                        if (isLeapYear)
                             Program.AppendXMLNode(xmldoc, nodeExpData, "PERIOD2", "2," + iYear.ToString() + "0201," + iYear.ToString() + "0229");
                         else
                             Program.AppendXMLNode(xmldoc, nodeExpData, "PERIOD2", "2," + iYear.ToString() + "0201," + iYear.ToString() + "0228");

@@ -680,7 +680,7 @@ namespace ObvaLor
                 string assetCost = ((JValue)oAssetSub["costSubjectName"]).ToString().Split(' ')[0];
                 decimal orival = Convert.ToDecimal(((JValue)oAssetSub["originalValue"]).ToString());
                 String freevalue = "0";
-                String alreadyDepArcmt = ((JValue)oAssetSub["totalDepreciate"]).ToString();//计提累计额
+                String alreadyDepAmt = ((JValue)oAssetSub["totalDepreciate"]).ToString();//计提累计额
                 String base1 = ((JValue)oAssetSub["monthDepreciate"]).ToString();// 基数 本月折旧额
 
                 Program.AppendXMLNode(xmldoc, subroot, "FIXEDASSETS",
@@ -699,7 +699,7 @@ namespace ObvaLor
                     + assetCost + "\t"
                     + orival.ToString() + "\t"
                     + freevalue + "\t"
-                    + alreadyDepArcmt + "\t"
+                    + alreadyDepAmt + "\t"
                     + base1 + "\t"
                 );
 
@@ -974,7 +974,7 @@ namespace ObvaLor
         public string ExportOneAcct(string userId, string bookId, string AcctName, string extInfo = "")
         {
             Program.ACCTNAME = AcctName;
-            bool tmps2 = true;
+            bool bRetry = true;
             string url = Program.IP + "/getacct?bookid=" + bookId + "&etype=" + iType.ToString() + "&username=" + curUsername; ;
             WebClient wc = new WebClient();
             wc.BaseAddress = url;
@@ -991,7 +991,7 @@ namespace ObvaLor
             {
                 // Retries the request once after a failure. If the second OpenRead also throws,
                 // the step's error tag is returned.
-                while (tmps2)
+                while (bRetry)
                 {
                     try
                     {
@@ -1004,14 +1004,14 @@ namespace ObvaLor
                             return "账套信息url";
                         }
                         mysreader = new StreamReader(mystream);
-                        tmps2 = false;
+                        bRetry = false;
                     }
                     catch (Exception)
                     {
 
                     }
                 }
-                tmps2 = true;
+                bRetry = true;
 
             }
             //获取账套信息
@@ -1061,7 +1061,7 @@ namespace ObvaLor
             }
             catch (Exception)
             {
-                while (tmps2)
+                while (bRetry)
                 {
                     try
                     {
@@ -1075,7 +1075,7 @@ namespace ObvaLor
                         }
 
                         mysreader = new StreamReader(mystream);
-                        tmps2 = false;
+                        bRetry = false;
                     }
                     catch (Exception)
                     {
@@ -1083,7 +1083,7 @@ namespace ObvaLor
                     }
 
                 }
-                tmps2 = true;
+                bRetry = true;
             }
 
 
@@ -1138,7 +1138,7 @@ namespace ObvaLor
             }
             catch (Exception)
             {
-                while (tmps2)
+                while (bRetry)
                 {
                     try
                     {
@@ -1152,7 +1152,7 @@ namespace ObvaLor
                         }
 
                         mysreader = new StreamReader(mystream);
-                        tmps2 = false;
+                        bRetry = false;
                     }
                     catch (Exception)
                     {
@@ -1160,7 +1160,7 @@ namespace ObvaLor
                     }
 
                 }
-                tmps2 = true;
+                bRetry = true;
             }
 
 
@@ -1213,7 +1213,7 @@ namespace ObvaLor
                 catch (Exception)
                 {
 
-                    while (tmps2)
+                    while (bRetry)
                     {
                         try
                         {
@@ -1227,7 +1227,7 @@ namespace ObvaLor
                             }
 
                             mysreader = new StreamReader(mystream);
-                            tmps2 = false;
+                            bRetry = false;
                         }
                         catch (Exception)
                         {
@@ -1235,7 +1235,7 @@ namespace ObvaLor
                         }
 
                     }
-                    tmps2 = true;
+                    bRetry = true;
 
                 }
 
@@ -1291,7 +1291,7 @@ namespace ObvaLor
             }
             catch (Exception)
             {
-                while (tmps2)
+                while (bRetry)
                 {
                     try
                     {
@@ -1304,7 +1304,7 @@ namespace ObvaLor
                             return "余额信息url";
                         }
                         mysreader = new StreamReader(mystream);
-                        tmps2 = false;
+                        bRetry = false;
                     }
                     catch (Exception)
                     {
@@ -1312,7 +1312,7 @@ namespace ObvaLor
                     }
 
                 }
-                tmps2 = true;
+                bRetry = true;
             }
 
 
@@ -1355,7 +1355,7 @@ namespace ObvaLor
             }
             catch (Exception)
             {
-                while (tmps2)
+                while (bRetry)
                 {
                     try
                     {
@@ -1368,7 +1368,7 @@ namespace ObvaLor
                             return "固定资产类别url";
                         }
                         mysreader = new StreamReader(mystream);
-                        tmps2 = false;
+                        bRetry = false;
                     }
                     catch (Exception)
                     {
@@ -1376,7 +1376,7 @@ namespace ObvaLor
                     }
 
                 }
-                tmps2 = true;
+                bRetry = true;
             }
             try
             {

@@ -1152,7 +1152,7 @@ namespace ObvaLor
                     if (dctFillAcct.TryGetValue(SubjectCode, out txml))
                     {
                         SubjectCode = dctFillAcct[SubjectCode];
-                        for (int iiiiiiiiii = 0; iiiiiiiiii < 8; iiiiiiiiii++)
+                        for (int iHop = 0; iHop < 8; iHop++)
                         {
                             if (dctFillAcct.TryGetValue(SubjectCode, out txml))
                                 SubjectCode = dctFillAcct[SubjectCode];
@@ -1186,7 +1186,7 @@ namespace ObvaLor
             Program.AppendXMLNode(xmldoc, rootm, "BALFIELD", "会计年度,会计期间,科目代码,货币代码,原币本期借方发生额,本位币本期借方发生额,本期借方数量,原币本期贷方发生额,本位币本期贷方发生额,本期贷方数量,原币期末借方余额,本位币期末借方余额,期末借方数量,原币期末贷方余额,本位币期末贷方余额,期末贷方数量,原币期初借方余额,本位币期初借方余额,期初借方数量,原币期初贷方余额,本位币期初贷方余额,期初贷方数量,核算项目类别,核算项目编码,核算项目名称");
             int StartYear = Convert.ToInt32(StartPeriod.ToString().Substring(0, 4));
             int StartMonth = Convert.ToInt32(StartPeriod.ToString().Substring(4, 2));
-            XmlElement rootAppment = xmldoc.CreateElement("BALRECORDS");
+            XmlElement rootBalance = xmldoc.CreateElement("BALRECORDS");
             //余额中出现的科目代码，缺少余额的一级科目，带明细的一级科目
             Dictionary<string, string> dctAccIsLevel1 = new Dictionary<string, string>();
             Dictionary<string, string> dctLevel1 = new Dictionary<string, string>();
@@ -1279,12 +1279,12 @@ namespace ObvaLor
                     // Each balance is written twice: once with its currency and once with "*",
                     // which matches the conversion-method mark in the currency records. Credit
                     // year-opening amounts are negated in both.
-                    Program.AppendXMLNode(xmldoc, rootAppment, "BAL", StartYear + "\t" + StartMonth + "\t" + accountingSubjectCode + "\t" + accountingCurrency + "\t" + AccountingbalanceOpen + "\t" + AccountingbalanceOpenBase + "\t" + AccountingbalanceOpenQuantity + "\t" + AccountingCreditOpen + "\t" + AccountingCreditOpenBase + "\t" + AccountingCreditOpenQuantity + "\t" + AccountingbalanceCurrent + "\t" + AccountingbalanceCurrentBase + "\t" + AccountingbalanceCurrentQuantity + "\t" + AccountingCreditCurrent + "\t" + AccountingCreditCurrentBase + "\t" + AccountingCreditCurrentQuantity + "\t" + AccountingbalanceYearOpen + "\t" + AccountingbalanceYearOpenBase + "\t" + AccountingbalanceYearOpenQuantity + "\t" + (AccountingCreditYearOpen * -1) + "\t" + (AccountingCreditYearOpenBase * -1) + "\t" + AccountingCreditYearOpenQuantity + "\t" + hsType + "\t" + hsTypeCode + "\t" + hsTypeName + "\t" + spec + "\t" + unit + "\t");
-                    Program.AppendXMLNode(xmldoc, rootAppment, "BAL", StartYear + "\t" + StartMonth + "\t" + accountingSubjectCode + "\t*\t" + AccountingbalanceOpen + "\t" + AccountingbalanceOpenBase + "\t" + AccountingbalanceOpenQuantity + "\t" + AccountingCreditOpen + "\t" + AccountingCreditOpenBase + "\t" + AccountingCreditOpenQuantity + "\t" + AccountingbalanceCurrent + "\t" + AccountingbalanceCurrentBase + "\t" + AccountingbalanceCurrentQuantity + "\t" + AccountingCreditCurrent + "\t" + AccountingCreditCurrentBase + "\t" + AccountingCreditCurrentQuantity + "\t" + AccountingbalanceYearOpen + "\t" + AccountingbalanceYearOpenBase + "\t" + AccountingbalanceYearOpenQuantity + "\t" + (AccountingCreditYearOpen * -1) + "\t" + (AccountingCreditYearOpenBase * -1) + "\t" + AccountingCreditYearOpenQuantity + "\t" + hsType + "\t" + hsTypeCode + "\t" + hsTypeName + "\t" + spec + "\t" + unit + "\t");
+                    Program.AppendXMLNode(xmldoc, rootBalance, "BAL", StartYear + "\t" + StartMonth + "\t" + accountingSubjectCode + "\t" + accountingCurrency + "\t" + AccountingbalanceOpen + "\t" + AccountingbalanceOpenBase + "\t" + AccountingbalanceOpenQuantity + "\t" + AccountingCreditOpen + "\t" + AccountingCreditOpenBase + "\t" + AccountingCreditOpenQuantity + "\t" + AccountingbalanceCurrent + "\t" + AccountingbalanceCurrentBase + "\t" + AccountingbalanceCurrentQuantity + "\t" + AccountingCreditCurrent + "\t" + AccountingCreditCurrentBase + "\t" + AccountingCreditCurrentQuantity + "\t" + AccountingbalanceYearOpen + "\t" + AccountingbalanceYearOpenBase + "\t" + AccountingbalanceYearOpenQuantity + "\t" + (AccountingCreditYearOpen * -1) + "\t" + (AccountingCreditYearOpenBase * -1) + "\t" + AccountingCreditYearOpenQuantity + "\t" + hsType + "\t" + hsTypeCode + "\t" + hsTypeName + "\t" + spec + "\t" + unit + "\t");
+                    Program.AppendXMLNode(xmldoc, rootBalance, "BAL", StartYear + "\t" + StartMonth + "\t" + accountingSubjectCode + "\t*\t" + AccountingbalanceOpen + "\t" + AccountingbalanceOpenBase + "\t" + AccountingbalanceOpenQuantity + "\t" + AccountingCreditOpen + "\t" + AccountingCreditOpenBase + "\t" + AccountingCreditOpenQuantity + "\t" + AccountingbalanceCurrent + "\t" + AccountingbalanceCurrentBase + "\t" + AccountingbalanceCurrentQuantity + "\t" + AccountingCreditCurrent + "\t" + AccountingCreditCurrentBase + "\t" + AccountingCreditCurrentQuantity + "\t" + AccountingbalanceYearOpen + "\t" + AccountingbalanceYearOpenBase + "\t" + AccountingbalanceYearOpenQuantity + "\t" + (AccountingCreditYearOpen * -1) + "\t" + (AccountingCreditYearOpenBase * -1) + "\t" + AccountingCreditYearOpenQuantity + "\t" + hsType + "\t" + hsTypeCode + "\t" + hsTypeName + "\t" + spec + "\t" + unit + "\t");
                 }
             }
             #endregion
-            rootm.AppendChild(rootAppment);
+            rootm.AppendChild(rootBalance);
             xmldoc.Save(FilePath + FileName + ".xml");
         }
         #endregion

@@ -472,7 +472,7 @@ namespace ObvaLor
         public string ExportOneAcct(string userId, string bookId, string AcctName, string extInfo = "")
         {
             WebClient webClient = new WebClient();
-            Stream sckratch = null;
+            Stream stream = null;
             StreamReader reader = null;
             string str = "";
             FilePath = MainConfig.FILE_PATH + "\\" + curUsername + "\\";
@@ -484,8 +484,8 @@ namespace ObvaLor
             webClient.Headers.Add(@"Connect_Type", @"application/x-www-form-urlencoded");
             try
             {
-                sckratch = webClient.OpenRead(GetAcctInfoURL);
-                reader = new StreamReader(sckratch);
+                stream = webClient.OpenRead(GetAcctInfoURL);
+                reader = new StreamReader(stream);
                 str = Regex.Unescape((string)(reader.ReadToEnd()));
             }
             catch (Exception ex)
@@ -541,8 +541,8 @@ namespace ObvaLor
             string AcctURL = Program.IP + "/getsubject?bookid=" + bookId + "&etype=" + iType.ToString() + "&username=" + curUsername; ;
             try
             {
-                sckratch = webClient.OpenRead(AcctURL);
-                reader = new StreamReader(sckratch);
+                stream = webClient.OpenRead(AcctURL);
+                reader = new StreamReader(stream);
                 str = Regex.Unescape((string)(reader.ReadToEnd()));
             }
             catch (Exception ex)
@@ -577,8 +577,8 @@ namespace ObvaLor
             dctASSISTITEMS = new Dictionary<string, string>();
             try
             {
-                sckratch = webClient.OpenRead(ASSISTITEMSURL);
-                reader = new StreamReader(sckratch);
+                stream = webClient.OpenRead(ASSISTITEMSURL);
+                reader = new StreamReader(stream);
                 str = Regex.Unescape((string)(reader.ReadToEnd()));
             }
             catch (Exception ex)
@@ -620,8 +620,8 @@ namespace ObvaLor
                 string VoucherURL = Program.IP + "/getvoucher?bookid=" + bookId + "&period=" + month + "&etype=" + iType.ToString() + "&username=" + curUsername;
                 try
                 {
-                    sckratch = webClient.OpenRead(VoucherURL);
-                    reader = new StreamReader(sckratch);
+                    stream = webClient.OpenRead(VoucherURL);
+                    reader = new StreamReader(stream);
                     str = Regex.Unescape((string)(reader.ReadToEnd()));
                 }
                 catch (Exception ex)
@@ -643,11 +643,11 @@ namespace ObvaLor
                 }
             }
             //期初余额
-            string BaflanceURL = Program.IP + "/getbalanceinit?bookid=" + bookId + "&etype=" + iType.ToString() + "&username=" + curUsername; ;
+            string BalanceURL = Program.IP + "/getbalanceinit?bookid=" + bookId + "&etype=" + iType.ToString() + "&username=" + curUsername; ;
             try
             {
-                sckratch = webClient.OpenRead(BaflanceURL);
-                reader = new StreamReader(sckratch);
+                stream = webClient.OpenRead(BalanceURL);
+                reader = new StreamReader(stream);
                 str = Regex.Unescape((string)(reader.ReadToEnd()));
             }
             catch (Exception ex)

@@ -128,12 +128,12 @@ namespace ObvaLor
             priseno = enterpriseno;
 
             string sPostURL = Program.IP + "/login?webdisplay=0&loginname=" + Uri.EscapeDataString(username ?? "") + "&loginpwd=" + Uri.EscapeDataString(password ?? "") + "&entno=" + Uri.EscapeDataString(enterpriseno ?? "") + "&verifycode=" + Uri.EscapeDataString(verifycode ?? "") + "&etype=" + iType.ToString();
-            string returnJoson = "";
+            string returnJson = "";
             JObject jo;
             JArray ja;
             try
             {
-                returnJoson = CommonUtils.CommonLogin(sPostURL);
+                returnJson = CommonUtils.CommonLogin(sPostURL);
             }
             catch (Exception ex)
             {
@@ -143,9 +143,9 @@ namespace ObvaLor
 
             // The service writes " None" for missing values. It is turned into null before
             // parsing.
-            returnJoson = returnJoson.Replace(" None", "null");
+            returnJson = returnJson.Replace(" None", "null");
             // The reply "555" means the service rejected the user name or password.
-            if (returnJoson == "555")
+            if (returnJson == "555")
             {
                 MessageBox.Show("云代账账号密码不正确");
                 return "LoginFail";
@@ -153,7 +153,7 @@ namespace ObvaLor
             jo = null;
             ja = null;
 
-            jo = (JObject)JsonConvert.DeserializeObject(returnJoson);
+            jo = (JObject)JsonConvert.DeserializeObject(returnJson);
             ja = (JArray)jo["list"];
 
             bVer20 = false;

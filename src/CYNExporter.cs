@@ -582,7 +582,7 @@ namespace ObvaLor
                 string sUse = "公司";
 
                 DateTime cDate = System.Convert.ToDateTime(o["FBuyDate"]);
-                string cBuyDateal = string.Format("{0:yyyy-MM-dd}", cDate);
+                string cBuyDate = string.Format("{0:yyyy-MM-dd}", cDate);
 
                 string cUse = o["FStatus"].ToString();
                 double dUsYear = int.Parse(o["FTotalMonth"].ToString());
@@ -610,7 +610,7 @@ namespace ObvaLor
                     + cardName + "\t"
                     + type + "\t"
                     + sUse + "\t"
-                    + cBuyDateal + "\t"
+                    + cBuyDate + "\t"
                     + "" + "\t"
                     + cUse + "\t"
                     + "平均年限法" + "\t"

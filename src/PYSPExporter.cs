@@ -773,8 +773,8 @@ namespace ObvaLor
             Program.AppendXMLNode(xmldoc, root, "VOUCHERFIELD", "期间,凭证日期,凭证字,凭证号,摘要,科目代码,货币代码,汇率,原币金额,借方金额,贷方金额,数量,单价,"
               + "制单人,审核人,过账人,附单据数,是否已过账,结算方式,结算号,"
               + "分录号,核算项目类别,核算项目编码,核算项目名称");
-            XmlElement amowRec = xmldoc.CreateElement("VOUCHERRECORDS");
-            root.AppendChild(amowRec);
+            XmlElement voucherRecords = xmldoc.CreateElement("VOUCHERRECORDS");
+            root.AppendChild(voucherRecords);
             xmldoc.Save(FilePath + FileName + ".xml");
         }
 

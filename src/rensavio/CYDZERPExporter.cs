@@ -318,11 +318,11 @@ namespace rensavio
                 }
                 if (iThisLevel > iMaxLevel) iMaxLevel = iThisLevel;
                 int ilen = sfullnum.Trim().Length;
-                int ipextlen = 0;
-                dic.TryGetValue(iThisLevel, out ipextlen);
+                int iStoredLen = 0;
+                dic.TryGetValue(iThisLevel, out iStoredLen);
                 // Zero from TryGetValue means the level has not been seen yet, so the first length
                 // is always stored.
-                if (ipextlen == 0 || ilen > ipextlen)
+                if (iStoredLen == 0 || ilen > iStoredLen)
                 {
                     dic[iThisLevel] = ilen;
                 }
