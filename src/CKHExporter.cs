@@ -601,13 +601,13 @@ namespace ObvaLor
                 string buyDateStr = buyDate.Substring(0, 4) + "-" + buyDate.Substring(4, 2) + "-01";
                 string useStatus = "正常";
                 double useMonths = int.Parse(jo["useMonth"].ToString());
-                string accumSubCode = "1601";
-                string accumSubName = jo["deductSubject"]["code"].ToString();
+                string assetSubCode = "1601";
+                string deprSubCode = jo["deductSubject"]["code"].ToString();
                 string workSubCode = jo["costSubject"]["code"].ToString();
                 decimal origValue= Convert.ToDecimal(jo["originAmount"]);
-                string origValueStr = jo["initAmount"].ToString();
-                string curr = "0";
-                string accumValue = jo["reduceAmount"].ToString();
+                string beginAccumDepr = jo["initAmount"].ToString();
+                string deprPeriods = "0";
+                string monthDepr = jo["reduceAmount"].ToString();
                 string remainType = "平均年限法";
                 if (jo["methodType"].ToString() == "ONCE_DEDUCE")remainType = "一次性折旧";
                 if (jo["methodType"].ToString() == "NO_DEDUCE")remainType = "不折旧";
@@ -615,9 +615,9 @@ namespace ObvaLor
                 Program.AppendXMLNode(xmldoc, NewFARNode, "FIXEDASSETS",
                         code2 + "\t" + summary + "\t" + typeName + "\t" + custodian + "\t" +
                         buyDateStr + "\t" + "" + "\t" + useStatus + "\t" + remainType + "\t" +
-                        useMonths.ToString() + "\t" + remainRateStr + "\t" + accumSubCode + "\t" + accumSubName + "\t" + workSubCode +
+                        useMonths.ToString() + "\t" + remainRateStr + "\t" + assetSubCode + "\t" + deprSubCode + "\t" + workSubCode +
                         "\t" + origValue.ToString() + "\t"
-                        + curr + "\t" + origValueStr + "\t" + accumValue + "\t");
+                        + deprPeriods + "\t" + beginAccumDepr + "\t" + monthDepr + "\t");
                 typeArray["assetsType"] = typeKey;
                 typeArray["typeName"] = typeName;
                 typeArray["remainType"] = remainType;

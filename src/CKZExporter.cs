@@ -1027,9 +1027,9 @@ namespace ObvaLor
                 string f_DeprRight = oTmp["FixedSubjectDF"].ToString().Split(' ')[0];
 
                 decimal current = Convert.ToDecimal(oTmp["FixedOriginal"]);  //变动前金额
-                string depreCode = oTmp["FixedBeginDepraciation"].ToString();//已计提折旧金额
-                string prereCode = oTmp["FixedPeriods"].ToString();       //折旧总月数
-                string deprePeriod = oTmp["FixedMonthDepraciation"].ToString();//月折旧额
+                string beginDepreciation = oTmp["FixedBeginDepraciation"].ToString();//已计提折旧金额
+                string fixedPeriods = oTmp["FixedPeriods"].ToString();       //折旧总月数
+                string monthDepreciation = oTmp["FixedMonthDepraciation"].ToString();//月折旧额
 
                 // The account codes from the category replace the ones read from the card, and
                 // index 4 is used both for the depreciation left and right columns.
@@ -1047,19 +1047,19 @@ namespace ObvaLor
                 {
                     department = "空";
                 }
-                if(prereCode == "")
+                if(fixedPeriods == "")
                 {
-                    prereCode = "0";
+                    fixedPeriods = "0";
                 }
-                if(deprePeriod == "")
+                if(monthDepreciation == "")
                 {
-                    deprePeriod = "0";
+                    monthDepreciation = "0";
                 }
 
                 Program.AppendXMLNode(xmldoc, fixedassetsElem, "FIXEDASSETS", assetsID + Program.tabKey + assetsName + Program.tabKey + s_ZILB + Program.tabKey + department + Program.tabKey + assetsDate + Program.tabKey
                                                                              + Program.tabKey + assetsStatus + Program.tabKey + assetsWay + Program.tabKey + assetsExpires + Program.tabKey
                                                                              + residualRatio + Program.tabKey + f_AssetLeft + Program.tabKey + f_DeprLeft + Program.tabKey + f_DeprRight + Program.tabKey
-                                                                             + current + Program.tabKey + prereCode + Program.tabKey + depreCode + Program.tabKey + deprePeriod + Program.tabKey);
+                                                                             + current + Program.tabKey + fixedPeriods + Program.tabKey + beginDepreciation + Program.tabKey + monthDepreciation + Program.tabKey);
             }
             //end for
             node.AppendChild(fixedassetsElem);

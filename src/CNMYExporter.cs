@@ -1013,10 +1013,10 @@ namespace ObvaLor
             System.IO.StreamReader sr = null;
             string StatementResult = string.Empty;
             JObject parsedData;
-            int StartPeriod = 0;
             int CurPeriod = 0;
-            int StartPeriod1 = 0;
-            int CurPeriod1 = 0;
+            int CurYear = 0;
+            int StartPeriod = 0;
+            int StartMonth = 0;
             int StartYear = 0;
             string strActiveAccountPeriod = string.Empty;
             try
@@ -1037,17 +1037,17 @@ namespace ObvaLor
                 parsedData = (JObject)JsonConvert.DeserializeObject(StatementResult);//这里异常，没有账套数据时，会返回0
                 string accounting = parsedData["accounting"].ToString();
                 strActiveAccountPeriod = parsedData["endPeriod"].ToString();
-                // StartPeriod ends up as the current date in yyyymm form, and StartPeriod1 as the
+                // CurPeriod ends up as the current date in yyyymm form, and StartPeriod as the
                 // start date in yyyymm form. For example, startdate 2015-07-01 and currentdate
                 // 2016-02-10 give 201507 and 201602.
-                CurPeriod = Convert.ToDateTime(parsedData["currentdate"].ToString()).Year;
-                StartPeriod = Convert.ToDateTime(parsedData["currentdate"].ToString()).Month;
-                StartPeriod = CurPeriod * 100 + StartPeriod;
+                CurYear = Convert.ToDateTime(parsedData["currentdate"].ToString()).Year;
+                CurPeriod = Convert.ToDateTime(parsedData["currentdate"].ToString()).Month;
+                CurPeriod = CurYear * 100 + CurPeriod;
                 StartYear = Convert.ToDateTime(parsedData["startdate"].ToString()).Year;
-                CurPeriod1 = Convert.ToDateTime(parsedData["startdate"].ToString()).Month;//取起始月，一般账套启用月
-                StartPeriod1 = StartYear * 100 + CurPeriod1;
+                StartMonth = Convert.ToDateTime(parsedData["startdate"].ToString()).Month;//取起始月，一般账套启用月
+                StartPeriod = StartYear * 100 + StartMonth;
                 // The file is created here, so every later stage reloads an existing file.
-                CreateExportXMLFile(AcctName, accounting, StartPeriod1, StartPeriod);
+                CreateExportXMLFile(AcctName, accounting, StartPeriod, CurPeriod);
             }
             catch (System.Exception)
             {
@@ -1247,7 +1247,7 @@ namespace ObvaLor
             // Periods run as yyyymm integers from the start period to the current one. When the
             // month reaches 13, i jumps to January of the next year, for example 201513 becomes
             // 201601.
-            for (int i = StartPeriod1; i <= StartPeriod; i++)
+            for (int i = StartPeriod; i <= CurPeriod; i++)
             {
                 int yy = Convert.ToInt32(i.ToString().Substring(0, 4));
                 int mm = Convert.ToInt32(i.ToString().Substring(4, 2));
@@ -1315,7 +1315,7 @@ namespace ObvaLor
             try
             {
                 jA2 = (JArray)JsonConvert.DeserializeObject(StatementResult);
-                AppendInitBalanceToXML(AcctName, jA2, StartPeriod1);
+                AppendInitBalanceToXML(AcctName, jA2, StartPeriod);
             }
             catch (System.Exception)
             {
@@ -1339,7 +1339,7 @@ namespace ObvaLor
                 jA2 = (JArray)JsonConvert.DeserializeObject(StatementResult);
                 // Runs after the local-currency balances. Its rows go into the same BALRECORDS
                 // element.
-                AppendInitBalanceToXMLUSD(AcctName, jA2, StartPeriod1);
+                AppendInitBalanceToXMLUSD(AcctName, jA2, StartPeriod);
             }
             catch (System.Exception)
             {

@@ -1074,9 +1074,9 @@ namespace ObvaLor
                 string SubjectD = row["FixedSubjectD"].ToString().Split(' ')[0];
                 string SubjectDF = row["FixedSubjectDF"].ToString().Split(' ')[0];
                 decimal fixedOriginal = Convert.ToDecimal(row["FixedOriginal"]);
-                string fixedMonthDepraciation = row["FixedBeginDepraciation"].ToString();
-                string fixedTotalDepraciation = row["FixedPeriods"].ToString();
-                string fixedPeriods = row["FixedMonthDepraciation"].ToString();
+                string fixedBeginDepraciation = row["FixedBeginDepraciation"].ToString();
+                string fixedPeriods = row["FixedPeriods"].ToString();
+                string fixedMonthDepraciation = row["FixedMonthDepraciation"].ToString();
                 // The subjects read from the row are replaced by the codes collected from the
                 // subject list. The depreciation-expense column gets the fixed-asset code too.
                 SubjectF = dctACCTNAME["固定资产"];
@@ -1091,9 +1091,9 @@ namespace ObvaLor
                 {
                     FixedDepartment = "空";
                 }
-                if (fixedTotalDepraciation == "")
+                if (fixedPeriods == "")
                 {
-                    fixedTotalDepraciation = "0";
+                    fixedPeriods = "0";
                 }
                 //资产编码 资产名称 资产分类 部门　使用日期         停用日期    折旧类型      平均年限法使用年限数 折旧率   
                 //原值 本月折旧 累计折旧  净值  已使用月份  科目编码  科目名称  核算项目编码  核算项目名称
@@ -1101,8 +1101,8 @@ namespace ObvaLor
                                     fixedNumber + "\t" + fixedName + "\t" + fixedType + "\t" + FixedDepartment
                                 + "\t" + FixedBeginData + "\t" + "" + "\t" + FixedState + "\t" + "平均年限法"
                                 + "\t" + fixedDeadline + "\t" + fixedRatio + "\t" + SubjectF + "\t" + SubjectD
-                                + "\t" + SubjectDF + "\t" + fixedOriginal + "\t" + fixedTotalDepraciation + "\t" + fixedMonthDepraciation
-                                + "\t" + fixedPeriods + "\t");
+                                + "\t" + SubjectDF + "\t" + fixedOriginal + "\t" + fixedPeriods + "\t" + fixedBeginDepraciation
+                                + "\t" + fixedMonthDepraciation + "\t");
             }
             xmlMainNode.AppendChild(ClassElement);
             this.xmldoc.Save(this.FilePath + FileName + ".xml");

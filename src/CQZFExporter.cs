@@ -184,8 +184,8 @@ namespace ObvaLor
             string responseString = "";
             // extarr is split but never read below.
             string[] extarr = extInfo.Split('\t');
-            string q_s_year = "";
             string q_s_month = "";
+            string q_s_year = "";
             string q_e_month = "";
             string q_e_year = "";
 
@@ -222,25 +222,24 @@ namespace ObvaLor
             {
                 JArray jdata = JArray.Parse(responseString);
                 var jobAcctInfo = (JObject)jdata[0];
-                // Despite their names, q_s_year takes characters 4-5 (the month) and q_s_month
-                // takes characters 0-3 (the year) of a yyyyMM value. Lines 183-184 undo the swap:
+                // q_s_year takes characters 0-3 and q_s_month characters 4-5 of a yyyyMM value:
                 // "202103" gives startYear 2021 and startMonth 3.
                 if (isHistoryData)
                 {
-                    q_s_year = jobAcctInfo["AcctStartData"].ToString().Substring(4, 2);
-                    q_s_month = jobAcctInfo["AcctStartData"].ToString().Substring(0, 4);
+                    q_s_month = jobAcctInfo["AcctStartData"].ToString().Substring(4, 2);
+                    q_s_year = jobAcctInfo["AcctStartData"].ToString().Substring(0, 4);
                 }
                 else
                 {
-                    q_s_year = jobAcctInfo["AcctStartPeriod"].ToString().Substring(4, 2);
-                    q_s_month = jobAcctInfo["AcctStartPeriod"].ToString().Substring(0, 4);
+                    q_s_month = jobAcctInfo["AcctStartPeriod"].ToString().Substring(4, 2);
+                    q_s_year = jobAcctInfo["AcctStartPeriod"].ToString().Substring(0, 4);
                 }
 
                 q_e_month = jobAcctInfo["AcctCurrentData"].ToString().Substring(4, 2);
                 q_e_year = jobAcctInfo["AcctCurrentData"].ToString().Substring(0, 4);
 
-                startYear = Convert.ToInt32(q_s_month);
-                startMonth = Convert.ToInt32(q_s_year);
+                startYear = Convert.ToInt32(q_s_year);
+                startMonth = Convert.ToInt32(q_s_month);
                 curYear = Convert.ToInt32(q_e_year);
                 curMonth = Convert.ToInt32(q_e_month);
                 // Periods are the integer yyyyMM. Example: 2021 and 3 give 202103, which the
@@ -581,7 +580,7 @@ namespace ObvaLor
                 // this account's own part, and the widest one seen sets the width of that level.
                 int sublvlen = joTag["SubjectCode"].ToString().Split('.')[iLevel - 1].Length;
                 // This assumes that no level appears before a shallower one in the input.
-                // Otherwise dctLevel[iLevel] would not exist yet at line 494.
+                // Otherwise dctLevel[iLevel] would not exist yet where its width is compared.
                 if (iLevel > iMaxLevel)
                 {
                     iMaxLevel = iLevel;
@@ -921,10 +920,8 @@ namespace ObvaLor
             for (int i = 0,detailcount=0; i < oAccounts.Count; i++)
             {
                 JObject joTag = (JObject)(oAccounts[i]);
-                // VoucherWord holds the summary text and VoucherNo the voucher word. The two are
-                // written out under those swapped names.
-                string VoucherWord = joTag["VoucherSummary"].ToString();
-                 string VoucherNo = joTag["VoucherWord"].ToString();
+                string VoucherSummary = joTag["VoucherSummary"].ToString();
+                 string VoucherWord = joTag["VoucherWord"].ToString();
                  string VoucherNumber = joTag["VoucherNumber"].ToString();
                  string VoucherCurrency = joTag["VoucherCurrency"].ToString();
                  string VoucherExchange = joTag["VoucherExchange"].ToString();
@@ -956,7 +953,7 @@ namespace ObvaLor
                  string entry = joTag["VoucherEntryNo"].ToString();
                  string assItemStr = joTag["VoucherBackInfo"].ToString();
                  string assItemClass = joTag["VoucherItemClass"].ToString();
-                 // The service may send a minimum date when none is set. Line 821 replaces it with
+                 // The service may send a minimum date when none is set. It is replaced below with
                  // day one of the line's own period.
                  string VoucherDate = Convert.ToDateTime(joTag["VoucherData"].ToString()).ToString("yyyy-MM-dd");
                  string PeriodStr = joTag["VoucherPeriod"].ToString();
@@ -971,8 +968,8 @@ namespace ObvaLor
 
                     // Every voucher is exported with the word "记", and that word and dashes are
                     // stripped from the number.
-                    VoucherNo = "记";
-                    VoucherNumber = VoucherNumber.Replace(VoucherNo, "").Replace("-", "");
+                    VoucherWord = "记";
+                    VoucherNumber = VoucherNumber.Replace(VoucherWord, "").Replace("-", "");
                     #endregion
                     #region 凭证借贷方取反
                     if (VoucherMoneyBase.ToString() == "")
@@ -1025,7 +1022,7 @@ namespace ObvaLor
                         VoucherIsCarry = (i + 1).ToString();
                     }
                     if (Attached == "") Attached = "0";
-                    if (VoucherWord == "") VoucherWord = "空";
+                    if (VoucherSummary == "") VoucherSummary = "空";
                     #endregion
                     //科目不存在就认为父级科目，如不存在创建；存在则修改最大长度并更新科目信息
                     detailcount = 0;
@@ -1164,7 +1161,7 @@ namespace ObvaLor
                     {
                         if (dctACCTCODE.TryGetValue(SubjectCode, out txml)) SubjectCode = dctACCTCODE[SubjectCode];
                     }
-                    Program.AppendXMLNode(xmldoc, rootm, "VOUCHER", curmonth + "\t" + VoucherDate + "\t" + VoucherNo + "\t" + VoucherNumber + "\t" + VoucherWord + "\t" + SubjectCode + "\t" + VoucherCurrency + "\t" + VoucherExchange + "\t" + VoucherMoneyBase + "\t" + DebitMoney + "\t" + CreditMoney + "\t" + Quantity + "\t" + Price + "\t" + PreparePerson + "\t" + CheckPerson + "\t" + CarryPerson + "\t" + Attached + "\t" + VoucherIsCarry + "\t" + "" + "\t" + "" + "\t" + entry + "\t" + "" + "\t" + "" + "\t" + "" + "\t" + "" + "\t" + "" + "\t");
+                    Program.AppendXMLNode(xmldoc, rootm, "VOUCHER", curmonth + "\t" + VoucherDate + "\t" + VoucherWord + "\t" + VoucherNumber + "\t" + VoucherSummary + "\t" + SubjectCode + "\t" + VoucherCurrency + "\t" + VoucherExchange + "\t" + VoucherMoneyBase + "\t" + DebitMoney + "\t" + CreditMoney + "\t" + Quantity + "\t" + Price + "\t" + PreparePerson + "\t" + CheckPerson + "\t" + CarryPerson + "\t" + Attached + "\t" + VoucherIsCarry + "\t" + "" + "\t" + "" + "\t" + entry + "\t" + "" + "\t" + "" + "\t" + "" + "\t" + "" + "\t" + "" + "\t");
             }
             
             xmldoc.Save(FilePath + FileName + ".xml");

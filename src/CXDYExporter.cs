@@ -426,13 +426,13 @@ namespace ObvaLor
                     }
 
                     //帐套启用日期，凭证日期
-                    DateTime chinaTime = Convert.ToDateTime(voucher["FDate"]);
+                    DateTime utcTime = Convert.ToDateTime(voucher["FDate"]);
                     // The parsed voucher date is shifted forward eight hours before only the date
                     // part is kept. A value at or after 16:00 therefore lands on the following
                     // calendar day.
-                    DateTime utcTime = Convert.ToDateTime(chinaTime);
-                    utcTime = utcTime.AddHours(8);
-                    string sVoucherDate = utcTime.ToString("yyyy-MM-dd");  //凭证日期
+                    DateTime chinaTime = utcTime;
+                    chinaTime = chinaTime.AddHours(8);
+                    string sVoucherDate = chinaTime.ToString("yyyy-MM-dd");  //凭证日期
                     int iPeriod = Convert.ToInt32(voucher["FMonth"].ToString());
                     string sCurr = oAcct["FCurrencyName"].ToString(); //货币类型
                     string sRate = oAcct["FExchangeRate"].ToString();    //汇率

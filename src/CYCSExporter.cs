@@ -570,7 +570,7 @@ namespace ObvaLor
                 // The flag is true when the balance direction is 借. In that case the opening
                 // balance fills the first amount/qty group. Otherwise the amount is negated into
                 // the second group; for example, -500 is written as 500 there.
-                Boolean bCreditDir = (jo["YEFX"].ToString() == "借");
+                Boolean bDebitDir = (jo["YEFX"].ToString() == "借");
                 if (Convert.ToBoolean(jo["WBHS"].ToString()))
                 {
                     wbbz = dctCurr[jo["WBDW"].ToString()];
@@ -609,15 +609,15 @@ namespace ObvaLor
                 // stay 0.
                 Program.AppendXMLNode(xmldoc, xeASSISTITEMS, "BAL", iYear.ToString() + "\t" + iMonth.ToString() + "\t" + jo["Code"].ToString() + "\t" + wbbz + "\t" + dCurrentSumDebitAmount.ToString() + "\t" + dCurrentSumDebitAmount.ToString()
                     + "\t" + dCurrentSumDebitQty.ToString() + "\t" + dCurrentSumCreditAmount.ToString() + "\t" + dCurrentSumCreditAmount.ToString() + "\t" + dCurrentSumCreditQty.ToString() + "\t0\t0\t0\t0\t0\t0\t"
-                    + (bCreditDir ? dInitBalanceAmount.ToString() : "0") + "\t" + (bCreditDir ? dInitBalanceAmount.ToString() : "0") + "\t" + (bCreditDir ? dInitBalanceQty.ToString() : "0") + "\t"
-                    + (bCreditDir ? "0" : (dInitBalanceAmount * -1).ToString()) + "\t" + (bCreditDir ? "0" : (dInitBalanceAmount * -1).ToString()) + "\t" + (bCreditDir ? "0" : dInitBalanceQty.ToString()) + "\t" + TmpstrItemCode + "\t" + TmpstrItemValue + "\t" + TmpstrItemName + "\t");
+                    + (bDebitDir ? dInitBalanceAmount.ToString() : "0") + "\t" + (bDebitDir ? dInitBalanceAmount.ToString() : "0") + "\t" + (bDebitDir ? dInitBalanceQty.ToString() : "0") + "\t"
+                    + (bDebitDir ? "0" : (dInitBalanceAmount * -1).ToString()) + "\t" + (bDebitDir ? "0" : (dInitBalanceAmount * -1).ToString()) + "\t" + (bDebitDir ? "0" : dInitBalanceQty.ToString()) + "\t" + TmpstrItemCode + "\t" + TmpstrItemValue + "\t" + TmpstrItemName + "\t");
 
                 // A second row is written for every account with currency "*". The currency table
                 // maps "*" to RMB.
                 Program.AppendXMLNode(xmldoc, xeASSISTITEMS, "BAL", iYear.ToString() + "\t" + iMonth.ToString() + "\t" + jo["Code"].ToString() + "\t*\t" + dCurrentSumDebitAmount.ToString() + "\t" + dCurrentSumDebitAmount.ToString()
                     + "\t" + dCurrentSumDebitQty.ToString() + "\t" + dCurrentSumCreditAmount.ToString() + "\t" + dCurrentSumCreditAmount.ToString() + "\t" + dCurrentSumCreditQty.ToString() + "\t0\t0\t0\t0\t0\t0\t"
-                    + (bCreditDir ? dInitBalanceAmount.ToString() : "0") + "\t" + (bCreditDir ? dInitBalanceAmount.ToString() : "0") + "\t" + (bCreditDir ? dInitBalanceQty.ToString() : "0") + "\t"
-                    + (bCreditDir ? "0" : (dInitBalanceAmount * -1).ToString()) + "\t" + (bCreditDir ? "0" : (dInitBalanceAmount * -1).ToString()) + "\t" + (bCreditDir ? "0" : dInitBalanceQty.ToString()) + "\t" + TmpstrItemCode + "\t" + TmpstrItemValue + "\t" + TmpstrItemName + "\t");
+                    + (bDebitDir ? dInitBalanceAmount.ToString() : "0") + "\t" + (bDebitDir ? dInitBalanceAmount.ToString() : "0") + "\t" + (bDebitDir ? dInitBalanceQty.ToString() : "0") + "\t"
+                    + (bDebitDir ? "0" : (dInitBalanceAmount * -1).ToString()) + "\t" + (bDebitDir ? "0" : (dInitBalanceAmount * -1).ToString()) + "\t" + (bDebitDir ? "0" : dInitBalanceQty.ToString()) + "\t" + TmpstrItemCode + "\t" + TmpstrItemValue + "\t" + TmpstrItemName + "\t");
             }
             oRootXMLNode.AppendChild(xeASSISTITEMS);
             xmldoc.Save(FilePath + FileName + ".xml");

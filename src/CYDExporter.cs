@@ -576,7 +576,7 @@ namespace ObvaLor
                 JArray entries = (JArray)obj["VoucherEntry"];   //凭证分录
                 for (int j = 0; j < entries.Count; j++)
                 {
-                    string ASSISTITEMID = "";    //辅助项目类别
+                    string ASSISTITEMCLASS = "";    //辅助项目类别
                     string ASSISTITEMCODE = "";     //辅助项目代码
                     string ASSISTITEMNAME = "";    //辅助项目名称
                     string GZ = "";
@@ -605,7 +605,7 @@ namespace ObvaLor
                     if (dctAssi.Count() > 1)
                     {
                         exp = dctAssi[1];
-                        GetAssisItemFromID(exp, dctASSISTITEMS, ref ASSISTITEMID, ref ASSISTITEMCODE,
+                        GetAssisItemFromID(exp, dctASSISTITEMS, ref ASSISTITEMCLASS, ref ASSISTITEMCODE,
                                 ref ASSISTITEMNAME, ref GZ, ref JLDW); //取出辅助核算项目
                         AcctKey = AcctKey.Replace(".", "");
                     }
@@ -640,7 +640,7 @@ namespace ObvaLor
                     // or price. For example, "领料(数量:2,单价:3.5)" splits on ':' into three parts,
                     // giving num 2 and price 3.5. Both ASCII and full-width commas and brackets
                     // are accepted.
-                    if (zyArr.Count() > 2 && num == 0 && price == 0 && ASSISTITEMID == "存货")
+                    if (zyArr.Count() > 2 && num == 0 && price == 0 && ASSISTITEMCLASS == "存货")
                     {
                         string[] nums = zyArr[1].Split(',');
                         if (nums.Count() < 2)
@@ -693,7 +693,7 @@ namespace ObvaLor
                             + "" + "\t"
                             + "" + "\t"
                             + (j + 1).ToString() + "\t"
-                            + ASSISTITEMID + "\t"//核算项目类别
+                            + ASSISTITEMCLASS + "\t"//核算项目类别
                             + ASSISTITEMCODE + "\t"//核算项目编码
                             + ASSISTITEMNAME + "\t"//核算项目名称
                             + GZ + "\t"
@@ -723,9 +723,9 @@ namespace ObvaLor
 
             for (int i = 0; i < oAccounts.Count; i++)
             {
-                string ASSISTITEMNAME = "";//核算项目类别
+                string ASSISTITEMCLASS = "";//核算项目类别
                 string ASSISTITEMCODE = "";//核算项目编码
-                string ASSISTITEMID = ""; //核算项目名称
+                string ASSISTITEMNAME = ""; //核算项目名称
                 string GZ = "";
                 string JLDW = "";
 
@@ -745,8 +745,8 @@ namespace ObvaLor
                         string AssistID = sValue[1];
                         if (dctASSISTITEMS.ContainsKey(AssistID))
                         {
-                            if (!GetAssisItemFromID(AssistID, dctASSISTITEMS, ref ASSISTITEMNAME,
-                                ref ASSISTITEMCODE, ref ASSISTITEMID, ref GZ, ref JLDW))
+                            if (!GetAssisItemFromID(AssistID, dctASSISTITEMS, ref ASSISTITEMCLASS,
+                                ref ASSISTITEMCODE, ref ASSISTITEMNAME, ref GZ, ref JLDW))
                             {
                                 MessageBox.Show("初始余额辅助核算项目解析出错，Err = " + AcctKey + "_" + AssistID);
                             }
@@ -801,9 +801,9 @@ namespace ObvaLor
                     + (bDirection ? "0" : (fc_begin_balance * -1).ToString()) + "\t"//本位币期初贷方余额
                     + (bDirection ? "0" : endnum.ToString()) + "\t"//期初贷方数量
 
-                    + ASSISTITEMNAME + "\t"//核算项目类别
+                    + ASSISTITEMCLASS + "\t"//核算项目类别
                     + ASSISTITEMCODE + "\t"//核算项目编码
-                    + ASSISTITEMID + "\t"//核算项目名称
+                    + ASSISTITEMNAME + "\t"//核算项目名称
                     + GZ + "\t"
                     + JLDW + "\t"
                     );
@@ -834,9 +834,9 @@ namespace ObvaLor
                         + (bDirection ? "0" : (fc_begin_balance * -1).ToString()) + "\t"//本位币期初贷方余额
                         + (bDirection ? "0" : endnum.ToString()) + "\t"//期初贷方数量
 
-                        + ASSISTITEMNAME + "\t"//核算项目类别
+                        + ASSISTITEMCLASS + "\t"//核算项目类别
                         + ASSISTITEMCODE + "\t"//核算项目编码
-                        + ASSISTITEMID + "\t"//核算项目名称
+                        + ASSISTITEMNAME + "\t"//核算项目名称
                         + GZ + "\t"
                         + JLDW + "\t"
                         );
@@ -864,8 +864,8 @@ namespace ObvaLor
             XmlElement balRec = xmldoc.CreateElement("BALRECORDS");
             for (int i = 0; i < oAccounts.Count; i++)
             {
-                string ASSISTITEMNAME = "";//核算项目类别
-                string ASSISTITEMID = ""; //核算项目名称
+                string ASSISTITEMCLASS = "";//核算项目类别
+                string ASSISTITEMNAME = ""; //核算项目名称
                 string GZ = "";
                 string JLDW = "";
                 string ASSISTITEMCODE = "";
@@ -878,8 +878,8 @@ namespace ObvaLor
                     string[] sValue = Regex.Split(AcctKey, "_", RegexOptions.IgnoreCase);
                     AcctKey = sValue[0];
                     string AssistID = sValue[1];
-                    if (!GetAssisItemFromID(AssistID, dctASSISTITEMS, ref ASSISTITEMNAME,
-                        ref ASSISTITEMCODE, ref ASSISTITEMID, ref GZ, ref JLDW))
+                    if (!GetAssisItemFromID(AssistID, dctASSISTITEMS, ref ASSISTITEMCLASS,
+                        ref ASSISTITEMCODE, ref ASSISTITEMNAME, ref GZ, ref JLDW))
                     {
                         MessageBox.Show("初始余额辅助核算项目解析出错，Err = " + AcctKey + "_" + AssistID);
                     }
@@ -928,9 +928,9 @@ namespace ObvaLor
                     + (bDirection ? "0" : (fc_begin_balance * -1).ToString()) + "\t"//原币期初贷方余额
                     + (bDirection ? "0" : (begin_balance * -1).ToString()) + "\t"//本位币期初贷方余额
                     + (bDirection ? "0" : endnum.ToString()) + "\t"//期初贷方数量
-                    + ASSISTITEMNAME + "\t"//核算项目类别
+                    + ASSISTITEMCLASS + "\t"//核算项目类别
                     + ASSISTITEMCODE + "\t"//核算项目编码
-                    + ASSISTITEMID + "\t"//核算项目名称
+                    + ASSISTITEMNAME + "\t"//核算项目名称
                     + GZ + "\t"
                     + JLDW + "\t"
                     );
@@ -958,9 +958,9 @@ namespace ObvaLor
                         + (bDirection ? "0" : (begin_balance * -1).ToString()) + "\t"//本位币期初贷方余额
                         + (bDirection ? "0" : endnum.ToString()) + "\t"//期初贷方数量
 
-                        + ASSISTITEMNAME + "\t"//核算项目类别
+                        + ASSISTITEMCLASS + "\t"//核算项目类别
                         + ASSISTITEMCODE + "\t"//核算项目编码
-                        + ASSISTITEMID + "\t"//核算项目名称
+                        + ASSISTITEMNAME + "\t"//核算项目名称
                         + GZ + "\t"
                         + JLDW + "\t"
                         );
@@ -992,9 +992,9 @@ namespace ObvaLor
                 foreach (var account in oAccounts)
                 {
                     string AcctKey = account.Key.ToString().Trim();
-                    string ASSISTITEMNAME = "";//核算项目类别
+                    string ASSISTITEMCLASS = "";//核算项目类别
                     string ASSISTITEMCODE = "";//核算项目编码
-                    string ASSISTITEMID = ""; //核算项目名称
+                    string ASSISTITEMNAME = ""; //核算项目名称
                     string GZ = "";
                     string JLDW = "";
                     string KMCurr = "";
@@ -1005,8 +1005,8 @@ namespace ObvaLor
                         string[] sValue = Regex.Split(AcctKey, "_", RegexOptions.IgnoreCase);
                         AcctKey = sValue[0];
                         string AssistID = sValue[1];
-                        if (!GetAssisItemFromID(AssistID, dctASSISTITEMS, ref ASSISTITEMNAME,
-                           ref ASSISTITEMCODE, ref ASSISTITEMID, ref GZ, ref JLDW))
+                        if (!GetAssisItemFromID(AssistID, dctASSISTITEMS, ref ASSISTITEMCLASS,
+                           ref ASSISTITEMCODE, ref ASSISTITEMNAME, ref GZ, ref JLDW))
                         {
                             MessageBox.Show("初始余额辅助核算项目解析出错，Err = " + AcctKey + "_" + AssistID);
                         }
@@ -1056,9 +1056,9 @@ namespace ObvaLor
                             + (bDirection ? "0" : (begin_balance * -1).ToString()) + "\t"//本位币期初贷方余额
                             + (bDirection ? "0" : endnum.ToString()) + "\t"//期初贷方数量
 
-                            + ASSISTITEMNAME + "\t"//核算项目类别
+                            + ASSISTITEMCLASS + "\t"//核算项目类别
                             + ASSISTITEMCODE + "\t"//核算项目编码
-                            + ASSISTITEMID + "\t"//核算项目名称
+                            + ASSISTITEMNAME + "\t"//核算项目名称
                             + GZ + "\t"
                             + JLDW + "\t"
                             );
@@ -1086,9 +1086,9 @@ namespace ObvaLor
                             + (bDirection ? "0" : (begin_balance * -1).ToString()) + "\t"//本位币期初贷方余额
                             + (bDirection ? "0" : endnum.ToString()) + "\t"//期初贷方数量
 
-                            + ASSISTITEMNAME + "\t"//核算项目类别
+                            + ASSISTITEMCLASS + "\t"//核算项目类别
                             + ASSISTITEMCODE + "\t"//核算项目编码
-                            + ASSISTITEMID + "\t"//核算项目名称
+                            + ASSISTITEMNAME + "\t"//核算项目名称
                             + GZ + "\t"
                             + JLDW + "\t"
                             );
