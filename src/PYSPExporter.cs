@@ -36,16 +36,16 @@ namespace ObvaLor
             JObject jobject = new JObject();
             // etype is the fixed iType value and username comes from Login. Login must run first
             // or curUsername is null.
-            string str3 = Program.IP + "/getacct?bookid=" + bookId + "&etype=" + iType.ToString() + "&username=" + curUsername;
+            string url = Program.IP + "/getacct?bookid=" + bookId + "&etype=" + iType.ToString() + "&username=" + curUsername;
             System.Net.WebClient client = new System.Net.WebClient();
-            client.BaseAddress = str3;
+            client.BaseAddress = url;
             client.Encoding = Encoding.UTF8;
             client.Headers.Add("Connect_Type", "application/x-www-form-urlencoded");
             System.IO.Stream responseStream = null;
             System.IO.StreamReader reader = null;
             try
             {
-                responseStream = client.OpenRead(str3);
+                responseStream = client.OpenRead(url);
                 reader = new System.IO.StreamReader(responseStream);
                 // The body is unescaped before parsing, so escaped unicode in the reply arrives as
                 // plain characters.
@@ -55,53 +55,53 @@ namespace ObvaLor
             {
                 return "账套信息 url";
             }
-            string str6 = string.Empty;
-            string str7 = string.Empty;
-            string str8 = string.Empty;
-            string str9 = string.Empty;
-            string str10 = string.Empty;
-            string str11 = string.Empty;
-            string str12 = string.Empty;
-            int num = 0;
-            int num2 = 0;
-            int num3 = 0;
-            int num4 = 0;
-            int num5 = 0;
-            int num6 = 0;
-            JArray jarray2;
+            string sStartPeriod = string.Empty;
+            string sCurrPeriod = string.Empty;
+            string sAccountId = string.Empty;
+            string sStartMonth = string.Empty;
+            string sStartYear = string.Empty;
+            string sCurrMonth = string.Empty;
+            string sCurrYear = string.Empty;
+            int iStartYear = 0;
+            int iStartMonth = 0;
+            int iCurrYear = 0;
+            int iCurrMonth = 0;
+            int iStartPeriod = 0;
+            int iCurrPeriod = 0;
+            JArray jaData;
             try
             {
                 // Only the first element of the reply is read. startPeriod and currentPeriod are
                 // expected in "yyyy-mm" form.
-                jarray2 = (JArray)JsonConvert.DeserializeObject(jsonString);
-                str6 = jarray2[0]["startPeriod"].ToString();
-                str7 = jarray2[0]["currentPeriod"].ToString();
-                str8 = jarray2[0]["accountId"].ToString();
+                jaData = (JArray)JsonConvert.DeserializeObject(jsonString);
+                sStartPeriod = jaData[0]["startPeriod"].ToString();
+                sCurrPeriod = jaData[0]["currentPeriod"].ToString();
+                sAccountId = jaData[0]["accountId"].ToString();
                 // Month is taken from characters 5-6 and year from 0-3. For example "2019-11"
                 // gives year "2019" and month "11". A shorter string throws and is reported as
                 // "账套信息 data".
-                str9 = str6.Substring(5, 2);
-                str10 = str6.Substring(0, 4);
-                str11 = str7.Substring(5, 2);
-                str12 = str7.Substring(0, 4);
-                JObject obj3 = new JObject();
-                obj3["beginMonth"] = str9;
-                obj3["beginYear"] = str10;
-                obj3["endMonth"] = str11;
-                obj3["endYear"] = str12;
-                obj3["companyname"] = AcctName;
-                obj3["MFaccount"] = jarray2[0]["AccountingStandard"].ToString();
+                sStartMonth = sStartPeriod.Substring(5, 2);
+                sStartYear = sStartPeriod.Substring(0, 4);
+                sCurrMonth = sCurrPeriod.Substring(5, 2);
+                sCurrYear = sCurrPeriod.Substring(0, 4);
+                JObject oBaseInfo = new JObject();
+                oBaseInfo["beginMonth"] = sStartMonth;
+                oBaseInfo["beginYear"] = sStartYear;
+                oBaseInfo["endMonth"] = sCurrMonth;
+                oBaseInfo["endYear"] = sCurrYear;
+                oBaseInfo["companyname"] = AcctName;
+                oBaseInfo["MFaccount"] = jaData[0]["AccountingStandard"].ToString();
                 // The file is created here, before any Append* call. Every later stage loads this
                 // file and would fail without it.
-                this.CreateExportXMLFile(AcctName, obj3);
-                num = Convert.ToInt32(str10);
-                num2 = Convert.ToInt32(str9);
-                num3 = Convert.ToInt32(str12);
-                num4 = Convert.ToInt32(str11);
+                this.CreateExportXMLFile(AcctName, oBaseInfo);
+                iStartYear = Convert.ToInt32(sStartYear);
+                iStartMonth = Convert.ToInt32(sStartMonth);
+                iCurrYear = Convert.ToInt32(sCurrYear);
+                iCurrMonth = Convert.ToInt32(sCurrMonth);
                 // Periods are packed as year*100 + month so they compare as integers. For example
                 // 2019 and 11 give 201911.
-                num5 = (num * 100) + num2;
-                num6 = (num3 * 100) + num4;
+                iStartPeriod = (iStartYear * 100) + iStartMonth;
+                iCurrPeriod = (iCurrYear * 100) + iCurrMonth;
             }
             catch (Exception)
             {
@@ -109,10 +109,10 @@ namespace ObvaLor
             }
             // The same WebClient is reused for every request. accountId from the first reply is
             // passed to every later call.
-            str3 = Program.IP + "/getsubject?bookid=" + bookId + "&accountid=" + str8 + "&etype=" + iType.ToString() + "&username=" + curUsername;
+            url = Program.IP + "/getsubject?bookid=" + bookId + "&accountid=" + sAccountId + "&etype=" + iType.ToString() + "&username=" + curUsername;
             try
             {
-                responseStream = client.OpenRead(str3);
+                responseStream = client.OpenRead(url);
                 reader = new System.IO.StreamReader(responseStream);
                 jsonString = Regex.Unescape(reader.ReadToEnd());
             }
@@ -129,25 +129,25 @@ namespace ObvaLor
             try
             {
                 jobject = (JObject)JsonConvert.DeserializeObject(jsonString);
-                jarray2 = (JArray)jobject["result"];
+                jaData = (JArray)jobject["result"];
                 // Must run before AppendAccountToXML. It fills codeLevel and the cumulative level
                 // widths that the padding step reads.
-                this.dctLevel = this.GetMaxLevelLen(jarray2, ref iMaxLevel, ref AcctLvStr);
+                this.dctLevel = this.GetMaxLevelLen(jaData, ref iMaxLevel, ref AcctLvStr);
                 this.AppendSubjectInfoToXML(AcctName, iMaxLevel, AcctLvStr);
-                this.AppendAccountToXML(AcctName, jarray2, this.dctLevel);
+                this.AppendAccountToXML(AcctName, jaData, this.dctLevel);
             }
             catch (Exception)
             {
                 return "科目信息 data";
             }
             this.AppendCurrencyToXML(AcctName, null);
-            str3 = Program.IP + "/getassistitem?bookid=" + bookId + "&accountid=" + str8 + "&etype=" + iType.ToString() + "&username=" + curUsername;
+            url = Program.IP + "/getassistitem?bookid=" + bookId + "&accountid=" + sAccountId + "&etype=" + iType.ToString() + "&username=" + curUsername;
             // This is reset per export, so assist items from a previous company never leak into
             // this one.
             this.dctASSISTITEMS = new Dictionary<string, string>();
             try
             {
-                responseStream = client.OpenRead(str3);
+                responseStream = client.OpenRead(url);
                 reader = new System.IO.StreamReader(responseStream);
                 jsonString = Regex.Unescape(reader.ReadToEnd());
             }
@@ -164,22 +164,22 @@ namespace ObvaLor
                 // the export.
                 if (jsonString.Length > 0)
                 {
-                    jarray2 = (JArray)JsonConvert.DeserializeObject(jsonString);
-                    this.dctASSISTITEMS = this.GetAssistItems(jarray2);
+                    jaData = (JArray)JsonConvert.DeserializeObject(jsonString);
+                    this.dctASSISTITEMS = this.GetAssistItems(jaData);
                 }
             }
             catch (Exception)
             {
                 return "辅助核算信息 data";
             }
-            str3 = Program.IP + "/getvouchernum?bookid=" + bookId + "&accountid=" + str8 + "&startperiod=" + str6 + "&endperiod=" + str7 + "&etype=" + iType.ToString() + "&username=" + curUsername;
+            url = Program.IP + "/getvouchernum?bookid=" + bookId + "&accountid=" + sAccountId + "&startperiod=" + sStartPeriod + "&endperiod=" + sCurrPeriod + "&etype=" + iType.ToString() + "&username=" + curUsername;
             // dctVOUCHERITEMS and dctBALITEMS are reset per export, so items from a previous
             // company never leak into this one.
             this.dctVOUCHERITEMS = new Dictionary<string, string>();
             this.dctBALITEMS = new Dictionary<string, string>();
             try
             {
-                responseStream = client.OpenRead(str3);
+                responseStream = client.OpenRead(url);
                 reader = new System.IO.StreamReader(responseStream);
                 jsonString = Regex.Unescape(reader.ReadToEnd());
             }
@@ -192,10 +192,10 @@ namespace ObvaLor
             {
                 if (jsonString.Length > 0)
                 {
-                    jarray2 = JArray.Parse(jsonString);
+                    jaData = JArray.Parse(jsonString);
                     // Fills dctBALITEMS and dctVOUCHERITEMS. Both are read later by the voucher
                     // and balance writers, so this call must come before them.
-                    this.GetVoucherItems(jarray2);
+                    this.GetVoucherItems(jaData);
                 }
             }
             catch (Exception)
@@ -208,22 +208,22 @@ namespace ObvaLor
             // Walks the packed periods from start to current. When the month part reaches 13, it
             // jumps to month 01 of the next year. For example 201911 to 202002 visits 201911,
             // 201912, then 201913 becomes 202001, then 202002.
-            for (int j = num5; j <= num6; j++)
+            for (int j = iStartPeriod; j <= iCurrPeriod; j++)
             {
-                int num10 = Convert.ToInt32(j.ToString().Substring(0, 4));
-                int num11 = Convert.ToInt32(j.ToString().Substring(4, 2));
-                if (num11 >= 13)
+                int iYear = Convert.ToInt32(j.ToString().Substring(0, 4));
+                int iMonth = Convert.ToInt32(j.ToString().Substring(4, 2));
+                if (iMonth >= 13)
                 {
-                    j = ((num10 + 1) * 100) + 1;
-                    num10++;
-                    num11 = 1;
+                    j = ((iYear + 1) * 100) + 1;
+                    iYear++;
+                    iMonth = 1;
                 }
                 // The period is sent as "yyyy-mm", for example "2020-01".
-                string str13 = num10.ToString() + "-" + j.ToString().Substring(4, 2);
-                str3 = Program.IP + "/getvoucher?bookid=" + bookId + "&period=" + str13 + "&accountid=" + str8 + "&etype=" + iType.ToString() + "&username=" + curUsername;
+                string sPeriod = iYear.ToString() + "-" + j.ToString().Substring(4, 2);
+                url = Program.IP + "/getvoucher?bookid=" + bookId + "&period=" + sPeriod + "&accountid=" + sAccountId + "&etype=" + iType.ToString() + "&username=" + curUsername;
                 try
                 {
-                    responseStream = client.OpenRead(str3);
+                    responseStream = client.OpenRead(url);
                     reader = new System.IO.StreamReader(responseStream);
                     jsonString = Regex.Unescape(reader.ReadToEnd());
                 }
@@ -240,8 +240,8 @@ namespace ObvaLor
                         // The reply passes through Program.jsonString before parsing. An empty
                         // reply skips the period without failing.
                         jsonString = Program.jsonString(jsonString);
-                        jarray2 = (JArray)JsonConvert.DeserializeObject(jsonString);
-                        this.AppendVoucherToXML(AcctName, jarray2);
+                        jaData = (JArray)JsonConvert.DeserializeObject(jsonString);
+                        this.AppendVoucherToXML(AcctName, jaData);
                     }
                 }
                 catch (Exception)
@@ -251,11 +251,11 @@ namespace ObvaLor
             }
             // Opening balances are requested for the start period only, formatted "yyyy-mm" from
             // the packed value (201903 gives "2019-03").
-            string str14 = num5.ToString().Substring(0, 4) + "-" + num5.ToString().Substring(4, 2);
-            str3 = Program.IP + "/getbalanceinit?bookid=" + bookId + "&accountid=" + str8 + "&iperiod=" + str14 + "&etype=" + iType.ToString() + "&username=" + curUsername;
+            string sInitPeriod = iStartPeriod.ToString().Substring(0, 4) + "-" + iStartPeriod.ToString().Substring(4, 2);
+            url = Program.IP + "/getbalanceinit?bookid=" + bookId + "&accountid=" + sAccountId + "&iperiod=" + sInitPeriod + "&etype=" + iType.ToString() + "&username=" + curUsername;
             try
             {
-                responseStream = client.OpenRead(str3);
+                responseStream = client.OpenRead(url);
                 reader = new System.IO.StreamReader(responseStream);
                 jsonString = Regex.Unescape(reader.ReadToEnd());
             }
@@ -268,10 +268,10 @@ namespace ObvaLor
             {
                 if (jsonString != "")
                 {
-                    jarray2 = JArray.Parse(jsonString);
-                    if (jarray2 != null)
+                    jaData = JArray.Parse(jsonString);
+                    if (jaData != null)
                     {
-                        this.AppendInitBalanceToXML(AcctName, jarray2, num5);
+                        this.AppendInitBalanceToXML(AcctName, jaData, iStartPeriod);
                     }
                 }
             }
@@ -281,14 +281,14 @@ namespace ObvaLor
             }
             // Both fixed asset requests use the current period. The first reply supplies
             // accumulated depreciation per asset, matched by id in AppendFixedAssetTypesToXML.
-            string str15 = num6.ToString().Substring(0, 4) + "-" + num6.ToString().Substring(4, 2);
+            string sAssetPeriod = iCurrPeriod.ToString().Substring(0, 4) + "-" + iCurrPeriod.ToString().Substring(4, 2);
             // Starts empty, so an empty depreciation reply leaves every asset's accumulated
             // depreciation at 0.
             JArray result = new JArray();
-            str3 = Program.IP + "/getfixedassetstype?bookid=" + bookId + "&accountid=" + str8 + "&etype=" + iType.ToString() + "&iPeriod=" + str15 + "&username=" + curUsername;
+            url = Program.IP + "/getfixedassetstype?bookid=" + bookId + "&accountid=" + sAccountId + "&etype=" + iType.ToString() + "&iPeriod=" + sAssetPeriod + "&username=" + curUsername;
             try
             {
-                responseStream = client.OpenRead(str3);
+                responseStream = client.OpenRead(url);
                 reader = new System.IO.StreamReader(responseStream);
                 jsonString = Regex.Unescape(reader.ReadToEnd());
             }
@@ -308,10 +308,10 @@ namespace ObvaLor
             {
                 return "固定资产累计折旧数据 data";
             }
-            str3 = Program.IP + "/getfixedassets?bookid=" + bookId + "&accountid=" + str8 + "&etype=" + iType.ToString() + "&iPeriod=" + str15 + "&username=" + curUsername;
+            url = Program.IP + "/getfixedassets?bookid=" + bookId + "&accountid=" + sAccountId + "&etype=" + iType.ToString() + "&iPeriod=" + sAssetPeriod + "&username=" + curUsername;
             try
             {
-                responseStream = client.OpenRead(str3);
+                responseStream = client.OpenRead(url);
                 reader = new System.IO.StreamReader(responseStream);
                 jsonString = Regex.Unescape(reader.ReadToEnd());
             }
@@ -324,8 +324,8 @@ namespace ObvaLor
                 if (jsonString != "")
                 {
                     jobject = (JObject)JsonConvert.DeserializeObject(jsonString);
-                    jarray2 = (JArray)jobject["result"];
-                    this.AppendFixedAssetTypesToXML(AcctName, jarray2, result, num5, num6);
+                    jaData = (JArray)jobject["result"];
+                    this.AppendFixedAssetTypesToXML(AcctName, jaData, result, iStartPeriod, iCurrPeriod);
                 }
             }
             catch (Exception)
