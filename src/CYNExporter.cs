@@ -66,22 +66,22 @@ namespace ObvaLor
             lvAcct.BeginUpdate();
             for (int i = 0; i < array.Count; i++)
             {
-                var nn = (JObject)array[i];
+                var oAcct = (JObject)array[i];
 
                 ListViewItem l = new ListViewItem();
 
-                l.Text = nn["FClientId"].ToString();
+                l.Text = oAcct["FClientId"].ToString();
 
-                string aa = nn["FCompanyName"].ToString().Replace('\n', ' ');
-                aa = aa.Replace('.', ' ');
-                aa = aa.Replace('?', ' ');
-                aa = aa.Replace('\t', ' ');
+                string sAcctName = oAcct["FCompanyName"].ToString().Replace('\n', ' ');
+                sAcctName = sAcctName.Replace('.', ' ');
+                sAcctName = sAcctName.Replace('?', ' ');
+                sAcctName = sAcctName.Replace('\t', ' ');
 
                 l.SubItems.Add((i + 1).ToString());
-                l.SubItems.Add(aa);
-                string acctid = nn["FAcctID"].ToString();
+                l.SubItems.Add(sAcctName);
+                string acctid = oAcct["FAcctID"].ToString();
                 l.SubItems.Add(acctid);//账套编号
-                l.SubItems.Add(nn["acctTime"].ToString().Replace("-", ""));
+                l.SubItems.Add(oAcct["acctTime"].ToString().Replace("-", ""));
                 lvAcct.Items.Add(l);
             }
             lvAcct.EndUpdate();

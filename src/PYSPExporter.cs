@@ -1294,8 +1294,8 @@ namespace ObvaLor
 
                 // The residual rate is a fraction. It is written as-is in the asset record and
                 // multiplied by 100 for the group record, so 0.05 becomes 5.
-                double aa = Convert.ToDouble(item["residualValueRate"].ToString());
-                string aa1 = aa.ToString();
+                double dResidualRate = Convert.ToDouble(item["residualValueRate"].ToString());
+                string sResidualRate = dResidualRate.ToString();
                     // Unknown category names keep sType1 empty, and all of them share the "" group
                     // key.
                     switch (sType)
@@ -1333,53 +1333,53 @@ namespace ObvaLor
                     sDate = StartPeriod.ToString().Substring(0, 4) + "-" + StartPeriod.ToString().Substring(4) + "-01";
                 string sStatus = item["status"].ToString();
                 // depreciationPeriod must be an integer string, otherwise int.Parse throws.
-                double time = int.Parse(item["depreciationPeriod"].ToString());
+                double dPeriods = int.Parse(item["depreciationPeriod"].ToString());
                 // Asset, depreciation and expense accounts fall back to 1601 when no matching
                 // subject name was recorded.
-                string aa2 = "1601";
-                string aa3 = "1601";
-                string aa4 = "1601";
+                string sAssetAcct = "1601";
+                string sDeprAcct = "1601";
+                string sExpenseAcct = "1601";
                 if (dctACCTNAME.ContainsKey("固定资产"))
-                    aa2 = dctACCTNAME["固定资产"];
+                    sAssetAcct = dctACCTNAME["固定资产"];
                 if (dctACCTNAME.ContainsKey("累计折旧"))
-                    aa3 = dctACCTNAME["累计折旧"];
+                    sDeprAcct = dctACCTNAME["累计折旧"];
                 if (dctACCTNAME.ContainsKey(sDept))
-                    aa4 = dctACCTNAME[sDept];
+                    sExpenseAcct = dctACCTNAME[sDept];
                 // The original value is in cents.
                 decimal dcOverall = Convert.ToDecimal(item["originalValue"].ToString()) / 100;
 
-                decimal cc = 0;
+                decimal dcBeginDepr = 0;
                 foreach (JToken b in fixValue)
                 {
                     JObject item1 = (JObject)b;
                     if (item["id"].ToString() == item1["asset_id"].ToString())
                     {
                         // zj_month_begin is in cents. Assets with no match keep 0.
-                        cc = Convert.ToDecimal(item1["zj_month_begin"]) / 100;
+                        dcBeginDepr = Convert.ToDecimal(item1["zj_month_begin"]) / 100;
                         break;
                     }
                 }
-                string bb1 = "0";
+                string sDeprMonths = "0";
                 // Months elapsed are (current year - asset year - 1) * 12 + (12 - asset month) +
                 // current month. For example an asset in 2018-06 with current 201911 gives 0 + 6 +
                 // 11 = 17.
-                int bb2 = (Convert.ToInt32(CurrentPeriod.ToString().Substring(0, 4)) - iYear - 1) * 12;
-                int bb3 = 12 - iMonth;
-                int bb4 = Convert.ToInt32(CurrentPeriod.ToString().Substring(4));
-                bb1 = (bb2 + bb3 + bb4).ToString();
+                int iYearsMonths = (Convert.ToInt32(CurrentPeriod.ToString().Substring(0, 4)) - iYear - 1) * 12;
+                int iFirstYearMonths = 12 - iMonth;
+                int iCurrMonths = Convert.ToInt32(CurrentPeriod.ToString().Substring(4));
+                sDeprMonths = (iYearsMonths + iFirstYearMonths + iCurrMonths).ToString();
 
-                double dd = Convert.ToDouble(dcOverall);
+                double dOverall = Convert.ToDouble(dcOverall);
                 // Monthly depreciation is original / periods * (1 - rate), rounded to 2 places.
                 // For example 120000 / 60 * 0.95 = 1900.00.
-                decimal dd1 = Convert.ToDecimal(Math.Round(((dd / time) * (1 - aa)), 2));
+                decimal dcMonthDepr = Convert.ToDecimal(Math.Round(((dOverall / dPeriods) * (1 - dResidualRate)), 2));
                 Program.AppendXMLNode(xmldoc, fixedAssetsRec, "FIXEDASSETS", sNO + "\t" + sName + "\t" + sType + "\t"
-                  + sDept + "\t" + sDate + "\t" + "\t" + sStatus + "\t" + method + "\t" + time.ToString() + "\t" + aa1 + "\t" + aa2 + "\t" + aa3 + "\t" + aa4 + "\t"
-                  + dcOverall.ToString() + "\t" + bb1 + "\t" + cc.ToString() + "\t" + dd1.ToString() + "\t");
+                  + sDept + "\t" + sDate + "\t" + "\t" + sStatus + "\t" + method + "\t" + dPeriods.ToString() + "\t" + sResidualRate + "\t" + sAssetAcct + "\t" + sDeprAcct + "\t" + sExpenseAcct + "\t"
+                  + dcOverall.ToString() + "\t" + sDeprMonths + "\t" + dcBeginDepr.ToString() + "\t" + dcMonthDepr.ToString() + "\t");
 
                 dctInfo["assetsType"] = sType1; //序号order
                 dctInfo["typeName"] = sType; //资产类别
                 dctInfo["remainType"] = method; //适用方法
-                dctInfo["remainRate"] = (aa * 100).ToString(); ;///残值比例
+                dctInfo["remainRate"] = (dResidualRate * 100).ToString(); ;///残值比例
                 // One entry per category number. A later asset of the same category overwrites the
                 // earlier method and rate.
                 dctTypeInfo[sType1] = dctInfo;
