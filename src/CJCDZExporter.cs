@@ -1092,8 +1092,8 @@ namespace ObvaLor
             int iCurrYear = Convert.ToInt32(st.Trim().Substring(0, 4));
             // yyyyMM as an integer, for example 2023-05 becomes 202305. It ends the voucher loop.
             int iCurrDate = iCurrYear * 100 + Convert.ToInt32(st.Trim().Substring(4));
-            int sy= Convert.ToInt32((object)o1["enabledYear"]);
-            int sm = Convert.ToInt32((object)o1["enabledMonth"]);
+            int sy= Convert.ToInt32(o1["enabledYear"]);
+            int sm = Convert.ToInt32(o1["enabledMonth"]);
             int iStartDate = sy * 100+ sm;
             // These values are only passed to CreateExportXMLFile and are not sent back to the
             // service.

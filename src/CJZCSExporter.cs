@@ -570,7 +570,7 @@ namespace ObvaLor
             bool bDebit;
             for (ii = 0; ii < oAccounts.Count; ii++)//枚举每个科目
             {
-                JArray oAcctDtl = (JArray)oAccounts[ii][(object)"records"];
+                JArray oAcctDtl = (JArray)oAccounts[ii]["records"];
                 for (jj = 0; jj < oAcctDtl.Count; jj++)
                 {
                     KMFZH = ""; ItemCode = ""; ItemName = ""; tmpItem = "";
@@ -737,7 +737,7 @@ namespace ObvaLor
             string sCURR;
             for (ii = 0; ii < oAccounts.Count; ii++)//枚举每个科目
             {
-                JArray oAcctDtl = (JArray)oAccounts[ii][(object)"records"];
+                JArray oAcctDtl = (JArray)oAccounts[ii]["records"];
                 for (jj = 0; jj < oAcctDtl.Count; jj++)
                 {
                     KMFZH = ""; ItemCode = ""; ItemName = ""; tmpItem = "";

@@ -634,7 +634,7 @@ namespace ObvaLor
                     Decimal dDebit, dDebitQty;
                     dDebit = Convert.ToDecimal(jrec["debit"].ToString() == "" ? "0" : jrec["debit"]) + Convert.ToDecimal(jrec["credit"].ToString() == "" ? "0" : jrec["credit"]);
                     dDebitQty = Convert.ToDecimal(jrec["debitQty"].ToString() == "" ? "0" : jrec["debitQty"]) + Convert.ToDecimal(jrec["creditQty"].ToString() == "" ? "0" : jrec["creditQty"]);
-                    string sSummary = Program.TrimTabKey((String)jrec["summary"].ToString());
+                    string sSummary = Program.TrimTabKey(jrec["summary"].ToString());
                     //2015.8.4 凭证摘要为空时报错，若为空则赋值空摘要
                     if (j == 0 && sSummary.Trim().Length < 1)
                         sSummary = "空摘要";

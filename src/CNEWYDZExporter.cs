@@ -798,7 +798,7 @@ namespace ObvaLor
                 var start = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
                 // VoucherData is in milliseconds since 1970. Multiplying by 10000 turns it into
                 // 100-ns ticks, for example 1000 ms becomes 10,000,000 ticks, which is 1 second.
-                long lTime = long.Parse(VoucherDate) * (long)10000;
+                long lTime = long.Parse(VoucherDate) * 10000;
                 System.TimeSpan toNow = new TimeSpan(lTime);
                 DateTime dateTimeResult = start.Add(toNow);
                 string strDate = string.Format("{0:yyyy-MM-dd}", dateTimeResult);

@@ -332,7 +332,7 @@ namespace ObvaLor
             }
 
             // ACCTRECORDS is attached to the root only after all rows are built.
-            root.AppendChild((XmlNode)accts);//完成后添加到根
+            root.AppendChild(accts);//完成后添加到根
             xmldoc.Save(FilePath + FileName + ".xml");
         }
 
@@ -446,7 +446,7 @@ namespace ObvaLor
             XmlElement voucher;//创建凭证子节点
             voucher = xmldoc.CreateElement("VOUCHERRECORDS");
 
-            root.AppendChild((XmlNode)voucher);//完成后添加到根
+            root.AppendChild(voucher);//完成后添加到根
 
             xmldoc.Save(FilePath + FileName + ".xml");
         }
@@ -629,7 +629,7 @@ namespace ObvaLor
                 Program.AppendXMLNode(xmldoc, currency, "CUR", jo["FC_CODE"].ToString() + "\t" + jo["FC_NAME"].ToString() + "\t" + isMain + "\t*" + "\t"); 
             }
 
-            root.AppendChild((XmlNode)currency);//完成后添加到根
+            root.AppendChild(currency);//完成后添加到根
 
             xmldoc.Save(FilePath + FileName + ".xml");
         }
@@ -648,7 +648,7 @@ namespace ObvaLor
 
             XmlElement balances;//创建余额子节点
             balances = xmldoc.CreateElement("BALRECORDS");
-            root.AppendChild((XmlNode)balances);//完成后添加到根
+            root.AppendChild(balances);//完成后添加到根
 
             xmldoc.Save(FilePath + FileName + ".xml");
         }
@@ -890,7 +890,7 @@ namespace ObvaLor
                     + "平均年限法" + "\t"
                     + jo["FRatio"].ToString() + "\t");
             }
-            root.AppendChild((XmlNode)typeRecords);
+            root.AppendChild(typeRecords);
 
             xmldoc.Save(FilePath + FileName + ".xml");
         }
@@ -988,7 +988,7 @@ namespace ObvaLor
                     + FixedNET + "\t"//DEPRPRICE
                     );
             }
-            root.AppendChild((XmlNode)fixedassetsrecord);
+            root.AppendChild(fixedassetsrecord);
 
             xmldoc.Save(FilePath + FileName + ".xml");
         }

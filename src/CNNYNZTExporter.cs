@@ -804,7 +804,7 @@ namespace ObvaLor
                 }
                 if (oJObject.ContainsKey("currencyCode"))
                 {
-                    if (((JValue)oJObject["currencyCode"]).ToString() != "" && ((JToken)oJObject["currencyCode"]).ToString() != null)
+                    if (((JValue)oJObject["currencyCode"]).ToString() != "" && oJObject["currencyCode"].ToString() != null)
                     {
                         sCurrency = ((JValue)oJObject["currencyCode"]).ToString();
                     }

@@ -1054,10 +1054,8 @@ namespace ObvaLor
                                 dctLevel[j] = dctLevel[j - 1] + 2;
                                 AcctLvStr += ",2";
                             } 
-                            XmlElement aa = (XmlElement)rootKMLVL;
-                            aa.InnerText = detailcount.ToString();
-                            XmlElement bb = (XmlElement)rootKMLVLStr;
-                            bb.InnerText = AcctLvStr.ToString();
+                            rootKMLVL.InnerText = detailcount.ToString();
+                            rootKMLVLStr.InnerText = AcctLvStr;
                             xmldoc.Save(FilePath + FileName + ".xml");
                         }
 

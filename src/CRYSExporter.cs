@@ -168,7 +168,7 @@ namespace ObvaLor
             StreamReader sr = null;
             try
             {
-                s = (Stream)wc.OpenRead(urlStr);
+                s = wc.OpenRead(urlStr);
                 sr = new StreamReader(s);
                 sJson = Regex.Unescape(sr.ReadToEnd());
                 
@@ -238,7 +238,7 @@ namespace ObvaLor
             //科目信息
             try
             {
-                s = (Stream)wc.OpenRead(urlStr);
+                s = wc.OpenRead(urlStr);
                 sr = new StreamReader(s);
                 sJson = Regex.Unescape(sr.ReadToEnd());
                 
@@ -272,7 +272,7 @@ namespace ObvaLor
             urlStr = Program.IP + "/getcurrency?bookid=" + bookId + "&userId=" + userId + "&etype=" + iType.ToString() + "&username=" + curUsername;
             try
             {
-                s = (Stream)wc.OpenRead(urlStr);
+                s = wc.OpenRead(urlStr);
                 sr = new StreamReader(s);
                 sJson = Regex.Unescape(sr.ReadToEnd());               
             }
@@ -323,7 +323,7 @@ namespace ObvaLor
                 urlStr = Program.IP + "/getvoucher?bookid=" + bookId + "&userId=" + userId + "&period=" + i.ToString() + "&etype=" + iType.ToString() + "&username=" + curUsername;
                 try
                 {
-                    s = (Stream)wc.OpenRead(urlStr);
+                    s = wc.OpenRead(urlStr);
                     sr = new StreamReader(s);
                     sJson = Regex.Unescape(sr.ReadToEnd());
                 }
@@ -359,7 +359,7 @@ namespace ObvaLor
             // 取科目余额信息
             try
             {
-                s = (Stream)wc.OpenRead(urlStr);
+                s = wc.OpenRead(urlStr);
                 sr = new StreamReader(s);
                 sJson = Regex.Unescape(sr.ReadToEnd());
             }
@@ -388,7 +388,7 @@ namespace ObvaLor
             //取的固定资产类别信息
             try
             {
-                s = (Stream)wc.OpenRead(urlStr);
+                s = wc.OpenRead(urlStr);
                 sr = new StreamReader(s);
                 sJson = Regex.Unescape(sr.ReadToEnd());
 
@@ -415,7 +415,7 @@ namespace ObvaLor
             //取的固定资产信息
             try
             {
-                s = (Stream)wc.OpenRead(urlStr);
+                s = wc.OpenRead(urlStr);
                 sr = new StreamReader(s);
                 sJson = Regex.Unescape(sr.ReadToEnd());
 

@@ -121,7 +121,7 @@ namespace ObvaLor
                     if (iMaxLevel == 1)
                         AcctLvStr = dctAcctLvCodLen[iMaxLevel].ToString();
                     else
-                        AcctLvStr = AcctLvStr + "," + (dctAcctLvCodLen[(int)iMaxLevel] - dctAcctLvCodLen[(int)(iMaxLevel - 1)]).ToString();
+                        AcctLvStr = AcctLvStr + "," + (dctAcctLvCodLen[iMaxLevel] - dctAcctLvCodLen[iMaxLevel - 1]).ToString();
                 }
                 if (Assist != "")
                     dctKMFZHS[oAcct["code"].ToString()] = Assist;
@@ -444,26 +444,26 @@ namespace ObvaLor
                 string itemcode = "";
                 string itemname = "";
                 Program.AppendXMLNode(xmldoc, BalRecordsElem, @"BAL",
-                 y.ToString() + "\t" + m.ToString() + "\t" + AcctCode + "\t" + Currency + "\t" + ((JObject)oAccount)["totalDebtor"] + "\t" +
-                 ((JObject)oAccount)["totalDebtor"] + "\t" + "0" + "\t" + ((JObject)oAccount)["totalLender"] + "\t" +
-                 ((JObject)oAccount)["totalLender"] + "\t" + "0" + "\t" + "0" + "\t" + "0" + "\t" + "0" + "\t" + "0" + "\t" + "0" + "\t" + "0" + "\t" +
-                 (bIs_Debit_Balance ? ((JObject)oAccount)["balance"].ToString() : "0") + "\t" + (bIs_Debit_Balance ? ((JObject)oAccount)["balance"].ToString() : "0") + "\t" +
-                 (bIs_Debit_Balance ? ((JObject)oAccount)["amountY"].ToString() : "0") + "\t" +
+                 y.ToString() + "\t" + m.ToString() + "\t" + AcctCode + "\t" + Currency + "\t" + oAccount["totalDebtor"] + "\t" +
+                 oAccount["totalDebtor"] + "\t" + "0" + "\t" + oAccount["totalLender"] + "\t" +
+                 oAccount["totalLender"] + "\t" + "0" + "\t" + "0" + "\t" + "0" + "\t" + "0" + "\t" + "0" + "\t" + "0" + "\t" + "0" + "\t" +
+                 (bIs_Debit_Balance ? oAccount["balance"].ToString() : "0") + "\t" + (bIs_Debit_Balance ? oAccount["balance"].ToString() : "0") + "\t" +
+                 (bIs_Debit_Balance ? oAccount["amountY"].ToString() : "0") + "\t" +
                  (!bIs_Debit_Balance ? (Convert.ToDecimal(oAccount["balance"]) * (-1)).ToString() : "0") + "\t" +
                  (!bIs_Debit_Balance ? (Convert.ToDecimal(oAccount["balance"]) * (-1)).ToString() : "0") + "\t" +
-                 (!bIs_Debit_Balance ? ((JObject)oAccount)["amountY"].ToString() : "0") + "\t" + assistpar + "\t" + itemname + "\t" + itemcode + "\t");
+                 (!bIs_Debit_Balance ? oAccount["amountY"].ToString() : "0") + "\t" + assistpar + "\t" + itemname + "\t" + itemcode + "\t");
                 // The same record is written a second time with currency "*". In this format "*"
                 // appears to stand for all currencies combined, matching the "*" entry used in the
                 // currency section.
                 Program.AppendXMLNode(xmldoc, BalRecordsElem, @"BAL",
-                 y.ToString() + "\t" + m.ToString() + "\t" + AcctCode + "\t" + "*" + "\t" + ((JObject)oAccount)["totalDebtor"] + "\t" +
-                 ((JObject)oAccount)["totalDebtor"] + "\t" + "0" + "\t" + ((JObject)oAccount)["totalLender"] + "\t" +
-                 ((JObject)oAccount)["totalLender"] + "\t" + "0" + "\t" + "0" + "\t" + "0" + "\t" + "0" + "\t" + "0" + "\t" + "0" + "\t" + "0" + "\t" +
-                 (bIs_Debit_Balance ? ((JObject)oAccount)["balance"].ToString() : "0") + "\t" + (bIs_Debit_Balance ? ((JObject)oAccount)["balance"].ToString() : "0") + "\t" +
-                 (bIs_Debit_Balance ? ((JObject)oAccount)["amountY"].ToString() : "0") + "\t" +
+                 y.ToString() + "\t" + m.ToString() + "\t" + AcctCode + "\t" + "*" + "\t" + oAccount["totalDebtor"] + "\t" +
+                 oAccount["totalDebtor"] + "\t" + "0" + "\t" + oAccount["totalLender"] + "\t" +
+                 oAccount["totalLender"] + "\t" + "0" + "\t" + "0" + "\t" + "0" + "\t" + "0" + "\t" + "0" + "\t" + "0" + "\t" + "0" + "\t" +
+                 (bIs_Debit_Balance ? oAccount["balance"].ToString() : "0") + "\t" + (bIs_Debit_Balance ? oAccount["balance"].ToString() : "0") + "\t" +
+                 (bIs_Debit_Balance ? oAccount["amountY"].ToString() : "0") + "\t" +
                  (!bIs_Debit_Balance ? (Convert.ToDecimal(oAccount["balance"]) * (-1)).ToString() : "0") + "\t" +
                  (!bIs_Debit_Balance ? (Convert.ToDecimal(oAccount["balance"]) * (-1)).ToString() : "0") + "\t" +
-                 (!bIs_Debit_Balance ? ((JObject)oAccount)["amountY"].ToString() : "0") + "\t" + assistpar + "\t" + itemname + "\t" + itemcode + "\t");
+                 (!bIs_Debit_Balance ? oAccount["amountY"].ToString() : "0") + "\t" + assistpar + "\t" + itemname + "\t" + itemcode + "\t");
             }
             root1.AppendChild(BalRecordsElem);
             xmldoc.Save(FilePath + FileName + ".xml");
@@ -486,7 +486,7 @@ namespace ObvaLor
             {
                 stream = webClient.OpenRead(GetAcctInfoURL);
                 reader = new StreamReader(stream);
-                str = Regex.Unescape((string)(reader.ReadToEnd()));
+                str = Regex.Unescape(reader.ReadToEnd());
             }
             catch (Exception ex)
             {
@@ -543,7 +543,7 @@ namespace ObvaLor
             {
                 stream = webClient.OpenRead(AcctURL);
                 reader = new StreamReader(stream);
-                str = Regex.Unescape((string)(reader.ReadToEnd()));
+                str = Regex.Unescape(reader.ReadToEnd());
             }
             catch (Exception ex)
             {
@@ -579,7 +579,7 @@ namespace ObvaLor
             {
                 stream = webClient.OpenRead(ASSISTITEMSURL);
                 reader = new StreamReader(stream);
-                str = Regex.Unescape((string)(reader.ReadToEnd()));
+                str = Regex.Unescape(reader.ReadToEnd());
             }
             catch (Exception ex)
             {
@@ -622,7 +622,7 @@ namespace ObvaLor
                 {
                     stream = webClient.OpenRead(VoucherURL);
                     reader = new StreamReader(stream);
-                    str = Regex.Unescape((string)(reader.ReadToEnd()));
+                    str = Regex.Unescape(reader.ReadToEnd());
                 }
                 catch (Exception ex)
                 {
@@ -648,7 +648,7 @@ namespace ObvaLor
             {
                 stream = webClient.OpenRead(BalanceURL);
                 reader = new StreamReader(stream);
-                str = Regex.Unescape((string)(reader.ReadToEnd()));
+                str = Regex.Unescape(reader.ReadToEnd());
             }
             catch (Exception ex)
             {

@@ -1517,7 +1517,7 @@ namespace ObvaLor
                     jo = (JObject)JsonConvert.DeserializeObject(jsonResult);
                     // Code "400" or the message "暂无数据" means there are no fixed asset types, and
                     // the section is left out.
-                    if (((string)jo["code"].ToString() != "400") && jo["msg"].ToString() != "暂无数据")
+                    if ((jo["code"].ToString() != "400") && jo["msg"].ToString() != "暂无数据")
                     {
                         jarr = (JArray)jo["data"];
                         AppendFixedAssetTypesToXML2(AcctName, jarr);
@@ -1547,7 +1547,7 @@ namespace ObvaLor
                     jsonResult = jsonResult.Replace("None,", "null,");
                     jo = (JObject)JsonConvert.DeserializeObject(jsonResult);
 
-                    if (((string)jo["code"].ToString() != "400") && jo["msg"].ToString() != "暂无数据")
+                    if ((jo["code"].ToString() != "400") && jo["msg"].ToString() != "暂无数据")
                     {
                         try
                         {

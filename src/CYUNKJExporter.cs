@@ -495,13 +495,13 @@ namespace ObvaLor
             Program.AppendXMLNode(xmldoc, root, "COMANYNAME", FileName);
             // STARTDATE joins the year and the zero-padded month. For example, 2017 and 3 give
             // "20170301".
-            Program.AppendXMLNode(xmldoc, root, "STARTDATE", ((JObject)oBaseInfo)["beginYear"].ToString() + ((JObject)oBaseInfo)["beginMonth"].ToString() + "01");
-            int startyear = Convert.ToInt32(((JObject)oBaseInfo)["beginYear"].ToString());
-            var startmonth = Convert.ToInt32(((JObject)oBaseInfo)["beginMonth"].ToString());
+            Program.AppendXMLNode(xmldoc, root, "STARTDATE", oBaseInfo["beginYear"].ToString() + oBaseInfo["beginMonth"].ToString() + "01");
+            int startyear = Convert.ToInt32(oBaseInfo["beginYear"].ToString());
+            var startmonth = Convert.ToInt32(oBaseInfo["beginMonth"].ToString());
             Program.AppendXMLNode(xmldoc, root, "STARTPERIOD", startmonth.ToString());
-            var endyear = Convert.ToInt32(((JObject)oBaseInfo)["endYear"].ToString());
+            var endyear = Convert.ToInt32(oBaseInfo["endYear"].ToString());
             Program.AppendXMLNode(xmldoc, root, "CURRYEAR", endyear.ToString());
-            var endmonth = Convert.ToInt32(((JObject)oBaseInfo)["endMonth"].ToString());
+            var endmonth = Convert.ToInt32(oBaseInfo["endMonth"].ToString());
             Program.AppendXMLNode(xmldoc, root, "CURRPERIOD", endmonth.ToString());
             Program.AppendXMLNode(xmldoc, root, "VERSIONS", Program.Versions);
             Program.AppendXMLNode(xmldoc, root, "SOFTNAME", "云会计");

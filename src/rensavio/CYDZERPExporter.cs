@@ -597,7 +597,7 @@ namespace rensavio
                     string ssdate = Convert.ToDateTime(oRecord["date"].ToString()).ToString("yyyy-MM-dd");
                     // The currency text looks like "CODE:...", and only the part before the first
                     // ':' is used. An empty value or "{}" keeps RMB.
-                    if (oCont["currency"].ToString() != "" && (object)oCont["currency"].ToString() != null && oCont["currency"].ToString() != "{}")
+                    if (oCont["currency"].ToString() != "" && oCont["currency"].ToString() != null && oCont["currency"].ToString() != "{}")
                     {
                         sCurrency = oCont["currency"].ToString().Split(new char[] { ':' })[0];
                     }
