@@ -1214,24 +1214,24 @@ namespace ObvaLor
             bool bIsPost = true;
             if (bIsPost)
             {
-                string sJSon1 = Program.IP + "/getacct?bookid=" + Uri.EscapeDataString(bookId ?? "") + "&CustomerID="+ Uri.EscapeDataString(extInfo ?? "") + "&entno=" + Uri.EscapeDataString(priseno.ToString()) + "&username=" + Uri.EscapeDataString(curUsername ?? "") + "&etype=" + iType.ToString();
+                string sRequestUrl = Program.IP + "/getacct?bookid=" + Uri.EscapeDataString(bookId ?? "") + "&CustomerID="+ Uri.EscapeDataString(extInfo ?? "") + "&entno=" + Uri.EscapeDataString(priseno.ToString()) + "&username=" + Uri.EscapeDataString(curUsername ?? "") + "&etype=" + iType.ToString();
                 if (bVer20)
                 {
-                    sJSon1 = sJSon1 + "&ver20=1&custid=" +userId;
+                    sRequestUrl = sRequestUrl + "&ver20=1&custid=" +userId;
                 }
                 if(newVer20)
                 {
-                    sJSon1 += "&new20=1";
+                    sRequestUrl += "&new20=1";
                 }
                 WebClient mywebclient = new WebClient();
-                mywebclient.BaseAddress = sJSon1;
+                mywebclient.BaseAddress = sRequestUrl;
                 mywebclient.Encoding = Encoding.UTF8;
                 mywebclient.Headers.Add("Connect_Type", "application/x-www-form-urlencoded");
                 Stream stream = null;
                 StreamReader sr = null;
                 try
                 {
-                    stream=mywebclient.OpenRead(sJSon1);
+                    stream=mywebclient.OpenRead(sRequestUrl);
                     sr = new StreamReader(stream);
                 }
                 catch (Exception ex)
@@ -1282,10 +1282,10 @@ namespace ObvaLor
                 JArray jarr = new JArray();
                 
                 //获取币别
-                sJSon1 = Program.IP + "/getcurrency?ztid=" + bookId.ToString() + "&period=" + EndPeriod.ToString() + "&etype=" + iType.ToString()
+                sRequestUrl = Program.IP + "/getcurrency?ztid=" + bookId.ToString() + "&period=" + EndPeriod.ToString() + "&etype=" + iType.ToString()
                     +"&res=" + sResZip + "&username=" + Uri.EscapeDataString(curUsername ?? "");
 
-                stream = mywebclient.OpenRead(sJSon1);
+                stream = mywebclient.OpenRead(sRequestUrl);
                 sr = new StreamReader(stream);
                 jsonResult = Regex.Unescape(sr.ReadToEnd());
                 jsonResult = jsonResult.Replace("None,", "null,");
@@ -1295,11 +1295,11 @@ namespace ObvaLor
 
                 AppendCurrencyToXML(AcctName, jarr);
 
-                sJSon1 = Program.IP + "/getsubject?bookid=" + ztID + "&res=" + sResZip + "&etype=" + iType.ToString() + "&username=" + Uri.EscapeDataString(curUsername ?? "");
+                sRequestUrl = Program.IP + "/getsubject?bookid=" + ztID + "&res=" + sResZip + "&etype=" + iType.ToString() + "&username=" + Uri.EscapeDataString(curUsername ?? "");
                 //获取科目
                 try
                 {
-                    stream = mywebclient.OpenRead(sJSon1);
+                    stream = mywebclient.OpenRead(sRequestUrl);
                     sr = new StreamReader(stream);
                 }
                 catch (Exception ex)
@@ -1326,11 +1326,11 @@ namespace ObvaLor
                 }
 
                 //获取辅助核算档案
-                sJSon1 = Program.IP + "/getassistitem?bookid=" + ztID + "&res=" + sResZip + "&etype=" + iType.ToString() + "&username=" + Uri.EscapeDataString(curUsername ?? "");
+                sRequestUrl = Program.IP + "/getassistitem?bookid=" + ztID + "&res=" + sResZip + "&etype=" + iType.ToString() + "&username=" + Uri.EscapeDataString(curUsername ?? "");
 
                 try
                 {
-                    stream = mywebclient.OpenRead(sJSon1);
+                    stream = mywebclient.OpenRead(sRequestUrl);
                     sr = new StreamReader(stream);
                 }
                 catch (Exception ex)
@@ -1366,10 +1366,10 @@ namespace ObvaLor
                 }
 
                 //获取凭证号
-                sJSon1 = Program.IP + "/getvouchernum?bookid=" + ztID + "&res=" + sResZip + "&etype=" + iType.ToString() + "&username=" + Uri.EscapeDataString(curUsername ?? "");
+                sRequestUrl = Program.IP + "/getvouchernum?bookid=" + ztID + "&res=" + sResZip + "&etype=" + iType.ToString() + "&username=" + Uri.EscapeDataString(curUsername ?? "");
                 try
                 {
-                    stream = mywebclient.OpenRead(sJSon1);
+                    stream = mywebclient.OpenRead(sRequestUrl);
                     sr = new StreamReader(stream);
                 }
                 catch (Exception ex)
@@ -1409,11 +1409,11 @@ namespace ObvaLor
                     // itself is never sent to the server.
                     if (iMonth >= 13) iPeriod = (iYear+1) * 100 +1;
                      
-                    sJSon1 = Program.IP + "/getvoucher?bookid=" + ztID + "&res=" + sResZip + "&period=" + iPeriod.ToString() + "&etype=" + iType.ToString()
+                    sRequestUrl = Program.IP + "/getvoucher?bookid=" + ztID + "&res=" + sResZip + "&period=" + iPeriod.ToString() + "&etype=" + iType.ToString()
                         + "&username=" + Uri.EscapeDataString(curUsername ?? "");
                     try
                     {
-                        stream = mywebclient.OpenRead(sJSon1);
+                        stream = mywebclient.OpenRead(sRequestUrl);
                         sr = new StreamReader(stream);
                     }
                     catch (Exception ex)
@@ -1456,11 +1456,11 @@ namespace ObvaLor
                 }
 
                 //获取初始余额
-                sJSon1 = Program.IP + "/getbalanceinit?bookid=" + ztID + "&res=" + sResZip 
+                sRequestUrl = Program.IP + "/getbalanceinit?bookid=" + ztID + "&res=" + sResZip 
                     + "&etype=" + iType.ToString() + "&username=" + Uri.EscapeDataString(curUsername ?? "");
                 try
                 {
-                    stream = mywebclient.OpenRead(sJSon1);
+                    stream = mywebclient.OpenRead(sRequestUrl);
                     sr = new StreamReader(stream);
                 }
                 catch (Exception ex)
@@ -1497,11 +1497,11 @@ namespace ObvaLor
                 }
 
                 //获取固定资产类别
-                sJSon1 = Program.IP + "/getfixedassetstype?bookid=" + ztID + "&res=" + sResZip
+                sRequestUrl = Program.IP + "/getfixedassetstype?bookid=" + ztID + "&res=" + sResZip
                     + "&etype=" + iType.ToString() + "&username=" + Uri.EscapeDataString(curUsername ?? "");
                 try
                 {
-                    stream = mywebclient.OpenRead(sJSon1);
+                    stream = mywebclient.OpenRead(sRequestUrl);
                     sr = new StreamReader(stream);
                 }
                 catch (Exception ex)
@@ -1528,11 +1528,11 @@ namespace ObvaLor
                     return "固定资产类别 data";
                 }
                 //获取固定资产卡片信息
-                sJSon1 = Program.IP + "/getfixedassets?bookid=" + ztID + "&res=" + sResZip 
+                sRequestUrl = Program.IP + "/getfixedassets?bookid=" + ztID + "&res=" + sResZip 
                     + "&period=" + EndPeriod.ToString() + "&etype=" + iType.ToString() + "&username=" + Uri.EscapeDataString(curUsername ?? "");
                 try
                 {
-                    stream = mywebclient.OpenRead(sJSon1);
+                    stream = mywebclient.OpenRead(sRequestUrl);
                     sr = new StreamReader(stream);
                 }
                 catch (Exception ex)

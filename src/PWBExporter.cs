@@ -779,33 +779,33 @@ namespace ObvaLor
                 // 货币代码
                 string iExchangeName = o["BalanceCurrency"] + "";
 
-                decimal cBackInfo = Convert.ToDecimal((o["BalanceDeCurrFor"] + "") == "" ? decimal.Zero : o["BalanceDeCurrFor"]);
-                decimal cBackInfo2 = Convert.ToDecimal((o["BalanceDeCurr"] + "") == "" ? decimal.Zero : o["BalanceDeCurr"]);
+                decimal BalanceDeCurrFor = Convert.ToDecimal((o["BalanceDeCurrFor"] + "") == "" ? decimal.Zero : o["BalanceDeCurrFor"]);
+                decimal BalanceDeCurr = Convert.ToDecimal((o["BalanceDeCurr"] + "") == "" ? decimal.Zero : o["BalanceDeCurr"]);
                 decimal iquantity = Convert.ToDecimal((o["BalanceDeCurrNum"] + "") == "" ? decimal.Zero : o["BalanceDeCurrNum"]);
-                decimal cBackInfo3 = Convert.ToDecimal((o["BalanceCrCurrFor"] + "") == "" ? decimal.Zero : o["BalanceCrCurrFor"]);
-                decimal cBackInfo4 = Convert.ToDecimal((o["BalanceCrCurr"] + "") == "" ? decimal.Zero : o["BalanceCrCurr"]);
-                decimal cBackInfo5 = Convert.ToDecimal((o["BalanceCrCurrNum"] + "") == "" ? decimal.Zero : o["BalanceCrCurrNum"]);
+                decimal BalanceCrCurrFor = Convert.ToDecimal((o["BalanceCrCurrFor"] + "") == "" ? decimal.Zero : o["BalanceCrCurrFor"]);
+                decimal BalanceCrCurr = Convert.ToDecimal((o["BalanceCrCurr"] + "") == "" ? decimal.Zero : o["BalanceCrCurr"]);
+                decimal BalanceCrCurrNum = Convert.ToDecimal((o["BalanceCrCurrNum"] + "") == "" ? decimal.Zero : o["BalanceCrCurrNum"]);
                 // 期末借方余额  
-                decimal cBackInfo6 = Convert.ToDecimal((o["BalanceDeEndFor"] + "") == "" ? decimal.Zero : o["BalanceDeEndFor"]);
-                decimal cBackInfo7 = Convert.ToDecimal((o["BalanceDeEnd"] + "") == "" ? decimal.Zero : o["BalanceDeEnd"]);
-                decimal cBackInfo8 = Convert.ToDecimal((o["BalanceDeEndNum"] + "") == "" ? decimal.Zero : o["BalanceDeEndNum"]);
+                decimal BalanceDeEndFor = Convert.ToDecimal((o["BalanceDeEndFor"] + "") == "" ? decimal.Zero : o["BalanceDeEndFor"]);
+                decimal BalanceDeEnd = Convert.ToDecimal((o["BalanceDeEnd"] + "") == "" ? decimal.Zero : o["BalanceDeEnd"]);
+                decimal BalanceDeEndNum = Convert.ToDecimal((o["BalanceDeEndNum"] + "") == "" ? decimal.Zero : o["BalanceDeEndNum"]);
                 // 期末贷方余额
-                decimal cBackInfo9 = Convert.ToDecimal((o["BalanceCrEndFor"] + "") == "" ? decimal.Zero : o["BalanceCrEndFor"]);
-                decimal cBackInfo10 = Convert.ToDecimal((o["BalanceCrEnd"] + "") == "" ? decimal.Zero : o["BalanceCrEnd"]);
-                decimal cBackInfo11 = Convert.ToDecimal((o["BalanceCrEndNum"] + "") == "" ? decimal.Zero : o["BalanceCrEndNum"]);
+                decimal BalanceCrEndFor = Convert.ToDecimal((o["BalanceCrEndFor"] + "") == "" ? decimal.Zero : o["BalanceCrEndFor"]);
+                decimal BalanceCrEnd = Convert.ToDecimal((o["BalanceCrEnd"] + "") == "" ? decimal.Zero : o["BalanceCrEnd"]);
+                decimal BalanceCrEndNum = Convert.ToDecimal((o["BalanceCrEndNum"] + "") == "" ? decimal.Zero : o["BalanceCrEndNum"]);
 
-                decimal cBackInfo12 = Convert.ToDecimal((o["BalanceDeBeginFor"] + "") == "" ? decimal.Zero : o["BalanceDeBeginFor"]);
-                decimal cBackInfo13 = Convert.ToDecimal((o["BalanceDeBegin"] + "") == "" ? decimal.Zero : o["BalanceDeBegin"]);
-                decimal cBackInfo14 = Convert.ToDecimal((o["BalanceDeBeginNum"] + "") == "" ? decimal.Zero : o["BalanceDeBeginNum"]);
-                decimal cBackInfo15 = Convert.ToDecimal((o["BalanceCrBeginFor"] + "") == "" ? decimal.Zero : o["BalanceCrBeginFor"]);
-                decimal cBackInfo16 = Convert.ToDecimal((o["BalanceCrBegin"] + "") == "" ? decimal.Zero : o["BalanceCrBegin"]);
-                decimal cBackInfo17 = Convert.ToDecimal((o["BalanceCrBeginNum"] + "") == "" ? decimal.Zero : o["BalanceCrBeginNum"]);
+                decimal BalanceDeBeginFor = Convert.ToDecimal((o["BalanceDeBeginFor"] + "") == "" ? decimal.Zero : o["BalanceDeBeginFor"]);
+                decimal BalanceDeBegin = Convert.ToDecimal((o["BalanceDeBegin"] + "") == "" ? decimal.Zero : o["BalanceDeBegin"]);
+                decimal BalanceDeBeginNum = Convert.ToDecimal((o["BalanceDeBeginNum"] + "") == "" ? decimal.Zero : o["BalanceDeBeginNum"]);
+                decimal BalanceCrBeginFor = Convert.ToDecimal((o["BalanceCrBeginFor"] + "") == "" ? decimal.Zero : o["BalanceCrBeginFor"]);
+                decimal BalanceCrBegin = Convert.ToDecimal((o["BalanceCrBegin"] + "") == "" ? decimal.Zero : o["BalanceCrBegin"]);
+                decimal BalanceCrBeginNum = Convert.ToDecimal((o["BalanceCrBeginNum"] + "") == "" ? decimal.Zero : o["BalanceCrBeginNum"]);
 
                 string SubjectItemClass = o["BalanceItemClass"] + "";
 
                 string CustomCode = "";
-                string sCode, sName, no, AssistKey;
-                sCode = ""; sName = ""; no = ""; AssistKey = "";
+                string sCode, sName, spec, unit;
+                sCode = ""; sName = ""; spec = ""; unit = "";
                 // Rows without a subject code are skipped, so they produce neither balance row.
                 if (SubjectCode == "" || SubjectCode == null)
                 {
@@ -819,7 +819,7 @@ namespace ObvaLor
                 if (dctKMFZHS.TryGetValue(SubjectCode, out CustomCode))
                 {
                     if (SubjectItemClass != "")
-                        GetAssisItemFromID(SubjectItemClass, ref dctASSISTITEMS, ref sCode, ref sName, ref no, ref AssistKey);
+                        GetAssisItemFromID(SubjectItemClass, ref dctASSISTITEMS, ref sCode, ref sName, ref spec, ref unit);
                 }
 
                 if (SubjectItemClass != "")
@@ -838,29 +838,29 @@ namespace ObvaLor
                     + sMonth + "\t"
                     + SubjectCode + "\t"
                     + iExchangeName + "\t"
-                    + cBackInfo.ToString() + "\t"
-                    + cBackInfo2.ToString() + "\t"
+                    + BalanceDeCurrFor.ToString() + "\t"
+                    + BalanceDeCurr.ToString() + "\t"
                     + iquantity.ToString() + "\t"
-                    + cBackInfo3.ToString() + "\t"
-                    + cBackInfo4.ToString() + "\t"
-                    + cBackInfo5.ToString() + "\t"
-                    + cBackInfo6.ToString() + "\t"
-                    + cBackInfo7.ToString() + "\t"
-                    + cBackInfo8.ToString() + "\t"
-                    + cBackInfo9.ToString() + "\t"
-                    + cBackInfo10.ToString() + "\t"
-                    + cBackInfo11.ToString() + "\t"
-                    + cBackInfo12.ToString() + "\t"
-                    + cBackInfo13.ToString() + "\t"
-                    + cBackInfo14.ToString() + "\t"
-                    + (cBackInfo15 * decimal.MinusOne).ToString() + "\t"
-                    + (cBackInfo16 * decimal.MinusOne).ToString() + "\t"
-                    + cBackInfo17.ToString() + "\t"
+                    + BalanceCrCurrFor.ToString() + "\t"
+                    + BalanceCrCurr.ToString() + "\t"
+                    + BalanceCrCurrNum.ToString() + "\t"
+                    + BalanceDeEndFor.ToString() + "\t"
+                    + BalanceDeEnd.ToString() + "\t"
+                    + BalanceDeEndNum.ToString() + "\t"
+                    + BalanceCrEndFor.ToString() + "\t"
+                    + BalanceCrEnd.ToString() + "\t"
+                    + BalanceCrEndNum.ToString() + "\t"
+                    + BalanceDeBeginFor.ToString() + "\t"
+                    + BalanceDeBegin.ToString() + "\t"
+                    + BalanceDeBeginNum.ToString() + "\t"
+                    + (BalanceCrBeginFor * decimal.MinusOne).ToString() + "\t"
+                    + (BalanceCrBegin * decimal.MinusOne).ToString() + "\t"
+                    + BalanceCrBeginNum.ToString() + "\t"
                     + CustomCode + "\t"
                     + sCode + "\t"
                     + sName + "\t"
-                    + no + "\t"
-                    + AssistKey + "\t");
+                    + spec + "\t"
+                    + unit + "\t");
 
                 // Every balance row is written twice with the same figures: once with its own
                 // currency code and once with "*" as the currency.
@@ -868,29 +868,29 @@ namespace ObvaLor
                     + sMonth + "\t"
                     + SubjectCode + "\t"
                     + "*" + "\t"
-                    + cBackInfo.ToString() + "\t"
-                    + cBackInfo2.ToString() + "\t"
+                    + BalanceDeCurrFor.ToString() + "\t"
+                    + BalanceDeCurr.ToString() + "\t"
                     + iquantity.ToString() + "\t"
-                    + cBackInfo3.ToString() + "\t"
-                    + cBackInfo4.ToString() + "\t"
-                    + cBackInfo5.ToString() + "\t"
-                    + cBackInfo6.ToString() + "\t"
-                    + cBackInfo7.ToString() + "\t"
-                    + cBackInfo8.ToString() + "\t"
-                    + cBackInfo9.ToString() + "\t"
-                    + cBackInfo10.ToString() + "\t"
-                    + cBackInfo11.ToString() + "\t"
-                    + cBackInfo12.ToString() + "\t"
-                    + cBackInfo13.ToString() + "\t"
-                    + cBackInfo14.ToString() + "\t"
-                    + (cBackInfo15 * decimal.MinusOne).ToString() + "\t"
-                    + (cBackInfo16 * decimal.MinusOne).ToString() + "\t"
-                    + cBackInfo17.ToString() + "\t"
+                    + BalanceCrCurrFor.ToString() + "\t"
+                    + BalanceCrCurr.ToString() + "\t"
+                    + BalanceCrCurrNum.ToString() + "\t"
+                    + BalanceDeEndFor.ToString() + "\t"
+                    + BalanceDeEnd.ToString() + "\t"
+                    + BalanceDeEndNum.ToString() + "\t"
+                    + BalanceCrEndFor.ToString() + "\t"
+                    + BalanceCrEnd.ToString() + "\t"
+                    + BalanceCrEndNum.ToString() + "\t"
+                    + BalanceDeBeginFor.ToString() + "\t"
+                    + BalanceDeBegin.ToString() + "\t"
+                    + BalanceDeBeginNum.ToString() + "\t"
+                    + (BalanceCrBeginFor * decimal.MinusOne).ToString() + "\t"
+                    + (BalanceCrBegin * decimal.MinusOne).ToString() + "\t"
+                    + BalanceCrBeginNum.ToString() + "\t"
                     + CustomCode + "\t"
                     + sCode + "\t"
                     + sName + "\t"
-                    + no + "\t"
-                    + AssistKey + "\t");
+                    + spec + "\t"
+                    + unit + "\t");
             }
 
             root.AppendChild(xe1);
