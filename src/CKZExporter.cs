@@ -259,8 +259,7 @@ namespace ObvaLor
             }
             if (str_json != "")
             {
-                JArray jCur = new JArray();
-                jCur = JArray.Parse(str_json);
+                JArray jCur = JArray.Parse(str_json);
 
 
                 AppendCurrencyToXML(AcctName, jCur);
@@ -342,8 +341,6 @@ namespace ObvaLor
                         // Program.jsonString reshapes the cleaned text before parsing. An empty
                         // answer means the month is skipped and no voucher is added for it.
                         str_json = Program.jsonString(str_json);
-                        jA = new JArray();
-
                         jA = JArray.Parse(str_json);
                         AppendVoucherToXML(AcctName, jA, s_YM);
                     }
@@ -375,7 +372,6 @@ namespace ObvaLor
             {
                 if (str_json != "")
                 {
-                    jA = new JArray();
                     jA = JArray.Parse(str_json);
                     // Opening balances are stamped with the start year and month of the book.
                     AppendInitBalanceToXML(AcctName, jA, bYM);
@@ -408,7 +404,6 @@ namespace ObvaLor
             {
                 if (str_json != "")
                 {
-                    jA = new JArray();
                     jA = JArray.Parse(str_json);
                     // This must run before the asset cards are exported, because
                     // AppendFixedAssetsToXML looks up each card's category in dctFIXS, which is filled
@@ -445,7 +440,6 @@ namespace ObvaLor
             {
                 if (str_json != "")
                 {
-                    jA = new JArray();
                     jA = JArray.Parse(str_json);
                     AppendFixedAssetsToXML(AcctName, jA);
                 }
