@@ -298,7 +298,7 @@ namespace ObvaLor
                     XElement acct = pr.Element(ACCTS_ACCT);
                     IEnumerable<XElement> accts = acct.Elements();
                     string ReStr = "False";
-                    bool B_ProperSyntax = true;
+                    bool B_AllEqual = true;
                     bool F_EqualityResult = true;
                     foreach (XElement acc in accts)
                     {
@@ -401,11 +401,11 @@ namespace ObvaLor
                                         }
                                         // Once set, this stays false for the rest of the product's
                                         // accounts, so no later pass message is shown for them.
-                                        B_ProperSyntax = false;
+                                        B_AllEqual = false;
                                     }
                                 }
                                 // A pass needs the last segment equal and no mismatch seen.
-                                if (F_EqualityResult == true && B_ProperSyntax == true)
+                                if (F_EqualityResult == true && B_AllEqual == true)
                                 {
                                     if (extInfo.Contains("*"))
                                     {
