@@ -208,6 +208,7 @@ namespace ObvaLor
 
             url = Program.IP + "/getassistitem?bookid=" + bookId + "&etype=" + iType.ToString() + "&username=" + curUsername;
             dctASSISTITEMS = new Dictionary<string, string>();
+            dctASSISTITEMSV = new Dictionary<string, string>();
             try
             {
                 Stream stream2 = client.OpenRead(url);
@@ -226,8 +227,7 @@ namespace ObvaLor
                 {
                     ja = JArray.Parse(sResult);
                     dctASSISTITEMS = GetAssistItems(ja);
-                    // dctASSISTITEMSV is assigned only when the response is non-empty. Otherwise
-                    // it keeps whatever a previous export left in it, which may be null.
+                    // With an empty response both lookups stay empty.
                     dctASSISTITEMSV = GetAssistItemsForV(ja);
                 }
                 // The voucher header and the empty VOUCHERRECORDS node are written even with no

@@ -181,7 +181,7 @@ namespace ObvaLor
         {
             curUsername = username;
             curPassword = password;
-            string URL = Program.IP + "/getrsainfo?uid=" + username + "&password=" + HttpUtility.UrlEncode(password, Encoding.UTF8)+"&etype="+iType;
+            string URL = Program.IP + "/getrsainfo?uid=" + HttpUtility.UrlEncode(username, Encoding.UTF8) + "&password=" + HttpUtility.UrlEncode(password, Encoding.UTF8)+"&etype="+iType;
             WebClient client = new WebClient { BaseAddress = URL, Encoding = Encoding.UTF8 };
             client.Headers.Add("Connect_Type", "application/x-www-form-urlencoded");
             client.Headers.Add("Connect_Type", "txt/xml");
@@ -195,7 +195,7 @@ namespace ObvaLor
             enUsername = json["uid_en"].ToString();
             enPassword = json["pwd_en"].ToString();
 
-            URL = Program.IP + "/login?webdisplay=0&loginname=" + enUsername + "&loginpwd=" + enPassword+"&verifycode="+verifycode+"&etype="+iType+"&username="+curUsername;
+            URL = Program.IP + "/login?webdisplay=0&loginname=" + enUsername + "&loginpwd=" + enPassword+"&verifycode="+verifycode+"&etype="+iType+"&username="+HttpUtility.UrlEncode(curUsername, Encoding.UTF8);
             string enterpriseInfo = "";
             try
             {

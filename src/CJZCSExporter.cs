@@ -632,15 +632,15 @@ namespace ObvaLor
                     dyENDAMT = Convert.ToDecimal(oJO["endAmt"].ToString() == "" ? "0.0" : oJO["endAmt"].ToString());
                     dyENDNUM = Convert.ToDecimal(oJO["endNum"].ToString() == "" ? "0" : oJO["endNum"].ToString());
                     debitAmt = Convert.ToDecimal(oJO["originCurrEndAmt"].ToString() == "" ? "0.0" : oJO["originCurrEndAmt"].ToString());
-                    //人民币
+                    //起始期间
                     if (iPeriod != 1)
                     {
                         Program.AppendXMLNode(xmldoc, currNode, "BAL", iYear.ToString() + "\t" + iPeriod.ToString() + "\t" +
                     oJO["subjectCode"].ToString() + "\t" + cur + "\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t" +
-                    (bDebit ? dyENDAMT.ToString() : "0") + "\t" +
+                    (bDebit ? debitAmt.ToString() : "0") + "\t" +
                     (bDebit ? dyENDAMT.ToString() : "0") + "\t" +
                     (bDebit ? dyENDNUM.ToString() : "0") + "\t" +
-                    (bDebit ? "0" : (dyENDAMT * -1).ToString()) + "\t" +
+                    (bDebit ? "0" : (debitAmt * -1).ToString()) + "\t" +
                     (bDebit ? "0" : (dyENDAMT * -1).ToString()) + "\t" +
                     (bDebit ? "0" : dyENDNUM.ToString()) + "\t" +
                     KMFZH + "\t" +

@@ -975,7 +975,12 @@ namespace ObvaLor
                 JObject oTmp = (JObject)json;
                 Dictionary<string, string> fixMap = new Dictionary<string, string>();
                 string s_ZILB = oTmp["FixedType"].ToString();
-                string[] tempLBBH = dctFIXS[s_ZILB].Split('|');
+                string sLBBH;
+                // A card whose category is empty or not in the list keeps its own life, ratio
+                // and accounts, with no method.
+                if (!dctFIXS.TryGetValue(s_ZILB, out sLBBH))
+                    sLBBH = "|" + oTmp["FixedDeadline"] + "|" + oTmp["FixedRatio"] + "|" + oTmp["FixedSubjectF"].ToString().Split(' ')[0] + "|" + oTmp["FixedSubjectD"].ToString().Split(' ')[0];
+                string[] tempLBBH = sLBBH.Split('|');
                 double assetsRatio = Convert.ToDouble(tempLBBH[2]);
                 
                 // A ratio above 1 is taken as a percentage, for example 5 becomes 0.05, while 0.05

@@ -243,10 +243,17 @@ namespace ObvaLor
             // as it is.
             sSysInfo = sSysInfo.Replace("None,", "null,");
             //币别信息data
-            if (sSysInfo.Length > 0)
+            try
             {
-                JArray olstPersData = JArray.Parse(sSysInfo);
-                AppendCurrencyToXML(AcctName, olstPersData);
+                if (sSysInfo.Length > 0)
+                {
+                    JArray olstPersData = JArray.Parse(sSysInfo);
+                    AppendCurrencyToXML(AcctName, olstPersData);
+                }
+            }
+            catch (Exception)
+            {
+                return "币别data";
             }
 
 

@@ -983,7 +983,7 @@ namespace ObvaLor
                     {
                         if (VoucherMoneyBase < 0)
                         {
-                            VoucherMoneyBase = VoucherMoneyBase + VoucherMoneyBase + VoucherMoneyBase;
+                            VoucherMoneyBase = VoucherMoneyBase - VoucherMoneyBase - VoucherMoneyBase;
                         }
                     }
                     if (DebitMoney < 0 || CreditMoney < 0)
@@ -1044,14 +1044,14 @@ namespace ObvaLor
                         // The source code is taken as 4 characters for level 1 and 2 for each
                         // further level. "10020101" gives (8-2)/2 = 3 levels.
                         detailcount = (tAcctCode.Length - 2) / 2;
-                        // The voucher needs more levels than the chart. Each new level is 2 wider
-                        // than the one before, and ",2" is appended to the width list. The
-                        // ACCTLEVEL and ACCTACL nodes are rewritten at once.
+                        // The voucher needs more levels than the chart. Each new level is 2 wide,
+                        // and ",2" is appended to the width list. The ACCTLEVEL and ACCTACL nodes
+                        // are rewritten at once.
                         if (detailcount >= dctLevel.Count)
                         {
                             for (int j = dctLevel.Count; j <= detailcount; j++)
                             {
-                                dctLevel[j] = dctLevel[j - 1] + 2;
+                                dctLevel[j] = 2;
                                 AcctLvStr += ",2";
                             } 
                             rootKMLVL.InnerText = detailcount.ToString();

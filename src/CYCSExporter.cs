@@ -502,7 +502,7 @@ namespace ObvaLor
                     }
 
                     d_num = Convert.ToDecimal(jo["T_Qty"].ToString() != "" ? jo["T_Qty"].ToString() : "0");
-                    d_price = Convert.ToDecimal(jo["T_Price"].ToString());
+                    d_price = Convert.ToDecimal(jo["T_Price"].ToString() != "" ? jo["T_Price"].ToString() : "0");
 
                     //摘要不能为空，凭证明细中摘要为空时填写"空摘要"
                     String Summary = Program.TrimTabKey(jo["Summary"].ToString());
@@ -678,9 +678,9 @@ namespace ObvaLor
                 String sCurYMD = vals[0].Replace("-", "");
                 String sBookStatus = vals[1];
                 iCurYear = Convert.ToInt32(sCurYMD.Trim().Substring(0, 4));
-                // The whole dash-stripped date is converted to a number, not just a month. This
-                // value is the upper bound of the period loop.
-                iCurMonth = Convert.ToInt32(sCurYMD.ToString().Trim());
+                // The year and month of the dash-stripped date, such as 202102, are the upper
+                // bound of the period loop.
+                iCurMonth = Convert.ToInt32(sCurYMD.ToString().Trim().Substring(0, 6));
 
                 // This must run first. It creates xmldoc and the file, which every later Append
                 // step loads and saves again.

@@ -78,6 +78,7 @@ namespace ObvaLor
             //获得账套列表
             var j_bookkpr = jList;
             lvAcct.Items.Clear();
+            NameRedo.Clear();
             lvAcct.BeginUpdate();
             for (int i = 0; i < j_bookkpr.Count; i++)
             {
@@ -90,8 +91,7 @@ namespace ObvaLor
 
                 // Duplicate names get the index of each earlier matching row appended. For
                 // example, a second "甲公司" that matches row 0 becomes "甲公司0". NameRedo is keyed by
-                // row index and is not cleared here, so entries from an earlier Login stay until
-                // they are overwritten.
+                // row index and starts empty at each Login.
                 for (int q = 0; q < NameRedo.Count; q++)
                 {
                     if (NameRedo[q] == CustomerName1)
@@ -217,13 +217,12 @@ namespace ObvaLor
             ref bool bIsNewAcct, ref int iMaxLevel)
         {
             int iLevelDepth = Convert.ToInt32(obj["depth"]);
-            if (iLevelDepth > iMaxLevel) iMaxLevel = iLevelDepth;
             string accCode = obj["account_code"].ToString().Trim();
 
             // Codes that contain "_" are account-plus-auxiliary rows rather than real accounts, so
-            // they do not count toward the level lengths. iMaxLevel has already been updated above
-            // from their depth.
+            // they count neither toward the level lengths nor toward iMaxLevel.
             if (accCode.IndexOf("_") > 0) return;
+            if (iLevelDepth > iMaxLevel) iMaxLevel = iLevelDepth;
             //新会计科目
             if (accCode.Trim().Substring(0, 1) == "6" &&
                 "6000" != accCode.Trim().Substring(0, 4) && "6001" != accCode)
@@ -327,8 +326,9 @@ namespace ObvaLor
             }
 
             int depth = Convert.ToInt32(obj["depth"]);
-            // The depth must have been seen by GetMaxLevelLen, or the indexer throws.
-            int AcctLevel = dctLevel[depth];
+            // An auxiliary row may be deeper than any account, and then has no level length.
+            int AcctLevel;
+            dctLevel.TryGetValue(depth, out AcctLevel);
             string AcctCode = obj["account_code"].ToString().Trim();
             string NumAcct = "False";
             string CurrNo = "RMB";//科目币种
@@ -662,9 +662,9 @@ namespace ObvaLor
                         ZY = "空摘要";
                     }
 
-                    // Any currency other than CNY replaces the code, the rate and the original
-                    // amount. The debit and credit columns stay in the base currency.
-                    if (entry.Property("fcur") != null && entry["fcur"].ToString() != "CNY")
+                    // Any currency other than CNY or empty replaces the code, the rate and the
+                    // original amount. The debit and credit columns stay in the base currency.
+                    if (entry.Property("fcur") != null && entry["fcur"].ToString() != "" && entry["fcur"].ToString() != "CNY")
                     {
                         CURRNO = entry["fcur"].ToString();
                         ExRate = entry["exchange"].ToString();
@@ -1248,10 +1248,12 @@ namespace ObvaLor
         //导出单个账套
         public string ExportOneAcct(string userId, string bookId, string AcctName, string extInfo = "")
         {
-            // Per-ledger maps are reset here. The other caches are only replaced when their step
-            // runs.
+            // Per-ledger maps, the foreign-currency flag and the accounting type are reset here.
+            // The other caches are only replaced when their step runs.
             dctFixCode = new Dictionary<string, string>();
             currKM = new Dictionary<string, string>();
+            CurrNo = "";
+            KJType = 1;
             //导出账套信息
             string url = Program.IP + "/getacct?bookid=" + bookId
                         + "&etype=" + iType.ToString()

@@ -1135,7 +1135,7 @@ namespace ObvaLor
                 // parse.
                 double UsagePeriod = int.Parse(jsonObj["expectedUseMonth"].ToString());
                 string AI = "1601";
-                string AD = "1601";
+                string AD = "1602";
                 string EP = "1601";
                 decimal originalValue = Convert.ToDecimal(jsonObj["originalValue"]);
 
@@ -1180,7 +1180,7 @@ namespace ObvaLor
                 string assetState = "正常";
                 double UsagePeriod = int.Parse(jsonObj["Pyjsyqs"].ToString());
                 string AI = "1601";
-                string AD = "1601";
+                string AD = "1602";
                 string EP = "1601";
                 decimal originalValue = Convert.ToDecimal(jsonObj["Pyz"]);
 

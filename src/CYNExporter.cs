@@ -807,7 +807,7 @@ namespace ObvaLor
 
             }
             //balanceinit
-            url = IP + "/getbalanceinit?cyear=" + iBeginYear.ToString() + "&etype=" + iType.ToString() + "&username=" + curUsername;
+            url = IP + "/getbalanceinit?bookid=" + bookId + "&cyear=" + iBeginYear.ToString() + "&etype=" + iType.ToString() + "&username=" + curUsername;
             try
             {
                 stream = wc.OpenRead(url);

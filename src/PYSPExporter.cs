@@ -830,7 +830,7 @@ namespace ObvaLor
                     {
                         if (kvp.Key.Split('*')[0] == onesubj1["id"].ToString())
                         {
-                            iPrior = this.AppendVoucherInventoryToXML(FileName, onesubj, j, vouchRec);
+                            iPrior = this.AppendVoucherInventoryToXML(FileName, onesubj, j, n - 1, vouchRec);
                             exist = "1";
                             n = iPrior + 1;
                             break;
@@ -935,11 +935,11 @@ namespace ObvaLor
         }
 
         /// <summary>
-        /// Writes one VOUCHER record for each voucher item whose id matches detail n, and returns
-        /// the last line number used. n is increased before each write, so the first record for
-        /// detail index 2 gets line number 3.
+        /// Writes one VOUCHER record for each voucher item whose id matches detail j, and returns
+        /// the last line number used. n is the line number before them and is increased before
+        /// each write, so with n 2 the first record gets line number 3.
         /// </summary>
-        private int AppendVoucherInventoryToXML(string FileName, JObject obj, int n, XmlNode acctRec)
+        private int AppendVoucherInventoryToXML(string FileName, JObject obj, int j, int n, XmlNode acctRec)
         {
             JArray entList = (JArray)obj["voucherDetails"];
             string sItemClass_1 = "";
@@ -947,7 +947,7 @@ namespace ObvaLor
             string sItemUnit_1 = "";
             string sWHCode = "";
             string sWHName = "";
-            JObject item = (JObject)entList[n];
+            JObject item = (JObject)entList[j];
             JObject itemObj = (JObject)item["accountTitle"];
             JObject assistObj = (JObject)item["auxiliary"];
 

@@ -119,9 +119,11 @@ namespace ObvaLor.Tests
             XmlDocument doc = fixture.Export(new CCWGJExporter(), "cwgj_user", "cwgj_pass", "管家二号账套");
             // a one-digit start month is padded
             Assert.Equal("20210301", ConvServiceFixture.Field(doc, "STARTDATE"));
-            Assert.Single(ConvServiceFixture.Records(doc, "ACCT"));
+            Assert.Equal(2, ConvServiceFixture.Records(doc, "ACCT").Length);
             Assert.NotNull(doc.SelectSingleNode("EXPDATA/VOUCHERFIELD"));
-            Assert.Empty(ConvServiceFixture.Records(doc, "VOUCHER"));
+            // without assist items, a line of an assisted account takes the placeholder item
+            Assert.Equal(new[] { "1122", "客户", "001", "空（请修改）" },
+                ConvServiceFixture.Records(doc, "VOUCHER")[0].Split('\t').Where((c, i) => i == 5 || (i >= 21 && i <= 23)));
             Assert.Null(doc.SelectSingleNode("EXPDATA/CURFIELD"));
             Assert.Null(doc.SelectSingleNode("EXPDATA/BALFIELD"));
             Assert.Null(doc.SelectSingleNode("EXPDATA/FIXEDASSETSRFIELD"));

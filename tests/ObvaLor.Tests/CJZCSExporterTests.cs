@@ -74,9 +74,9 @@ namespace ObvaLor.Tests
                 "2021\t12\t2241\tCNY\t" + NoYear + "0\t0\t0\t300\t300\t0\t合同\tHT01\t一号合同\t\t\t",
                 "2021\t12\t3001\tCNY\t" + NoYear + "0\t0\t0\t5000\t5000\t0\t\t\t\t\t\t").Concat(new[]
             {
-                // a foreign balance of a book not starting in period 1: the start period in base
-                // amounts, and period 1 with the original amount
-                "2021\t12\t100201\tUSD\t" + Zeros12 + "650\t650\t0\t0\t0\t0\t\t\t\t\t\t",
+                // a foreign balance of a book not starting in period 1: the start period and
+                // period 1, both with the original amount
+                "2021\t12\t100201\tUSD\t" + Zeros12 + "100\t650\t0\t0\t0\t0\t\t\t\t\t\t",
                 "2021\t1\t100201\tUSD\t" + Zeros12 + "100\t650\t0\t0\t0\t0\t\t\t\t\t\t",
             }).ToArray();
             Assert.Equal(expected, ConvServiceFixture.Records(doc, "BAL"));

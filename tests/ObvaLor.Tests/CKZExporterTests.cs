@@ -79,6 +79,8 @@ namespace ObvaLor.Tests
                 "JQ01\t包装机\t机器设备\t生产部\t2020-06-30\t\t正常\t平均年限法\t120\t0.05\t1601\t1602\t1602\t18000.00\t7\t3000.00\t142.50\t",
                 "JJ01\t会议桌\t办公家具\t空\t2019-11-30\t\t正常\t平均年限法\t60\t0.03\t1601\t1602\t1602\t4000.00\t0\t800.00\t0\t",
                 "JJ02\t文件柜\t办公家具\t财务部\t2020-02-28\t\t报废\t平均年限法\t60\t0.03\t1601\t1602\t1602\t2000.00\t10\t200.00\t32.33\t",
+                // without a category the card keeps its own life, rate and accounts
+                "QT01\t饮水机\t空\t行政部\t2020-10-31\t\t正常\t\t36\t0.05\t1601\t1602\t1602\t900.00\t4\t100.00\t23.75\t",
             }, ConvServiceFixture.Records(doc, "FIXEDASSETS"));
         }
     }

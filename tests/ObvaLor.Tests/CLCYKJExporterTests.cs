@@ -60,8 +60,15 @@ namespace ObvaLor.Tests
             ListView lv = new ListView();
             Assert.Equal("", new CLCYKJExporter().Login("lcykj_user", "lcykj_pass", ref lv, "", ""));
             ListViewItem[] items = lv.Items.Cast<ListViewItem>().ToArray();
-            Assert.Equal(new[] { "401", "402" }, items.Select(i => i.Text));
-            Assert.Equal(new[] { "202012\t202101", "202101\t202101" }, items.Select(i => i.SubItems[4].Text));
+            Assert.Equal(new[] { "401", "402", "404" }, items.Select(i => i.Text));
+            Assert.Equal(new[] { "202012\t202101", "202101\t202101", "202101\t202101" }, items.Select(i => i.SubItems[4].Text));
+        }
+
+        [Fact]
+        public void Export_WithACurrencyReplyThatIsNotJson_AnswersTheCurrencyStage()
+        {
+            // the currency reply of 浪潮三号 ends an object with a bare None
+            Assert.Equal("币别data", fixture.Answer(new CLCYKJExporter(), "lcykj_user", "lcykj_pass", "浪潮三号"));
         }
 
         [Fact]

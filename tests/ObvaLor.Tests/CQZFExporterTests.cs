@@ -131,9 +131,15 @@ namespace ObvaLor.Tests
             Assert.Equal("12,20201201,20201231", ConvServiceFixture.Records(doc, "PERIOD12").Single());
             // 202012 asked with hisdata=1, then 202101 and 202102 (after the year roll-over) with 2.
             string[] vouchers = ConvServiceFixture.Records(doc, "VOUCHER");
-            Assert.Equal(new[] { "12", "12", "1", "1", "2", "2" }, vouchers.Select(r => r.Split('\t')[0]));
+            Assert.Equal(new[] { "12", "12", "12", "12", "1", "1", "2", "2" }, vouchers.Select(r => r.Split('\t')[0]));
             string[] v = vouchers[0].Split('\t');
             Assert.Equal(new[] { "1405", "RMB", "1", "300.00", "300.00", "0", "3", "100" }, v.Skip(5).Take(8));
+            // A negative foreign amount on a debit line is written positive.
+            Assert.Equal(new[] { "1122", "美元", "6.5", "100.00", "650.00" }, vouchers[2].Split('\t').Skip(5).Take(5));
+            // A code one level deeper than the chart adds a level 2 wide.
+            Assert.Equal("3", ConvServiceFixture.Records(doc, "ACCTLEVEL").Single());
+            Assert.Equal("4,3,2", ConvServiceFixture.Records(doc, "ACCTACL").Single());
+            Assert.Equal("1405a0101", vouchers[3].Split('\t')[5]);
             // The opening balances are those of the history period.
             string[] bal = ConvServiceFixture.Records(doc, "BAL");
             Assert.Equal(2, bal.Length);

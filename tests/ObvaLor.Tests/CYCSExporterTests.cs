@@ -94,6 +94,7 @@ namespace ObvaLor.Tests
         [Fact]
         public void Export_OfABookAcrossTheYearEnd_RollsMonth13OverToJanuary()
         {
+            // the book's current date comes with its day, and one voucher line has no price
             XmlDocument doc = Export("金财跨年公司");
 
             Assert.Equal("20201201", ConvServiceFixture.Field(doc, "STARTDATE"));

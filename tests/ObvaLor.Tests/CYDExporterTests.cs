@@ -102,5 +102,25 @@ namespace ObvaLor.Tests
             Assert.Equal(new[] { "USD", "*" }, bal.Where(b => b.Split('\t')[2] == "100201").Select(b => b.Split('\t')[3]).ToArray());
             Assert.Empty(ConvServiceFixture.Records(doc, "FIXEDASSETS"));
         }
+
+        [Fact]
+        public void ExportOneAcct_EachBookStartsWithoutTheCurrencyAndStandardOfTheOneBefore()
+        {
+            CYDExporter exporter = new CYDExporter();
+            fixture.Export(exporter, "yd_user", "yd_pass", "芸豆影视");
+            // a non-profit book without foreign currency: its assist row is deeper than any
+            // account, and its entries have an empty currency
+            XmlDocument doc = fixture.Export(exporter, "yd_user", "yd_pass", "星 光 传媒");
+            Assert.Equal("MF.Normal", ConvServiceFixture.Field(doc, "DBTYPE"));
+            Assert.Equal("1", ConvServiceFixture.Field(doc, "ACCTLEVEL"));
+            Assert.Equal("4", ConvServiceFixture.Field(doc, "ACCTACL"));
+            Assert.Contains("4101\t1\t捐赠收入\t501\tC\t\tRMB\tFalse\tFalse\t\t", ConvServiceFixture.Records(doc, "ACCT"));
+            Assert.Equal("3\t2021-03-10\t记\t1\t收捐赠\t1001\tRMB\t1\t500.00\t500.00\t0\t0\t0\t赵六\t赵六\t赵六\t1\tFalse\t\t\t1\t\t\t\t\t\t",
+                ConvServiceFixture.Records(doc, "VOUCHER")[0]);
+            Assert.Equal(4, ConvServiceFixture.Records(doc, "BAL").Length);
+            // a standard book after it has the standard classes again
+            doc = fixture.Export(exporter, "yd_user", "yd_pass", "芸豆旧版");
+            Assert.Contains("4001\t1\t实收资本\t401\tC\t\tRMB\tFalse\tFalse\t\t", ConvServiceFixture.Records(doc, "ACCT"));
+        }
     }
 }

@@ -70,7 +70,7 @@ namespace ObvaLor.Tests
             Assert.Contains("2022\t11\t4001\tRMB\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t0\t5800\t5800\t0\t\t\t\t", bals);
 
             Assert.Equal(new[] { "03\t电子设备\t平均年限法\t0.05" }, ConvServiceFixture.Rows(doc, "//FIXEDASSETSGROUPRECORDS/FIXEDASSETSGROUP"));
-            Assert.Equal(new[] { "QF01\t打印机\t电子设备\t管理\t2022-03-01\t\t正常\t平均年限法\t36\t0.05\t1601\t1601\t1601\t3600.00\t8\t800.00\t95.00\t" },
+            Assert.Equal(new[] { "QF01\t打印机\t电子设备\t管理\t2022-03-01\t\t正常\t平均年限法\t36\t0.05\t1601\t1602\t1601\t3600.00\t8\t800.00\t95.00\t" },
                 ConvServiceFixture.Records(doc, "FIXEDASSETS"));
         }
 

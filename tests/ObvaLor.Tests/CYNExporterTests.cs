@@ -112,7 +112,10 @@ namespace ObvaLor.Tests
             string[] vouchers = ConvServiceFixture.Records(doc, "VOUCHER");
             Assert.Equal(new[] { "12", "12", "1", "1" }, vouchers.Select(v => v.Split('\t')[0]).ToArray());
             Assert.Equal(new[] { "2020-12-31", "2021-01-05" }, vouchers.Select(v => v.Split('\t')[1]).Distinct().ToArray());
-            Assert.StartsWith("2020\t12\t1001\tRMB\t", ConvServiceFixture.Records(doc, "BAL")[0]);
+            // the opening balances are those of this book
+            string[] bal = ConvServiceFixture.Records(doc, "BAL");
+            Assert.StartsWith("2020\t12\t1001\tRMB\t", bal[0]);
+            Assert.Equal("2600.00", bal[0].Split('\t')[17]);
         }
     }
 }

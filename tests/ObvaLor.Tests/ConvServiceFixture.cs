@@ -54,16 +54,24 @@ namespace ObvaLor.Tests
         /// </summary>
         public XmlDocument Export(IAcctExporter exporter, string user, string password, string bookName, string entno = "", string verifycode = "")
         {
+            Assert.Equal("True", Answer(exporter, user, password, bookName, entno, verifycode));
+            XmlDocument doc = new XmlDocument();
+            doc.Load(Path.Combine(ExportDir, user, bookName + ".xml"));
+            return doc;
+        }
+
+        /// <summary>
+        /// Logs in and exports one book as Export does, and gives the exporter's answer.
+        /// </summary>
+        public string Answer(IAcctExporter exporter, string user, string password, string bookName, string entno = "", string verifycode = "")
+        {
             MainConfig.FILE_PATH = ExportDir;
             ListView lvAcct = new ListView();
             exporter.Login(user, password, ref lvAcct, entno, verifycode);
             ListViewItem item = lvAcct.Items.Cast<ListViewItem>().First(i => i.SubItems[2].Text == bookName);
             Program.CreateDirectoryIfNotExistsInCurrentFolder(user);
             string extInfo = item.SubItems.Count > 4 ? item.SubItems[4].Text : "";
-            Assert.Equal("True", exporter.ExportOneAcct(item.SubItems[3].Text, item.Text, bookName, extInfo));
-            XmlDocument doc = new XmlDocument();
-            doc.Load(Path.Combine(ExportDir, user, bookName + ".xml"));
-            return doc;
+            return exporter.ExportOneAcct(item.SubItems[3].Text, item.Text, bookName, extInfo);
         }
 
         /// <summary>

@@ -57,7 +57,7 @@ namespace ObvaLor.Tests
             Assert.Equal(new[] { "RMB\t人民币\t1\t*\t", "USD\t美元\t0\t*\t", "HKD\t港币\t0\t*\t" }, ConvServiceFixture.Records(doc, "CUR"));
 
             string[] v = ConvServiceFixture.Records(doc, "VOUCHER");
-            Assert.Equal(7, v.Length);
+            Assert.Equal(9, v.Length);
             // Money arrives in cents.
             Assert.Equal("1\t2023-01-10\t记\t1\t收回货款\t1001\tRMB\t1\t1200\t1200\t0\t0\t0\t王会计\t赵主管\t\t2\tFalse\t\t\t1\t\t\t\t\t\t", v[0]);
             Assert.Equal("1\t2023-01-10\t记\t1\t收回货款\t1122\tRMB\t1\t1200\t0\t1200\t0\t0\t王会计\t赵主管\t\t2\tFalse\t\t\t2\t客户\tC001\t客户甲\t\t\t", v[1]);
@@ -66,9 +66,11 @@ namespace ObvaLor.Tests
             Assert.Equal("2\t2023-02-15\t记\t2\t购入材料\t1403\tRMB\t1\t200\t200\t0\t4\t50\t王会计\t\t\t\tFalse\t\t\t2\t存货\tM002\t铜材\tT2\t千克\t", v[3]);
             // Without a value list the item code is the part after the dash.
             Assert.Equal("2\t2023-02-15\t记\t2\t购入材料\t2202\tRMB\t1\t700\t0\t700\t0\t0\t王会计\t\t\t\tFalse\t\t\t3\t供应商\tS01\t供应商乙\t\t\t", v[4]);
+            // A later detail with voucher items goes on numbering after the lines before it.
+            Assert.Equal(new[] { "4", "5" }, v.Skip(5).Take(2).Select(r => r.Split('\t')[20]));
             // An assisted account without auxiliary gets the placeholder item; an empty summary "空".
-            Assert.Equal("2\t2023-02-28\t转\t1\t计提折旧\t560201\tRMB\t1\t190\t190\t0\t0\t0\t王会计\t赵主管\t钱出纳\t\tFalse\t\t\t1\t部门\t000\t空\t\t\t", v[5]);
-            Assert.Equal("2\t2023-02-28\t转\t1\t空\t1602\tRMB\t1\t190\t0\t190\t0\t0\t王会计\t赵主管\t钱出纳\t\tFalse\t\t\t2\t\t\t\t\t\t", v[6]);
+            Assert.Equal("2\t2023-02-28\t转\t1\t计提折旧\t560201\tRMB\t1\t190\t190\t0\t0\t0\t王会计\t赵主管\t钱出纳\t\tFalse\t\t\t1\t部门\t000\t空\t\t\t", v[7]);
+            Assert.Equal("2\t2023-02-28\t转\t1\t空\t1602\tRMB\t1\t190\t0\t190\t0\t0\t王会计\t赵主管\t钱出纳\t\tFalse\t\t\t2\t\t\t\t\t\t", v[8]);
 
             string[] bal = ConvServiceFixture.Records(doc, "BAL");
             Assert.Equal(6, bal.Length);
