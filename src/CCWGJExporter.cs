@@ -207,6 +207,7 @@ namespace ObvaLor
             }
 
             url = Program.IP + "/getassistitem?bookid=" + bookId + "&etype=" + iType.ToString() + "&username=" + curUsername;
+            // With an empty response both lookups stay empty.
             dctASSISTITEMS = new Dictionary<string, string>();
             dctASSISTITEMSV = new Dictionary<string, string>();
             try
@@ -227,7 +228,6 @@ namespace ObvaLor
                 {
                     ja = JArray.Parse(sResult);
                     dctASSISTITEMS = GetAssistItems(ja);
-                    // With an empty response both lookups stay empty.
                     dctASSISTITEMSV = GetAssistItemsForV(ja);
                 }
                 // The voucher header and the empty VOUCHERRECORDS node are written even with no
